@@ -1,0 +1,96 @@
+using CALNELIA.Utility.Enum;
+using CALNELIA.Web.Models;
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Web;
+
+namespace CALNELIA.Web.Areas.Material.Models
+{
+    /// <summary>
+    /// One goods line on a stock-in bill, linked to its bill by RepositoryInId.
+    /// </summary>
+    public class RepositoryInDetailModel : ModelBase
+    {
+        /// <summary>
+        /// 单号Id
+        /// </summary>
+
+        public Guid RepositoryInId { get; set; }
+
+
+        /// <summary>
+        /// 物资Id
+        /// </summary>
+
+        public Guid GoodsId { get; set; }
+
+
+        /// <summary>
+        /// 批次
+        /// </summary>
+
+        public string Batch { get; set; }
+
+
+        /// <summary>
+        /// 价格
+        /// </summary>
+
+        public float Price { get; set; }
+
+
+        /// <summary>
+        /// 数量
+        /// </summary>
+
+        public float Quantity { get; set; }
+
+
+        /// <summary>
+        /// 单位
+        /// </summary>
+
+        public string Unit { get; set; }
+
+
+        /// <summary>
+        /// 生产日期
+        /// </summary>
+
+        public DateTime ProducedDate { get; set; }
+
+
+        /// <summary>
+        /// 有效日期
+        /// </summary>
+
+        public DateTime ExpiredDate { get; set; }
+
+
+        /// <summary>
+        /// 是否需要二次审核
+        /// </summary>
+
+        public SpecialFlagEnum SpecialFlag { get; set; }
+
+
+        /// <summary>
+        /// 备注
+        /// </summary>
+
+        public string Remark { get; set; }
+
+
+        /// <summary>
+        /// 修改日期
+        /// </summary>
+
+        public DateTime Updated { get; set; }
+
+        /// <summary>
+        /// The related goods record. It can be null when it was not loaded, even though GoodsId
+        /// holds a value.
+        /// </summary>
+        public GoodsModel Goods { get; set; }
+    }
+}

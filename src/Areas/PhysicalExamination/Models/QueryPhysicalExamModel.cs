@@ -1,0 +1,16 @@
+using CALNELIA.Web.Models;
+
+namespace CALNELIA.Web.Areas.PhysicalExamination.Models
+{
+    /// <summary>
+    /// Physical exam query page; shows station and supply-number filters by default.
+    /// </summary>
+    public class QueryPhysicalExamModel : BaseQueryModel
+    {
+        public QueryPhysicalExamModel()
+        {
+            ShowStation = true;
+            ShowSupplyNum = true;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Web.Mvc;
+using CALNELIA.Web.Controllers;
+
+namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
+{
+    /// <summary>
+    /// Every controller in this area requires a signed-in user; anonymous requests are rejected
+    /// before any action runs.
+    /// </summary>
+    [Authorize]
+    public abstract class WarehouseMgmtBaseController : BaseController
+    {
+    }
+}
