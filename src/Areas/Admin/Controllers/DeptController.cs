@@ -1,10 +1,8 @@
 using CALNELIA.DTO.User;
 using CALNELIA.Service;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Utility.Resource;
 using CALNELIA.Web.Areas.Admin.Models;
 using CALNELIA.Web.Models;
-using CALNELIA.Web.Models.ActionAttributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

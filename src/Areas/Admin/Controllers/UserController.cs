@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Web.Mvc;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
 using CALNELIA.DTO.User;
 using CALNELIA.Service;
 using CALNELIA.Utility;

@@ -1,4 +1,3 @@
-using CALNELIA.DTO.Plasma.BloodTestInformation;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.Regist.Models;

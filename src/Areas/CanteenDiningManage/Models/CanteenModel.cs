@@ -3,7 +3,6 @@ using System.Web;
 using CALNELIA.Web.Models;
 using CALNELIA.Database.Entity;
 using CALNELIA.Web.Areas.Regist.Models;
-using CALNELIA.Utility.Extend;
 
 namespace CALNELIA.Web.Areas.CanteenDiningManage.Models
 {

@@ -1,6 +1,4 @@
-using CALNELIA.Utility.Identity;
 using CALNELIA.Web.Areas.Regist.Models;
-using CALNELIA.Web.Areas.UserMgr.Models;
 using CALNELIA.Web.Models;
 using System;
 using System.Web;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using CALNELIA.Utility.Enum;
 using System.ComponentModel.DataAnnotations;
-using CALNELIA.DTO.Plasma.Basic;
 using CALNELIA.Web.Models;
 
 namespace CALNELIA.Web.Areas.Vaccine.Models

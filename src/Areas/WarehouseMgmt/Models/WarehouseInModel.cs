@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Web;
-using CALNELIA.DTO.Org;
 using CALNELIA.Utility;
 using System.ComponentModel.DataAnnotations;
 using CALNELIA.Web.Models;
 using CALNELIA.Web.Areas.PlasmaStorageMgmt.Models;
-using CALNELIA.Utility.Resource;
 
 namespace CALNELIA.Web.Areas.WarehouseMgmt.Models
 {

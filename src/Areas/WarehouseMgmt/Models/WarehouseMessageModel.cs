@@ -4,7 +4,6 @@ using System.Web;
 using CALNELIA.Utility;
 using System.ComponentModel.DataAnnotations;
 using CALNELIA.Web.Areas.Collecting.Models;
-using CALNELIA.Utility.Resource;
 
 
 

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Web;
-using CALNELIA.DTO.Org;
 using CALNELIA.Utility;
 using System.ComponentModel.DataAnnotations;
 using CALNELIA.Web.Models;
 using CALNELIA.Web.Areas.PlasmaStorageMgmt.Models;
 using CALNELIA.Web.Areas.Sampling.Models;
-using CALNELIA.Web.Areas.OrgMgmt.Models;
-using CALNELIA.Utility.Resource;
 
 namespace CALNELIA.Web.Areas.WarehouseMgmt.Models
 {

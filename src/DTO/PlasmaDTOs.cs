@@ -1,0 +1,104 @@
+using System;
+using CALNELIA.Utility.Enum;
+
+namespace CALNELIA.DTO.Plasma.PersonalInfo
+{
+    /// <summary>居住证 (residence permit) of an archive.</summary>
+    public class ResidenceDTO
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string ResidencePermitNum { get; set; }
+        public string Address { get; set; }
+        public string City { get; set; }
+        public string County { get; set; }
+        public string Township { get; set; }
+        public string Village { get; set; }
+        public string ResidencePhoto { get; set; }
+        public DateTime ExpiredDate { get; set; }
+        public string ResidenceFront { get; set; }
+        public string ResidenceBack { get; set; }
+        public string AuthorityOrg { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime DateCollected { get; set; }
+        public string Creator { get; set; }
+        public string CreatedOrgId { get; set; }
+        public string CreatedOrg { get; set; }
+        public AvailableOrNotEnum StatusEnum { get; set; }
+        public DateTime Updated { get; set; }
+    }
+}
+
+namespace CALNELIA.DTO.Plasma.Materials
+{
+    public class CategoryDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class ProducerDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class GoodsDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        /// <summary>The goods' category (物料类别).</summary>
+        public CategoryDTO GoodsGroup { get; set; }
+        public ProducerDTO Producer { get; set; }
+    }
+
+    public class InventoryDetailDTO
+    {
+        public Guid Id { get; set; }
+        public string Batch { get; set; }
+        public int Quantity { get; set; }
+        public GoodsDTO Goods { get; set; }
+    }
+
+    public class RepositoryDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public bool IsMain { get; set; }
+        public Guid? DeptId { get; set; }
+    }
+
+    public class RepositoryInDTO
+    {
+        public Guid Id { get; set; }
+        public string BillNum { get; set; }
+        public Guid RepositoryId { get; set; }
+        public DateTime Created { get; set; }
+    }
+}
+
+namespace CALNELIA.DTO.Plasma.Vaccine
+{
+    public class VaccineDTO
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+}
+
+namespace CALNELIA.DTO.Plasma
+{
+    public class StationInfoDTO
+    {
+        public Guid Id { get; set; }
+        public string StationName { get; set; }
+    }
+
+    public class RegistrationDTO
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string SupplyNum { get; set; }
+        public DateTime DateCollected { get; set; }
+    }
+}

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CALNELIA.Database.Entity;
+using CALNELIA.Utility;
+using CALNELIA.Utility.Enum;
+
+namespace CALNELIA.Database
+{
+    /// <summary>
+    /// The least data a new station needs: the administrator, the powers, the menu, the settings, the
+    /// dashboard reports, a department and a title. Seed runs only while the user "admin" does not exist.
+    /// </summary>
+    public static class DbInitializer
+    {
+        public const string AdminUserName = "admin";
+        public const string AdminPassword = "Admin@12345";
+
+        /// <summary>Every power named by a controller's ViewPower (plus SensitiveSetting, checked by the
+        /// settings page): name, title, group.</summary>
+        private static readonly string[][] PowerNames =
+        {
+            new[] { "UserView", "用户管理", "系统管理" }, new[] { "RoleView", "角色管理", "系统管理" },
+            new[] { "DeptView", "部门管理", "系统管理" }, new[] { "TitleView", "职位管理", "系统管理" },
+            new[] { "SettingView", "系统设置", "系统管理" }, new[] { "ConfigView", "配置管理", "系统管理" },
+            new[] { "ExamLimitView", "体检限值", "系统管理" }, new[] { "SysOptionLogView", "操作日志", "系统管理" },
+            new[] { "UpdatePasswords", "修改密码", "系统管理" }, new[] { "SensitiveSetting", "敏感设置", "系统管理" },
+            new[] { "System_Admin", "系统管理员", "系统管理" },
+        };
+
+        private static readonly string[] BusinessPowers =
+        {
+            "Appointment", "ApproveMigrate", "ArchiveManageInfo", "ArchiveView", "AwardVindicate", "BloodSpepView",
+            "BloodTestView", "CardApply", "CardDeliver", "CategoryView", "CollectingReaction", "CollectingRecord",
+            "CollectingView", "ConsumeView", "DeptInView", "DeptOutView", "DeviceAcceptView", "DeviceCheckView",
+            "DeviceInfoView", "EditExamDataView", "Electrocardiogram", "EnterpriseSummary", "ExamInfoValidation",
+            "GoodsView", "HBsAgAntibodyInject", "HBsAgAntibodyRecord", "InjectInfo", "Integral", "IntradayPlysicalExam",
+            "IntradayTest", "InventoryView", "KJ001", "LastPsnphysicalExam", "MedicalView", "MigrateArchive",
+            "ModifiedView", "Packaging", "Payment", "PersonalInfoUpdate", "PlasmaCardRecordView", "PlasmaHandleManage",
+            "PlasmaStatusHandle", "ProducerView", "PurchasePlanView", "PurchasingInView", "PurchasingOutView",
+            "QuickFreezeView", "ReceiveSampleView", "RecentPhotoView", "RegistrationView", "RepositoryView",
+            "ResponseView", "RevisitSampleManage/CreateRevisitSample", "SampleHB", "SamplingView", "ScrapPlasma",
+            "ScrapView", "SpepInfoValidation", "SpepModifiedView", "SpepSamplingView", "TCUTest", "ValidationView",
+            "WarehouseIn", "WarehouseMessageView", "WarehouseOut", "WarehouseSampleOut", "Weighing", "WorkerManage",
+            "XRayView", "信访举报", "现场检查", "设备情况", "城镇收支",
+        };
+
+        /// <summary>Admin area pages: controller, menu text, power.</summary>
+        private static readonly string[][] AdminMenus =
+        {
+            new[] { "User", "用户管理", "UserView" }, new[] { "Role", "角色管理", "RoleView" },
+            new[] { "Dept", "部门管理", "DeptView" }, new[] { "Title", "职位管理", "TitleView" },
+            new[] { "Setting", "系统设置", "SettingView" }, new[] { "Config", "配置管理", "ConfigView" },
+            new[] { "ResidenceAddressManage", "户籍地址维护", "ConfigView" },
+            new[] { "PhysicalExamsLimit", "体检限值", "ExamLimitView" },
+            new[] { "SysOptionLog", "操作日志", "SysOptionLogView" },
+            new[] { "UpdatePassword", "修改密码", "UpdatePasswords" },
+        };
+
+        /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
+        /// default their callers give); every other SettingKeyEnum member is a switch ("false").</summary>
+        private static readonly HashSet<string> IntSettings = new HashSet<string>
+        {
+            "SampleHBMaxTime", "SampleExpirationAlarm", "DefaultCollectedVolume", "DefaultCirculationTimes",
+            "BiometricRecognitionType", "PayLastCount", "ElectrocardiogramDefaultResult",
+            "ElectrocardiogramExpireDays", "MedicalRecordBiometricRecognitionType", "ExamInfoValidityPeriod",
+            "XRAYISSUCCESS", "XRayRecordDateLimit", "CanCollectPlasmaMinAge", "CanCollectPlasmaMaxAge", "Biometric",
+            "RegistrationBiometricRecognitionType", "RegistrationResidenceWillWxpiredInDays", "MinAge", "MaxAge",
+            "RegularPlasmaMaxAge", "SameDayCollectingPlasmaLimitTime", "SetRegluarPlan",
+            "NearestTimeBetweenTwoPlasma", "BlockState", "HasReportedFacedetec_to_the_ker", "IsRegularDayNotLimit",
+            "RegularAge", "InRegularAge", "HowDaysFromLastPlasmaCanCreateRevistSample", "RevisitSampleOverTime",
+            "BloodSampleBiometricRecognitionType", "RevistTimeInterval", "RevisitSampleTimeIntervalInHours",
+            "Y_LIMIT_RECEIVE_HOURS", "R_LIMIT_RECEIVE_HOURS", "Receivefromdaybefore",
+            "AmendMedicalRecordDefaultDays", "MedicalRecordValidDays", "SetRegluarPlanEnum", "MinPlasmaAge",
+            "MaxTempPlasmaAge", "MaxRegularPlasmaAge", "RegularLimitDay", "RecordInvalidTime", "RevisitTestHours",
+            "NormalTestHours", "InventoryDataPowerLimitation", "MaxAgeLimit", "RegularMaxAgeLimit"
+        };
+
+        private static readonly HashSet<string> StringSettings = new HashSet<string>
+        {
+            "SomeDayCanNotSave", "SupplyPayModificationPermission", "XRAYCONTENT", "XRAYDIAGNOSE",
+            "RevisitSampleBoxNoRule", "InjectCount", "SpepSampleCollectInterval", "VaccinesAppointment",
+            "MK_INSPECT_INVENTORY_REPOSITORY_NAME", "MK_INSPECT_HB_MATERIAL_NAME", "MK_INSPECT_ALT_MATERIAL_NAME",
+            "MK_INSPECT_HBSAG_MATERIAL_NAME", "MK_INSPECT_HCV_MATERIAL_NAME", "MK_INSPECT_TP_MATERIAL_NAME",
+            "MK_INSPECT_PRO_MATERIAL_NAME", "MK_INSPECT_HIV_MATERIAL_NAME", "MK_INSPECT_SYHILISC_MATERIAL_NAME",
+            "BloodTestDeptRepo", "ShowReportTimeDetail", "ResetPassword"
+        };
+
+        private static readonly Dictionary<string, string> SettingDefaults = new Dictionary<string, string>
+        {
+            { "SomeDayCanNotSave", "365,345" }, { "SpepSampleCollectInterval", "365,345" }, { "InjectCount", "0,0" },
+            { "SupplyPayModificationPermission", "All" }, { "RevisitSampleBoxNoRule", "Other" },
+            { "ShowReportTimeDetail", "None" }, { "ResetPassword", "Calnelia@123" },
+        };
+
+        /// <summary>Creates the database when missing and seeds it.</summary>
+        public static void Initialize()
+        {
+            using (var db = new PowerContext())
+            {
+                db.Database.CreateIfNotExists();
+                Seed(db);
+            }
+        }
+
+        public static void Seed(PowerContext db)
+        {
+            if (db.Users.Any(u => u.UserName == AdminUserName)) return;
+
+            var dept = db.Depts.FirstOrDefault() ?? db.Depts.Add(new Dept
+            {
+                Id = Guid.NewGuid(), Name = "浆站", Description = "默认部门", Code = "001", SortIndex = 1, DeptType = DeptTypeEnum.Station
+            });
+            var title = db.Titles.FirstOrDefault() ?? db.Titles.Add(new Title { Id = Guid.NewGuid(), Name = "管理员", Description = "默认职位" });
+
+            var powers = db.Powers.ToList();
+            Func<string, string, string, Power> power = (name, text, group) =>
+            {
+                var p = powers.FirstOrDefault(e => e.Name == name);
+                if (p == null)
+                {
+                    p = db.Powers.Add(new Power { Id = Guid.NewGuid(), Name = name, Title = text, Group = group });
+                    powers.Add(p);
+                }
+                return p;
+            };
+            foreach (var p in PowerNames) power(p[0], p[1], p[2]);
+            foreach (var name in BusinessPowers) power(name, name, "业务");
+
+            var role = db.Roles.FirstOrDefault(r => r.Name == "Administrators")
+                       ?? db.Roles.Add(new Role { Id = Guid.NewGuid(), Name = "Administrators" });
+            foreach (var p in powers.Where(p => !role.Powers.Contains(p))) role.Powers.Add(p);
+
+            var admin = db.Users.Add(new User
+            {
+                Id = Guid.NewGuid(), UserName = AdminUserName, Name = "系统管理员", Email = "admin@localhost",
+                Password = AdminPassword.EncryptSha1(), IsActived = true, Created = DateTime.Now, Title = title
+            });
+            admin.Roles.Add(role);
+            admin.Depts.Add(dept);
+
+            if (!db.Menus.Any())
+            {
+                db.Menus.Add(new Menu { Id = Guid.NewGuid(), Name = "首页", NavigateUrl = "/Home/Index", Area = "", SortIndex = 0, Enabled = true });
+                var system = db.Menus.Add(new Menu { Id = Guid.NewGuid(), Name = "系统管理", NavigateUrl = "", Area = "Admin", SortIndex = 100, Enabled = true });
+                var index = 0;
+                foreach (var m in AdminMenus)
+                    db.Menus.Add(new Menu
+                    {
+                        Id = Guid.NewGuid(), Name = m[1], NavigateUrl = "/Admin/" + m[0] + "/Index", Area = "Admin",
+                        SortIndex = ++index, Enabled = true, Parent = system, Power = power(m[2], m[1], "系统管理")
+                    });
+            }
+
+            var keys = new HashSet<string>(db.Settings.Select(s => s.Key));
+            foreach (SettingKeyEnum key in System.Enum.GetValues(typeof(SettingKeyEnum)))
+            {
+                var name = key.ToString();
+                if (keys.Contains(name)) continue;
+                var isBool = !IntSettings.Contains(name) && !StringSettings.Contains(name);
+                string value;
+                if (!SettingDefaults.TryGetValue(name, out value)) value = isBool ? "false" : IntSettings.Contains(name) ? "0" : "";
+                db.Settings.Add(new Setting
+                {
+                    Key = name, Title = key.ToDescription(), Description = key.ToDescription(), Value = value,
+                    Type = isBool ? SettingTypeEnum.Bool : SettingTypeEnum.String
+                });
+            }
+
+            if (!db.Configurations.Any(c => c.Group == "DashboardReport"))
+            {
+                db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "用户数", Value = "SELECT COUNT(*) AS COUNT FROM Users", Order = 1 });
+                db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "角色数", Value = "SELECT COUNT(*) AS COUNT FROM Roles", Order = 2 });
+            }
+
+            db.SaveChanges();
+        }
+    }
+}

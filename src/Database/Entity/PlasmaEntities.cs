@@ -1,0 +1,125 @@
+using System;
+using CALNELIA.Utility.Enum;
+
+namespace CALNELIA.Database.Entity
+{
+    public class PhysicalExamLimit
+    {
+        public Guid Id { get; set; }
+        public PhysicalExamLimitEnum ItemName { get; set; }
+        public GenderEnum Gender { get; set; }
+        public int MinAgeMonth { get; set; }
+        public int MaxAgeMonth { get; set; }
+        public float MinValue { get; set; }
+        public float MaxValue { get; set; }
+        public PhysicalExamConclusitonEnum ContrelFlag { get; set; }
+        public PhysicalExamConclusitonEnum OverContrelFlag { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    /// <summary>居住证 of an archive.</summary>
+    public class Residence
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string ResidencePermitNum { get; set; }
+        public string Address { get; set; }
+        public string City { get; set; }
+        public string County { get; set; }
+        public string Township { get; set; }
+        public string Village { get; set; }
+        public string ResidencePhoto { get; set; }
+        public DateTime ExpiredDate { get; set; }
+        public string ResidenceFront { get; set; }
+        public string ResidenceBack { get; set; }
+        public string AuthorityOrg { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime DateCollected { get; set; }
+        public string Creator { get; set; }
+        public string CreatedOrgId { get; set; }
+        public string CreatedOrg { get; set; }
+        public AvailableOrNotEnum StatusEnum { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    public class Registration
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string SupplyNum { get; set; }
+        public DateTime DateCollected { get; set; }
+        public bool IsCanceled { get; set; }
+    }
+
+    public class FingerIgnore
+    {
+        public Guid Id { get; set; }
+        public Guid RegistrationId { get; set; }
+        public FingerIgnoreStatusEnum FingerIgnoreStatus { get; set; }
+        public DateTime Created { get; set; }
+    }
+
+    public class StationInfo
+    {
+        public Guid Id { get; set; }
+        public string StationName { get; set; }
+    }
+
+    public class Vaccine
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class Category
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class Producer
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class Goods
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public Guid CategoryId { get; set; }
+        public virtual Category Category { get; set; }
+        public Guid ProducerId { get; set; }
+        public virtual Producer Producer { get; set; }
+    }
+
+    public class Repository
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public bool IsMain { get; set; }
+        public Guid? DeptId { get; set; }
+    }
+
+    public class InventoryDetail
+    {
+        public Guid Id { get; set; }
+        public string Batch { get; set; }
+        /// <summary>Quantity in stock now; 0 once the batch is used up.</summary>
+        public int Quantity { get; set; }
+        public DateTime Created { get; set; }
+        public Guid GoodsId { get; set; }
+        public virtual Goods Goods { get; set; }
+        public Guid RepositoryId { get; set; }
+        public virtual Repository Repository { get; set; }
+    }
+
+    public class RepositoryIn
+    {
+        public Guid Id { get; set; }
+        public string BillNum { get; set; }
+        public DateTime Created { get; set; }
+        public Guid RepositoryId { get; set; }
+        public virtual Repository Repository { get; set; }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Web;
+using System.Web.Http;
+using System.Web.Mvc;
+using System.Web.Routing;
+using System.Web.Security;
+using CALNELIA.Database;
+using CALNELIA.Service.Quartz;
+using CALNELIA.Web.Infrastructure;
+using Newtonsoft.Json;
+
+namespace CALNELIA.Web
+{
+    public class WebApiApplication : HttpApplication
+    {
+        /// <summary>
+        /// Application-wide flag: one material review runs at a time.
+        /// </summary>
+        public static bool ReviewLock { get; set; }
+
+        /// <summary>
+        /// Ids of card applications being handled now.
+        /// </summary>
+        public static List<string> ApplyList { get; } = new List<string>();
+
+        protected void Application_Start()
+        {
+            var dataDirectory = Environment.GetEnvironmentVariable("CALNELIA_DATA") ?? Server.MapPath("~/App_Data");
+            System.IO.Directory.CreateDirectory(dataDirectory);
+            AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+            AreaRegistration.RegisterAllAreas();
+            GlobalConfiguration.Configure(config =>
+                config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}/{id}", new { id = RouteParameter.Optional }));
+            GlobalFilters.Filters.Add(new HandleErrorAttribute());
+            RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
+                new { controller = "Home", action = "Index", id = UrlParameter.Optional },
+                new[] { "CALNELIA.Web.Controllers" });
+            using (var context = new PowerContext())
+            {
+                DbInitializer.Seed(context);
+            }
+            JobConfig.Start();
+        }
+
+        protected void Application_PostAuthenticateRequest(object sender, EventArgs e)
+        {
+            var cookie = Request.Cookies[FormsAuthentication.FormsCookieName];
+            if (cookie == null || string.IsNullOrEmpty(cookie.Value)) return;
+            var ticket = FormsAuthentication.Decrypt(cookie.Value);
+            if (ticket == null || ticket.Expired) return;
+            var model = JsonConvert.DeserializeObject<CustomPrincipalSerializeModel>(ticket.UserData);
+            HttpContext.Current.User = new CustomPrincipal(ticket.Name)
+            {
+                UserName = model.UserName,
+                User = model.User,
+                IsAdmin = model.IsAdmin
+            };
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using CALNELIA.Service.Interface;
+using CALNELIA.Service.Plasma;
+using CALNELIA.Service.Report;
+using CALNELIA.Service.UserMgm;
+
+namespace CALNELIA.Service
+{
+    /// <summary>Creates the services; userId is the user they act for (Guid.Empty when none).</summary>
+    public static class ServiceManagerFactory
+    {
+        public static IUserManagementService CreateUserManagementService(Guid userId = default(Guid)) => new UserManagementService(userId);
+        public static IRoleService CreateRoleService(Guid userId = default(Guid)) => new RoleService(userId);
+        public static IPowerService CreatePowerService(Guid userId = default(Guid)) => new PowerService(userId);
+        public static IMenuService CreateMenuService(Guid userId = default(Guid)) => new MenuService(userId);
+        public static IDeptService CreateDeptService(Guid userId = default(Guid)) => new DeptService(userId);
+        public static ITitleService CreateTitleService(Guid userId = default(Guid)) => new TitleService(userId);
+        public static ISettingService CreateSettingService(Guid userId = default(Guid)) => new SettingService(userId);
+        public static IConfigurationService CreateConfigurationService(Guid userId = default(Guid)) => new ConfigurationService(userId);
+        public static IReportDataService CreateReportDataService(Guid userId = default(Guid)) => new ReportDataService(userId);
+        public static ISysOptionLogService CreateSysOptionLogService(Guid userId = default(Guid)) => new SysOptionLogService(userId);
+        public static IPhysicalExaminationService CreatePhysicalExaminationService(Guid userId = default(Guid)) => new PhysicalExaminationService(userId);
+        public static IArchiveService CreateArchiveService(Guid userId = default(Guid)) => new ArchiveService(userId);
+        public static IRegistrationService CreateRegistrationService(Guid userId = default(Guid)) => new RegistrationService(userId);
+        public static ICategoryService CreateCategoryService(Guid userId = default(Guid)) => new CategoryService(userId);
+        public static IProducerService CreateProducerService(Guid userId = default(Guid)) => new ProducerService(userId);
+        public static IVaccineService CreateVaccineService(Guid userId = default(Guid)) => new VaccineService(userId);
+        public static IInventoryService CreateInventoryService(Guid userId = default(Guid)) => new InventoryService(userId);
+        public static IRepositoryService CreateRepositoryService(Guid userId = default(Guid)) => new RepositoryService(userId);
+        public static IRepositoryInService CreateRepositoryInService(Guid userId = default(Guid)) => new RepositoryInService(userId);
+        public static IStationInfoService CreateStationInfoService(Guid userId = default(Guid)) => new StationInfoService(userId);
+    }
+}

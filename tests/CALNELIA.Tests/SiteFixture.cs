@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace CALNELIA.Tests
+{
+    /// <summary>
+    /// Starts the built site once (run-site on port 8090, fresh database) for all HTTP tests.
+    /// </summary>
+    public sealed class SiteFixture : IDisposable
+    {
+        public const string Admin = "admin", AdminPassword = "Admin@12345";
+        public readonly Uri BaseUri = new Uri("http://127.0.0.1:8090/");
+        private readonly Process _site;
+
+        public SiteFixture()
+        {
+            var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            var data = Path.Combine(Path.GetTempPath(), "calnelia-test-" + Guid.NewGuid().ToString("N"));
+            var info = new ProcessStartInfo("bash", Path.Combine(root, "run-site")) { UseShellExecute = false };
+            info.EnvironmentVariables["PORT"] = "8090";
+            info.EnvironmentVariables["FCGI_PORT"] = "9090";
+            info.EnvironmentVariables["CALNELIA_DATA"] = data;
+            _site = Process.Start(info);
+            for (var i = 0; i < 120; i++)
+            {
+                try
+                {
+                    using (var client = new HttpClient())
+                        if (client.GetAsync(new Uri(BaseUri, "Account/Login")).Result.StatusCode == HttpStatusCode.OK) return;
+                }
+                catch (AggregateException) { }
+                Thread.Sleep(1000);
+            }
+            throw new TimeoutException("the site did not start");
+        }
+
+        /// <summary>
+        /// A client that keeps its cookies, signed in when a user name is given.
+        /// </summary>
+        public Browser Open(string userName = null, string password = null)
+        {
+            var browser = new Browser(BaseUri);
+            if (userName != null) browser.SignIn(userName, password);
+            return browser;
+        }
+
+        public void Dispose()
+        {
+            Process.Start("pkill", "-f \"tcp:127.0.0.1:9090\"")?.WaitForExit();
+            Process.Start("pkill", "-f \"calnelia-8090/nginx.conf\"")?.WaitForExit();
+            if (!_site.HasExited) _site.Kill();
+        }
+    }
+
+    public sealed class Browser : IDisposable
+    {
+        private readonly HttpClient _client;
+
+        public Browser(Uri baseUri)
+        {
+            _client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true }) { BaseAddress = baseUri };
+        }
+
+        public HttpResponseMessage Last { get; private set; }
+
+        public string Get(string url)
+        {
+            Last = _client.GetAsync(url).Result;
+            return Last.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>
+        /// Posts the fields as a form, with the anti-forgery token of the page at formUrl.
+        /// </summary>
+        public string Post(string url, IDictionary<string, string> fields, string formUrl = null)
+        {
+            var values = new Dictionary<string, string>(fields);
+            var page = Get(formUrl ?? url);
+            var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
+            if (token.Success) values["__RequestVerificationToken"] = token.Groups[1].Value;
+            Last = _client.PostAsync(url, new FormUrlEncodedContent(values)).Result;
+            return Last.Content.ReadAsStringAsync().Result;
+        }
+
+        public string Send(HttpMethod method, string url, string json)
+        {
+            Last = _client.SendAsync(new HttpRequestMessage(method, url) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;
+            return Last.Content.ReadAsStringAsync().Result;
+        }
+
+        public string SignIn(string userName, string password) =>
+            Post("Account/Login", new Dictionary<string, string> { ["userName"] = userName, ["password"] = password });
+
+        public void Dispose() => _client.Dispose();
+    }
+
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture> { }
+}
