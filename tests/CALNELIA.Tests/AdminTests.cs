@@ -212,7 +212,7 @@ namespace CALNELIA.Tests
                 Assert.Contains(value, page);
                 return;
             }
-            Assert.True(false, "no text setting listed");
+            Assert.Fail("no text setting listed");
         }
 
         [Fact]
