@@ -269,16 +269,22 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
-        public void The_audit_log_search_page_answers_a_search()
+        public void The_audit_log_search_lists_the_entries_of_the_type_and_keyword()
         {
-            // No Admin action writes an audit entry (only the business areas do), so this only
-            // searches: the form comes back with the query and the count of what matched.
+            // entries are written by the business areas through SysOptionLogService, as here
             var keyword = Unique("k");
+            var service = CALNELIA.Service.ServiceManagerFactory.CreateSysOptionLogService(Guid.Empty);
+            foreach (var type in new[] { CALNELIA.Utility.Enum.SysOptionLogTypeEnum.PersonalInfo, CALNELIA.Utility.Enum.SysOptionLogTypeEnum.PlasmaStatusHandle })
+            {
+                var dto = service.GetLogOptionDto(type);
+                dto.LogContent = keyword + " " + type;
+                service.CreateSysOptionLog(dto);
+            }
             var page = _admin.Get($"Admin/SysOptionLog?Keyword={keyword}&LogType=PersonalInfo&Offset=0&Limit=20");
             Assert.Equal(HttpStatusCode.OK, _admin.Last.StatusCode);
-            Assert.Contains("系统操作日志", page);
-            Assert.Contains("value=\"" + keyword + "\"", page);
-            Assert.Contains("共 0 条", page);
+            Assert.Contains(keyword + " PersonalInfo", page);
+            Assert.DoesNotContain(keyword + " PlasmaStatusHandle", page);
+            Assert.Contains("共 1 条", page);
         }
 
         [Fact]

@@ -27,6 +27,8 @@ namespace CALNELIA.Tests
             info.EnvironmentVariables["PORT"] = "8090";
             info.EnvironmentVariables["FCGI_PORT"] = "9090";
             info.EnvironmentVariables["CALNELIA_DATA"] = data;
+            // the tests' own services (PowerContext) open the site's database
+            AppDomain.CurrentDomain.SetData("DataDirectory", data);
             _site = Process.Start(info);
             for (var i = 0; i < 120; i++)
             {
