@@ -45,16 +45,25 @@ namespace CALNELIA.Database
             "XRayView", "信访举报", "现场检查", "设备情况", "城镇收支",
         };
 
-        /// <summary>Admin area pages: controller, menu text, power.</summary>
-        private static readonly string[][] AdminMenus =
+        /// <summary>The menu's areas, in menu order: area, menu text.</summary>
+        private static readonly string[][] MenuAreas =
         {
-            new[] { "User", "用户管理", "UserView" }, new[] { "Role", "角色管理", "RoleView" },
-            new[] { "Dept", "部门管理", "DeptView" }, new[] { "Title", "职位管理", "TitleView" },
-            new[] { "Setting", "系统设置", "SettingView" }, new[] { "Config", "配置管理", "ConfigView" },
-            new[] { "ResidenceAddressManage", "户籍地址维护", "ConfigView" },
-            new[] { "PhysicalExamsLimit", "体检限值", "ExamLimitView" },
-            new[] { "SysOptionLog", "操作日志", "SysOptionLogView" },
-            new[] { "UpdatePassword", "修改密码", "UpdatePasswords" },
+            new[] { "Admin", "系统管理" },
+        };
+
+        /// <summary>Menu pages, one line a page: area, controller, menu text, power.</summary>
+        private static readonly string[][] MenuPages =
+        {
+            new[] { "Admin", "User", "用户管理", "UserView" },
+            new[] { "Admin", "Role", "角色管理", "RoleView" },
+            new[] { "Admin", "Dept", "部门管理", "DeptView" },
+            new[] { "Admin", "Title", "职位管理", "TitleView" },
+            new[] { "Admin", "Setting", "系统设置", "SettingView" },
+            new[] { "Admin", "Config", "配置管理", "ConfigView" },
+            new[] { "Admin", "ResidenceAddressManage", "户籍地址维护", "ConfigView" },
+            new[] { "Admin", "PhysicalExamsLimit", "体检限值", "ExamLimitView" },
+            new[] { "Admin", "SysOptionLog", "操作日志", "SysOptionLogView" },
+            new[] { "Admin", "UpdatePassword", "修改密码", "UpdatePasswords" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -142,14 +151,18 @@ namespace CALNELIA.Database
             if (!db.Menus.Any())
             {
                 db.Menus.Add(new Menu { Id = Guid.NewGuid(), Name = "首页", NavigateUrl = "/Home/Index", Area = "", SortIndex = 0, Enabled = true });
-                var system = db.Menus.Add(new Menu { Id = Guid.NewGuid(), Name = "系统管理", NavigateUrl = "", Area = "Admin", SortIndex = 100, Enabled = true });
-                var index = 0;
-                foreach (var m in AdminMenus)
-                    db.Menus.Add(new Menu
-                    {
-                        Id = Guid.NewGuid(), Name = m[1], NavigateUrl = "/Admin/" + m[0] + "/Index", Area = "Admin",
-                        SortIndex = ++index, Enabled = true, Parent = system, Power = power(m[2], m[1], "系统管理")
-                    });
+                for (var a = 0; a < MenuAreas.Length; a++)
+                {
+                    var area = MenuAreas[a];
+                    var parent = db.Menus.Add(new Menu { Id = Guid.NewGuid(), Name = area[1], NavigateUrl = "", Area = area[0], SortIndex = 100 + a, Enabled = true });
+                    var index = 0;
+                    foreach (var m in MenuPages.Where(m => m[0] == area[0]))
+                        db.Menus.Add(new Menu
+                        {
+                            Id = Guid.NewGuid(), Name = m[2], NavigateUrl = "/" + m[0] + "/" + m[1] + "/Index", Area = m[0],
+                            SortIndex = ++index, Enabled = true, Parent = parent, Power = power(m[3], m[2], area[1])
+                        });
+                }
             }
 
             var keys = new HashSet<string>(db.Settings.Select(s => s.Key));

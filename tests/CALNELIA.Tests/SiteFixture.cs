@@ -11,12 +11,13 @@ using Xunit;
 namespace CALNELIA.Tests
 {
     /// <summary>
-    /// Starts the built site once (run-site on port 8090, fresh database) for all HTTP tests.
+    /// Starts the built site once (run-site on port 8090 or CALNELIA_TEST_PORT, fresh database) for all HTTP tests.
     /// </summary>
     public sealed class SiteFixture : IDisposable
     {
         public const string Admin = "admin", AdminPassword = "Admin@12345";
-        public readonly Uri BaseUri = new Uri("http://127.0.0.1:8090/");
+        private static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("CALNELIA_TEST_PORT") ?? "8090");
+        public readonly Uri BaseUri = new Uri("http://127.0.0.1:" + Port + "/");
         private readonly Process _site;
 
         public SiteFixture()
@@ -24,8 +25,8 @@ namespace CALNELIA.Tests
             var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
             var data = Path.Combine(Path.GetTempPath(), "calnelia-test-" + Guid.NewGuid().ToString("N"));
             var info = new ProcessStartInfo("bash", Path.Combine(root, "run-site")) { UseShellExecute = false };
-            info.EnvironmentVariables["PORT"] = "8090";
-            info.EnvironmentVariables["FCGI_PORT"] = "9090";
+            info.EnvironmentVariables["PORT"] = Port.ToString();
+            info.EnvironmentVariables["FCGI_PORT"] = (Port + 1000).ToString();
             info.EnvironmentVariables["CALNELIA_DATA"] = data;
             // the tests' own services (PowerContext) open the site's database
             AppDomain.CurrentDomain.SetData("DataDirectory", data);
@@ -55,9 +56,10 @@ namespace CALNELIA.Tests
 
         public void Dispose()
         {
-            Process.Start("pkill", "-f \"tcp:127.0.0.1:9090\"")?.WaitForExit();
-            Process.Start("pkill", "-f \"calnelia-8090/nginx.conf\"")?.WaitForExit();
-            if (!_site.HasExited) _site.Kill();
+            // run-site stops the servers it started when it ends (SIGTERM runs its EXIT trap)
+            if (_site.HasExited) return;
+            Process.Start("kill", _site.Id.ToString())?.WaitForExit();
+            _site.WaitForExit(15000);
         }
     }
 
