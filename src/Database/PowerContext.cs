@@ -6,7 +6,7 @@ using CALNELIA.Database.Entity;
 namespace CALNELIA.Database
 {
     [DbConfigurationType(typeof(CALNELIA.Stubs.SqliteEF6.SqliteDbConfiguration))]
-    public class PowerContext : DbContext
+    public partial class PowerContext : DbContext
     {
         public PowerContext() : base("name=PowerContext")
         {

@@ -12,7 +12,7 @@ namespace CALNELIA.Web.Models
     /// Converts between the services' DTOs and the page models. Properties with the same name and
     /// a compatible type are copied; anything else is set by hand in each method.
     /// </summary>
-    public static class ModelTransfer
+    public static partial class ModelTransfer
     {
         private static PropertyInfo[] Properties(Type type)
         {
