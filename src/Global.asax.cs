@@ -6,6 +6,8 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.Security;
 using CALNELIA.Database;
+using CALNELIA.Redis.Cache;
+using CALNELIA.Utility.Enum;
 using CALNELIA.Service.Quartz;
 using CALNELIA.Web.Infrastructure;
 using Newtonsoft.Json;
@@ -30,6 +32,10 @@ namespace CALNELIA.Web
             System.IO.Directory.CreateDirectory(dataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
             AreaRegistration.RegisterAllAreas();
+            // TempData lives in Redis (MVC asks the resolver for its ITempDataProvider; null leaves the rest as it is)
+            DependencyResolver.SetResolver(t => t == typeof(ITempDataProvider)
+                ? new RedisTempDataProvider(new RedisTempDataProviderOptions(), RedisConnection.Database((int)DatabaseIndexEnum.Session)) : null,
+                t => new object[0]);
             GlobalConfiguration.Configure(config =>
                 config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}/{id}", new { id = RouteParameter.Optional }));
             GlobalFilters.Filters.Add(new HandleErrorAttribute());

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 
 namespace CALNELIA.Web.Controllers
 {
@@ -27,11 +30,26 @@ namespace CALNELIA.Web.Controllers
         {
             get { return new
             {
-                Cpu = CpuCounter.NextValue().ToString(@"#0"),
-                Ram = RamCounter.NextValue().ToString(@"####"),
+                Cpu = (PerformanceCounterCategory.Exists(CpuCounter.CategoryName) ? CpuCounter.NextValue() : ProcCpu()).ToString(@"#0"),
+                Ram = (PerformanceCounterCategory.Exists(RamCounter.CategoryName) ? RamCounter.NextValue() : ProcAvailableMBytes()).ToString(@"####"),
                 Speed = CheckSpeed()
             }; }
         }
+
+        private static long[] _lastCpu = new long[2];
+
+        /// <summary>The busy share of all processors since the last call, from /proc/stat (Mono has no "Processor Information").</summary>
+        private static float ProcCpu()
+        {
+            var ticks = File.ReadLines("/proc/stat").First().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(long.Parse).ToArray();
+            long total = ticks.Sum(), idle = ticks[3] + ticks[4], dTotal = total - _lastCpu[0], dIdle = idle - _lastCpu[1];
+            _lastCpu = new[] { total, idle };
+            return dTotal <= 0 ? 0 : 100f * (dTotal - dIdle) / dTotal;
+        }
+
+        /// <summary>Available memory in MB from /proc/meminfo (Mono has no "Memory" category).</summary>
+        private static float ProcAvailableMBytes() =>
+            long.Parse(File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemAvailable:")).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024f;
 
         public static IDictionary<string, object> CheckSpeed()
         {

@@ -99,6 +99,22 @@ namespace CALNELIA.Tests
             return Last.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Posts the fields and one file as multipart/form-data.</summary>
+        public string Upload(string url, IDictionary<string, string> fields, string fileName, byte[] file)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var f in fields) content.Add(new StringContent(f.Value), f.Key);
+            content.Add(new ByteArrayContent(file), "file", fileName);
+            Last = _client.PostAsync(url, content).Result;
+            return Last.Content.ReadAsStringAsync().Result;
+        }
+
+        public byte[] GetBytes(string url)
+        {
+            Last = _client.GetAsync(url).Result;
+            return Last.Content.ReadAsByteArrayAsync().Result;
+        }
+
         public string SignIn(string userName, string password) =>
             Post("Account/Login", new Dictionary<string, string> { ["userName"] = userName, ["password"] = password });
 
