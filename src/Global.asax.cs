@@ -9,6 +9,7 @@ using CALNELIA.Database;
 using CALNELIA.Redis.Cache;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Service.Quartz;
+using CALNELIA.Web.Controllers;
 using CALNELIA.Web.Infrastructure;
 using Newtonsoft.Json;
 
@@ -31,6 +32,7 @@ namespace CALNELIA.Web
             var dataDirectory = Environment.GetEnvironmentVariable("CALNELIA_DATA") ?? Server.MapPath("~/App_Data");
             System.IO.Directory.CreateDirectory(dataDirectory);
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+            NLog.GlobalDiagnosticsContext.Set("LogDirectory", System.IO.Path.Combine(dataDirectory, "logs"));
             AreaRegistration.RegisterAllAreas();
             // TempData lives in Redis (MVC asks the resolver for its ITempDataProvider; null leaves the rest as it is)
             DependencyResolver.SetResolver(t => t == typeof(ITempDataProvider)
@@ -48,6 +50,23 @@ namespace CALNELIA.Web
                 DbInitializer.Seed(context);
             }
             JobConfig.Start();
+        }
+
+        /// <summary>An unhandled error is logged with a marker and answered by ErrorPageController.Error.</summary>
+        protected void Application_Error(object sender, EventArgs e)
+        {
+            var exception = Server.GetLastError();
+            var marker = Guid.NewGuid().ToString("N").Substring(0, 12);
+            NLog.LogManager.GetCurrentClassLogger().Error(exception, "Unhandled error, marker " + marker);
+            Server.ClearError();
+            Response.Clear();
+            var routeData = new RouteData();
+            routeData.Values["controller"] = "ErrorPage";
+            routeData.Values["action"] = "Error";
+            routeData.Values["statusCode"] = (exception as HttpException)?.GetHttpCode() ?? 500;
+            routeData.Values["exception"] = exception;
+            routeData.Values["marker"] = marker;
+            ((IController)new ErrorPageController()).Execute(new RequestContext(new HttpContextWrapper(Context), routeData));
         }
 
         protected void Application_PostAuthenticateRequest(object sender, EventArgs e)

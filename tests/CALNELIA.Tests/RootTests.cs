@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CALNELIA.Tests
 {
-    /// <summary>The root parts: TempData in Redis, the cache browser, image upload.</summary>
+    /// <summary>The root parts: TempData in Redis, the cache browser, image upload, the error page.</summary>
     [Collection("site")]
     public class RootTests
     {
@@ -55,6 +55,22 @@ namespace CALNELIA.Tests
                 Assert.StartsWith("/Images/Face/", url);
                 Assert.Equal(png, browser.GetBytes(url.TrimStart('/')));
                 Assert.Contains("不是图片", browser.Upload("ImageUpload/Save", new Dictionary<string, string> { ["Category"] = "Face" }, "a.txt", png));
+            }
+        }
+    
+        [Fact]
+        public void FailingRequestIsAnsweredByTheErrorPageWithTheMarkerThatIsLogged()
+        {
+            using (var browser = _site.Open(SiteFixture.Admin, SiteFixture.AdminPassword))
+            {
+                var page = browser.Get("Cache/Value?key=x&dbIndex=99");
+                Assert.Equal(System.Net.HttpStatusCode.InternalServerError, browser.Last.StatusCode);
+                var marker = System.Text.RegularExpressions.Regex.Match(page, "500 错误，请联系管理员并提供以下标识符 ([0-9a-f]{12})");
+                Assert.True(marker.Success, page);
+                var logs = System.IO.Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "logs");
+                Assert.Contains(System.IO.Directory.GetFiles(logs), f => System.IO.File.ReadAllText(f).Contains("marker " + marker.Groups[1].Value));
+                browser.Get("Nowhere/Page");
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, browser.Last.StatusCode);
             }
         }
     }
