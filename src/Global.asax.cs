@@ -8,6 +8,7 @@ using System.Web.Security;
 using CALNELIA.Database;
 using CALNELIA.Service.Quartz;
 using CALNELIA.Web.Infrastructure;
+using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
 
 namespace CALNELIA.Web
@@ -34,6 +35,7 @@ namespace CALNELIA.Web
                 config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}/{id}", new { id = RouteParameter.Optional }));
             GlobalFilters.Filters.Add(new HandleErrorAttribute());
             RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            RouteTable.Routes.MapHubs();
             RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
                 new { controller = "Home", action = "Index", id = UrlParameter.Optional },
                 new[] { "CALNELIA.Web.Controllers" });

@@ -7,7 +7,7 @@ namespace CALNELIA.Web.Controllers
 {
     public sealed class Singleton
     {
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
         private QueueHelper _queueHelper;
 
         public bool TaskRunning { get; private set; } = false;
@@ -48,6 +48,7 @@ namespace CALNELIA.Web.Controllers
 
                 _queueHelper.Subscription(new QueueImpl(_queueName), _callback, out var resultId);
 
+                ct.WaitHandle.WaitOne();
                 while (true)
                     if (ct.IsCancellationRequested)
                     {
@@ -62,6 +63,7 @@ namespace CALNELIA.Web.Controllers
         public void Restart()
         {
             _cts.Cancel();
+            _cts = new CancellationTokenSource();
             TaskRunning = false;
             InitTask();
         }
