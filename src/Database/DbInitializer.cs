@@ -43,12 +43,16 @@ namespace CALNELIA.Database
             "ScrapView", "SpepInfoValidation", "SpepModifiedView", "SpepSamplingView", "TCUTest", "ValidationView",
             "WarehouseIn", "WarehouseMessageView", "WarehouseOut", "WarehouseSampleOut", "Weighing", "WorkerManage",
             "XRayView", "信访举报", "现场检查", "设备情况", "城镇收支",
+            "ColdChainRecordView",
         };
 
         /// <summary>The menu's areas, in menu order: area, menu text.</summary>
         private static readonly string[][] MenuAreas =
         {
             new[] { "Admin", "系统管理" },
+            new[] { "CountryAPI", "国家平台" },
+            new[] { "ColdChain", "冷链管理" },
+            new[] { "Devices", "设备管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power.</summary>
@@ -64,6 +68,16 @@ namespace CALNELIA.Database
             new[] { "Admin", "PhysicalExamsLimit", "体检限值", "ExamLimitView" },
             new[] { "Admin", "SysOptionLog", "操作日志", "SysOptionLogView" },
             new[] { "Admin", "UpdatePassword", "修改密码", "UpdatePasswords" },
+            new[] { "CountryAPI", "StationSummary", "浆站概况", "EnterpriseSummary" },
+            new[] { "CountryAPI", "Equipment", "设备情况", "设备情况" },
+            new[] { "CountryAPI", "In_exp", "城镇收支", "城镇收支" },
+            new[] { "CountryAPI", "Worker", "人员情况", "WorkerManage" },
+            new[] { "CountryAPI", "ComplianceCheck", "现场检查", "现场检查" },
+            new[] { "CountryAPI", "Dissension", "信访举报", "信访举报" },
+            new[] { "ColdChain", "ColdChainRecord", "冷链记录", "ColdChainRecordView" },
+            new[] { "Devices", "DeviceInfo", "设备信息", "DeviceInfoView" },
+            new[] { "Devices", "DeviceAccept", "设备领用", "DeviceAcceptView" },
+            new[] { "Devices", "DeviceCheck", "设备点检", "DeviceCheckView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -184,6 +198,12 @@ namespace CALNELIA.Database
             {
                 db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "用户数", Value = "SELECT COUNT(*) AS COUNT FROM Users", Order = 1 });
                 db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "角色数", Value = "SELECT COUNT(*) AS COUNT FROM Roles", Order = 2 });
+            }
+            // the cold-chain monitoring points whose readings ColdChainRecord/ChartShow draws
+            if (!db.Configurations.Any(c => c.Group == "Monitor"))
+            {
+                db.Configurations.Add(new Configuration { Group = "Monitor", Text = "其他冷库温度监控", Value = "其他冷库温度监控", Order = 1 });
+                db.Configurations.Add(new Configuration { Group = "Monitor", Text = "QF205AE-TWD-203冷库温度监控", Value = "QF205AE-TWD-203冷库温度监控", Order = 2 });
             }
 
             db.SaveChanges();

@@ -1,5 +1,6 @@
 using System;
 using CALNELIA.Service.Interface;
+using CALNELIA.Service.Material.Devices;
 using CALNELIA.Service.Plasma;
 using CALNELIA.Service.Report;
 using CALNELIA.Service.UserMgm;
@@ -29,5 +30,10 @@ namespace CALNELIA.Service
         public static IRepositoryService CreateRepositoryService(Guid userId = default(Guid)) => new RepositoryService(userId);
         public static IRepositoryInService CreateRepositoryInService(Guid userId = default(Guid)) => new RepositoryInService(userId);
         public static IStationInfoService CreateStationInfoService(Guid userId = default(Guid)) => new StationInfoService(userId);
+        public static IColdChainRecordService CreateColdChainRecordService(Guid userId = default(Guid)) => new ColdChainRecordService(userId);
+        public static IImportService CreateImportService(Guid userId = default(Guid)) => new ImportService(userId);
+        public static IDeviceInfoService CreateDeviceInfoService(Guid userId = default(Guid)) => new DeviceInfoService(userId);
+        public static IDeviceAcceptService CreateDeviceAcceptService(Guid userId = default(Guid)) => new DeviceAcceptService(userId);
+        public static IDeviceCheckService CreateDeviceCheckService(Guid userId = default(Guid)) => new DeviceCheckService(userId);
     }
 }

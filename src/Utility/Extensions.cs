@@ -17,7 +17,7 @@ namespace CALNELIA.Utility
         public int Level { get; }
     }
 
-    public static class Extensions
+    public static partial class Extensions
     {
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 

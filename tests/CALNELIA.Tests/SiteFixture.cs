@@ -93,6 +93,12 @@ namespace CALNELIA.Tests
             return Last.Content.ReadAsStringAsync().Result;
         }
 
+        public string Post(string url, HttpContent content)
+        {
+            Last = _client.PostAsync(url, content).Result;
+            return Last.Content.ReadAsStringAsync().Result;
+        }
+
         public string Send(HttpMethod method, string url, string json)
         {
             Last = _client.SendAsync(new HttpRequestMessage(method, url) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;

@@ -53,6 +53,8 @@ namespace CALNELIA.Utility.Enum
         [Description("接收单位名称")] IntakeUnitNameConfiguration = 13,
         [Description("疫苗剂量预设")] VaccineDosagePresetConfiguration = 14,
         [Description("酶标审核人")] MicropalteAuditor = 15,
+        [Description("冷链监控点")] Monitor = 16,
+        [Description("设备类型")] DeviceType = 17,
     }
 
     /// <summary>系统操作日志类型</summary>

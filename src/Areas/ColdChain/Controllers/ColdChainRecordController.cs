@@ -1,6 +1,5 @@
 using CALNELIA.DTO.Plasma.ColdChain;
 using CALNELIA.Service;
-using CALNELIA.Utility.Lib;
 using CALNELIA.Web.Areas.ColdChain.Models;
 using CALNELIA.Web.Controllers;
 using CALNELIA.Web.Models;
@@ -46,7 +45,7 @@ namespace CALNELIA.Web.Areas.ColdChain.Controllers
             ViewBag.QueryModel = model;
             // Carries the message TempData left from a redirect; TempData is read once and cleared
             // after this request.
-            ViewBag.ErrorMsg=TempData["success"];
+            ViewBag.ErrorMsg = TempData["ImportMsg"] ?? TempData["CreateMag"];
             return View(model);
         }
 

@@ -1,7 +1,5 @@
 using CALNELIA.Database;
 using CALNELIA.Database.Entity;
-using CALNELIA.Utility.MKResult;
-using CALNELIA.Web.Areas.CommonAPI.Controllers;
 using CALNELIA.Web.Areas.CountryAPI.Models;
 using CALNELIA.Web.Controllers;
 using System;

@@ -1,8 +1,6 @@
 using CALNELIA.Database;
 using CALNELIA.Database.Entity;
 using CALNELIA.Utility.Enum;
-using CALNELIA.Utility.MKResult;
-using CALNELIA.Web.Areas.CommonAPI.Controllers;
 using CALNELIA.Web.Areas.CountryAPI.Models;
 using CALNELIA.Web.Controllers;
 using System;
