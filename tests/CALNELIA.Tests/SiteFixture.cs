@@ -93,6 +93,12 @@ namespace CALNELIA.Tests
             return Last.Content.ReadAsStringAsync().Result;
         }
 
+        public string Post(string url, HttpContent content)
+        {
+            Last = _client.PostAsync(url, content).Result;
+            return Last.Content.ReadAsStringAsync().Result;
+        }
+
         public string Send(HttpMethod method, string url, string json)
         {
             Last = _client.SendAsync(new HttpRequestMessage(method, url) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;
@@ -105,8 +111,7 @@ namespace CALNELIA.Tests
             var content = new MultipartFormDataContent();
             foreach (var f in fields) content.Add(new StringContent(f.Value), f.Key);
             content.Add(new ByteArrayContent(file), "file", fileName);
-            Last = _client.PostAsync(url, content).Result;
-            return Last.Content.ReadAsStringAsync().Result;
+            return Post(url, content);
         }
 
         public byte[] GetBytes(string url)
