@@ -29,54 +29,6 @@ namespace CALNELIA.DTO.Plasma.PersonalInfo
     }
 }
 
-namespace CALNELIA.DTO.Plasma.Materials
-{
-    public class CategoryDTO
-    {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
-    }
-
-    public class ProducerDTO
-    {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
-    }
-
-    public class GoodsDTO
-    {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
-        /// <summary>The goods' category (物料类别).</summary>
-        public CategoryDTO GoodsGroup { get; set; }
-        public ProducerDTO Producer { get; set; }
-    }
-
-    public class InventoryDetailDTO
-    {
-        public Guid Id { get; set; }
-        public string Batch { get; set; }
-        public int Quantity { get; set; }
-        public GoodsDTO Goods { get; set; }
-    }
-
-    public class RepositoryDTO
-    {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
-        public bool IsMain { get; set; }
-        public Guid? DeptId { get; set; }
-    }
-
-    public class RepositoryInDTO
-    {
-        public Guid Id { get; set; }
-        public string BillNum { get; set; }
-        public Guid RepositoryId { get; set; }
-        public DateTime Created { get; set; }
-    }
-}
-
 namespace CALNELIA.DTO.Plasma.Vaccine
 {
     public class VaccineDTO

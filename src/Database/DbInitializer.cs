@@ -49,6 +49,7 @@ namespace CALNELIA.Database
         private static readonly string[][] MenuAreas =
         {
             new[] { "Admin", "系统管理" },
+            new[] { "Material", "物资管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power.</summary>
@@ -64,6 +65,18 @@ namespace CALNELIA.Database
             new[] { "Admin", "PhysicalExamsLimit", "体检限值", "ExamLimitView" },
             new[] { "Admin", "SysOptionLog", "操作日志", "SysOptionLogView" },
             new[] { "Admin", "UpdatePassword", "修改密码", "UpdatePasswords" },
+            new[] { "Material", "Category", "物资分类", "CategoryView" },
+            new[] { "Material", "Producer", "生产厂商", "ProducerView" },
+            new[] { "Material", "Goods", "物资", "GoodsView" },
+            new[] { "Material", "Repository", "仓库", "RepositoryView" },
+            new[] { "Material", "Inventory", "库存", "InventoryView" },
+            new[] { "Material", "PurchasePlans", "采购计划", "PurchasePlanView" },
+            new[] { "Material", "PurchasingIn", "采购入库", "PurchasingInView" },
+            new[] { "Material", "PurchasingOut", "采购出库", "PurchasingOutView" },
+            new[] { "Material", "DeptIn", "科室领用", "DeptInView" },
+            new[] { "Material", "DeptOut", "科室退库", "DeptOutView" },
+            new[] { "Material", "Consume", "物资消耗", "ConsumeView" },
+            new[] { "Material", "Scrap", "物资报废", "ScrapView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

@@ -29,5 +29,8 @@ namespace CALNELIA.Service
         public static IRepositoryService CreateRepositoryService(Guid userId = default(Guid)) => new RepositoryService(userId);
         public static IRepositoryInService CreateRepositoryInService(Guid userId = default(Guid)) => new RepositoryInService(userId);
         public static IStationInfoService CreateStationInfoService(Guid userId = default(Guid)) => new StationInfoService(userId);
+        public static IGoodsService CreateGoodsService(Guid userId = default(Guid)) => new GoodsService(userId);
+        public static IRepositoryOutService CreateRepositoryOutService(Guid userId = default(Guid)) => new RepositoryOutService(userId);
+        public static IPurchasePlanService CreatePurchasePlanService(Guid userId = default(Guid)) => new PurchasePlanService(userId);
     }
 }

@@ -61,5 +61,10 @@ namespace CALNELIA.Utility
         {
             return Field(value)?.GetCustomAttribute<PermissionAttribute>()?.Level ?? 1;
         }
+
+        public static string ToDateString(this DateTime time, string format)
+        {
+            return time.ToString(format);
+        }
     }
 }

@@ -1,10 +1,10 @@
 using System;
 using System.Web;
 using System.Web.Mvc;
-using MK.Utility;
+using CALNELIA.Utility;
 using CALNELIA.Web.Areas.Material.Models;
-using MK.Utility.Exception;
-using MK.Service;
+using CALNELIA.Utility.Exception;
+using CALNELIA.Service;
 using CALNELIA.Web.Models;
 
 namespace CALNELIA.Web.Areas.Material.Controllers

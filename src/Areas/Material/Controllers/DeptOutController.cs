@@ -216,7 +216,7 @@ namespace CALNELIA.Web.Areas.Material.Controllers
                     // the two known exceptions become user messages.
                     result = ServiceManagerFactory.CreateRepositoryOutService(UserGuid).AuditRepositoryOut(model.Id, User.User.Name);
                 }
-                catch (CALNELIA.Utility.Exception.RepositoryInAuditedException ex)
+                catch (CALNELIA.Utility.Exception.RepositoryOutAuditedException ex)
                 {
                     Log.Error(ex);
                     msg = "该订单已经审核。";

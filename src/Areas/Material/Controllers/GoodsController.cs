@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using MK.Utility;
+using CALNELIA.Utility;
 using CALNELIA.Web.Areas.Material.Models;
-using MK.Utility.Exception;
-using MK.Service;
+using CALNELIA.Utility.Exception;
+using CALNELIA.Service;
 using CALNELIA.Web.Models;
 using CALNELIA.Web.Infrastructure;
 
@@ -168,7 +168,7 @@ namespace CALNELIA.Web.Areas.Material.Controllers
         public ActionResult RepositoryGoodsList(Guid? repositoryId,Guid categoryId)
         {
             var iService = ServiceManagerFactory.CreateInventoryService(UserGuid);
-            IList<MK.DTO.Plasma.Materials.InventoryDTO> goodsList;
+            IList<CALNELIA.DTO.Plasma.Materials.InventoryDTO> goodsList;
 
             if (!repositoryId.HasValue)
             {

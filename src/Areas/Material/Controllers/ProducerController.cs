@@ -1,11 +1,11 @@
 using System;
 using System.Web;
 using System.Web.Mvc;
-using MK.Utility;
+using CALNELIA.Utility;
 using CALNELIA.Web.Areas.Material.Models;
 using CALNELIA.Web.Models;
-using MK.Utility.Exception;
-using MK.Service;
+using CALNELIA.Utility.Exception;
+using CALNELIA.Service;
 
 namespace CALNELIA.Web.Areas.Material.Controllers
 {

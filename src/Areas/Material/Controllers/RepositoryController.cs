@@ -56,13 +56,13 @@ namespace CALNELIA.Web.Areas.Material.Controllers
         {
             try
             {
-                // Only CategoryNotFoundException is caught. Any other failure from Get or the
+                // Only RepositoryNotFoundException is caught. Any other failure from Get or the
                 // transfer propagates to the caller.
                 var dto = ServiceManagerFactory.CreateRepositoryService(UserGuid).Get(id);
                 var model = dto.RepositoryTransfer();
                 return View(model);
             }
-            catch (CALNELIA.Utility.Exception.CategoryNotFoundException)
+            catch (CALNELIA.Utility.Exception.RepositoryNotFoundException)
             {
                 return RedirectToAction("Index");
             }
