@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Mvc;
-using CALNELIA.Utility;
 using CALNELIA.Web.Areas.Material.Models;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Service;

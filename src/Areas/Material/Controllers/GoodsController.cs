@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using CALNELIA.Utility;
 using CALNELIA.Web.Areas.Material.Models;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Service;
