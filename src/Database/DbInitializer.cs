@@ -53,6 +53,7 @@ namespace CALNELIA.Database
             new[] { "CountryAPI", "国家平台" },
             new[] { "ColdChain", "冷链管理" },
             new[] { "Devices", "设备管理" },
+            new[] { "Material", "物资管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power.</summary>
@@ -78,6 +79,18 @@ namespace CALNELIA.Database
             new[] { "Devices", "DeviceInfo", "设备信息", "DeviceInfoView" },
             new[] { "Devices", "DeviceAccept", "设备领用", "DeviceAcceptView" },
             new[] { "Devices", "DeviceCheck", "设备点检", "DeviceCheckView" },
+            new[] { "Material", "Category", "物资分类", "CategoryView" },
+            new[] { "Material", "Producer", "生产厂商", "ProducerView" },
+            new[] { "Material", "Goods", "物资", "GoodsView" },
+            new[] { "Material", "Repository", "仓库", "RepositoryView" },
+            new[] { "Material", "Inventory", "库存", "InventoryView" },
+            new[] { "Material", "PurchasePlans", "采购计划", "PurchasePlanView" },
+            new[] { "Material", "PurchasingIn", "采购入库", "PurchasingInView" },
+            new[] { "Material", "PurchasingOut", "采购出库", "PurchasingOutView" },
+            new[] { "Material", "DeptIn", "科室领用", "DeptInView" },
+            new[] { "Material", "DeptOut", "科室退库", "DeptOutView" },
+            new[] { "Material", "Consume", "物资消耗", "ConsumeView" },
+            new[] { "Material", "Scrap", "物资报废", "ScrapView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

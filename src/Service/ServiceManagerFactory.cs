@@ -35,5 +35,8 @@ namespace CALNELIA.Service
         public static IDeviceInfoService CreateDeviceInfoService(Guid userId = default(Guid)) => new DeviceInfoService(userId);
         public static IDeviceAcceptService CreateDeviceAcceptService(Guid userId = default(Guid)) => new DeviceAcceptService(userId);
         public static IDeviceCheckService CreateDeviceCheckService(Guid userId = default(Guid)) => new DeviceCheckService(userId);
+        public static IGoodsService CreateGoodsService(Guid userId = default(Guid)) => new GoodsService(userId);
+        public static IRepositoryOutService CreateRepositoryOutService(Guid userId = default(Guid)) => new RepositoryOutService(userId);
+        public static IPurchasePlanService CreatePurchasePlanService(Guid userId = default(Guid)) => new PurchasePlanService(userId);
     }
 }
