@@ -11,25 +11,16 @@ namespace CALNELIA.Service.Interface
     /// <summary>What the material services share: copying between entities and DTOs, paging, moving stock.</summary>
     internal static class Materials
     {
-        /// <summary>Copies onto target the properties of source with the same name and type (scalars, not
-        /// navigations), except the named ones; returns target.</summary>
-        public static T Fill<T>(this T target, object source, params string[] except)
-        {
-            var from = source.GetType().GetProperties().ToDictionary(p => p.Name);
-            foreach (var p in target.GetType().GetProperties().Where(p => p.CanWrite && !except.Contains(p.Name)))
-            {
-                if (from.TryGetValue(p.Name, out var f) && f.PropertyType == p.PropertyType
-                    && (p.PropertyType.IsValueType || p.PropertyType == typeof(string)))
-                    p.SetValue(target, f.GetValue(source));
-            }
-            return target;
-        }
+        /// <summary>Copies onto target the properties of source with the same name and type, except the named
+        /// ones (Copier.CopyTo); returns target.</summary>
+        public static T Fill<T>(this T target, object source, params string[] except) where T : class =>
+            source.CopyTo(target, except);
 
-        /// <summary>One page of an ordered query; count is the number of all its rows.</summary>
+        /// <summary>One page (offset: the page's index) of an ordered query; count is the number of all its rows.</summary>
         public static List<T> Page<T>(this IOrderedQueryable<T> query, int offset, int limit, out int count)
         {
             count = query.Count();
-            return query.Skip(Math.Max(offset, 0)).Take(limit > 0 ? limit : 20).ToList();
+            return query.Skip(Math.Max(offset, 0) * limit).Take(limit > 0 ? limit : 20).ToList();
         }
 
         public static CategoryDTO ToDto(this Category e) => e == null ? null : new CategoryDTO().Fill(e);

@@ -52,7 +52,7 @@ namespace CALNELIA.Service.Plasma
             }
         }
 
-        /// <summary>One page (offset/limit) of the log, newest first, filtered by type, time span
+        /// <summary>One page (offset: its index; limit: its rows) of the log, newest first, filtered by type, time span
         /// (to: through that whole day) and a keyword in the content or account; total is the count of all matches.</summary>
         public IList<SysOptionLogDto> GetAllSysOptionLogList(string keyword, DateTime? from, DateTime? to, int offset, int limit, out int total, SysOptionLogTypeEnum? logType = null)
         {
@@ -65,7 +65,7 @@ namespace CALNELIA.Service.Plasma
                 if (!string.IsNullOrWhiteSpace(keyword))
                     query = query.Where(l => l.LogContent.Contains(keyword) || l.OperatorAccount.Contains(keyword));
                 total = query.Count();
-                return query.OrderByDescending(l => l.LogTime).Skip(Math.Max(offset, 0)).Take(limit > 0 ? limit : 20).ToList()
+                return query.OrderByDescending(l => l.LogTime).Skip(Math.Max(offset, 0) * limit).Take(limit > 0 ? limit : 20).ToList()
                     .Select(l => new SysOptionLogDto
                     {
                         Id = l.Id, LogType = l.LogType, LogContent = l.LogContent, CreatorUserId = l.CreatorUserId,

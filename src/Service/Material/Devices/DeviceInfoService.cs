@@ -94,22 +94,4 @@ namespace CALNELIA.Service.Material.Devices
                 return d.CopyTo(new DeviceInfoDTO());
             }
         }
-    }
-
-    internal static class Copier
-    {
-        /// <summary>Sets target's properties from source's of the same name and type, but for those named in except;
-        /// null when source is null.</summary>
-        public static T CopyTo<T>(this object source, T target, params string[] except) where T : class
-        {
-            if (source == null) return null;
-            foreach (var from in source.GetType().GetProperties())
-            {
-                var to = typeof(T).GetProperty(from.Name);
-                if (to != null && to.CanWrite && to.PropertyType == from.PropertyType && !except.Contains(from.Name))
-                    to.SetValue(target, from.GetValue(source));
-            }
-            return target;
-        }
-    }
-}
+    }}
