@@ -100,5 +100,11 @@ namespace CALNELIA.DTO.Plasma
         public Guid ArchiveId { get; set; }
         public string SupplyNum { get; set; }
         public DateTime DateCollected { get; set; }
+        public TestValidationResultEnum XRayResult { get; set; }
+        public TestValidationResultEnum MedicalHistoryResult { get; set; }
+        public TestValidationResultEnum ExamResult { get; set; }
+        public TestValidationResultEnum BloodTestResult { get; set; }
+        public Guid? ExamResultId { get; set; }
+        public Guid? BloodTestResultId { get; set; }
     }
 }

@@ -49,6 +49,7 @@ namespace CALNELIA.Database
         private static readonly string[][] MenuAreas =
         {
             new[] { "Admin", "系统管理" },
+            new[] { "Regist", "浆员登记" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power.</summary>
@@ -64,6 +65,13 @@ namespace CALNELIA.Database
             new[] { "Admin", "PhysicalExamsLimit", "体检限值", "ExamLimitView" },
             new[] { "Admin", "SysOptionLog", "操作日志", "SysOptionLogView" },
             new[] { "Admin", "UpdatePassword", "修改密码", "UpdatePasswords" },
+            new[] { "Regist", "Archive", "浆员档案", "ArchiveView" },
+            new[] { "Regist", "IdPhoto", "证件照片", "ArchiveView" },
+            new[] { "Regist", "RecentPhoto", "近期照片", "RecentPhotoView" },
+            new[] { "Regist", "UpdatePersonalInfo", "身份信息变更", "PersonalInfoUpdate" },
+            new[] { "Regist", "LastPsnphysicalExam", "最近检查结论", "LastPsnphysicalExam" },
+            new[] { "Regist", "IntradayPlysicalExam", "当日检查状况", "IntradayPlysicalExam" },
+            new[] { "Regist", "CollectingRecord", "采浆记录", "CollectingRecord" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -100,6 +108,7 @@ namespace CALNELIA.Database
             { "SomeDayCanNotSave", "365,345" }, { "SpepSampleCollectInterval", "365,345" }, { "InjectCount", "0,0" },
             { "SupplyPayModificationPermission", "All" }, { "RevisitSampleBoxNoRule", "Other" },
             { "ShowReportTimeDetail", "None" }, { "ResetPassword", "Calnelia@123" },
+            { "CanCollectPlasmaMinAge", "18" }, { "CanCollectPlasmaMaxAge", "55" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>
@@ -186,7 +195,23 @@ namespace CALNELIA.Database
                 db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "角色数", Value = "SELECT COUNT(*) AS COUNT FROM Roles", Order = 2 });
             }
 
+            db.Configurations.Add(new Configuration { Group = "fingerprint", Text = "右手食指", Value = "右手食指", Order = 1 });
+            db.Configurations.Add(new Configuration { Group = "fingerprint", Text = "左手食指", Value = "左手食指", Order = 2 });
+            foreach (var key in new[] { "CollectingRecordNew", "CollectingRecordOld" })
+                db.Reports.Add(new Report { Id = Guid.NewGuid(), Key = key, Title = "采浆记录", Group = "登记", Sql = CollectingRecordSql });
+
             db.SaveChanges();
         }
+
+        /// <summary>The collecting records of a plasma card (registrations with an exam or blood-test result),
+        /// one printed page; CollectingRecordController fills in the placeholders.</summary>
+        private const string CollectingRecordSql = @"SELECT r.SupplyNum, r.DateCollected, p.Name, p.IDNum, a.PlasmaCard, a.ArchiveCode,
+    r.ExamResult, r.BloodTestResult, r.XRayResult, r.MedicalHistoryResult,
+    '{operator}' AS Operator, {printpage} AS PrintPage, {printtype} AS PrintType, {updatetype} AS UpdateType
+FROM Registrations r JOIN Archives a ON a.Id = r.ArchiveId JOIN PersonalInfoes p ON p.Id = a.PersonalInfoId
+WHERE a.PlasmaCard = '{plasmacard}' AND r.IsCanceled = 0 AND (r.ExamResultId IS NOT NULL OR r.BloodTestResultId IS NOT NULL)
+    AND ({printSelected} = 0 OR r.SupplyNum IN ({supplyNumList}))
+ORDER BY r.DateCollected
+LIMIT {pagesize} OFFSET max({pagenum} - 1, 0) * {pagesize}";
     }
 }

@@ -33,6 +33,12 @@ namespace CALNELIA.Database
         public DbSet<Repository> Repositories { get; set; }
         public DbSet<InventoryDetail> InventoryDetails { get; set; }
         public DbSet<RepositoryIn> RepositoryIns { get; set; }
+        public DbSet<Archive> Archives { get; set; }
+        public DbSet<PersonalInfo> PersonalInfos { get; set; }
+        public DbSet<FingerPrint> FingerPrints { get; set; }
+        public DbSet<RecentPhoto> RecentPhotos { get; set; }
+        public DbSet<FaceDiscernRecord> FaceDiscernRecords { get; set; }
+        public DbSet<Report> Reports { get; set; }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {

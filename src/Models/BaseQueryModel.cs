@@ -54,6 +54,7 @@ namespace CALNELIA.Web.Models
         public bool ShowArchiveStatusQueryInModifiedView { get; set; }
         public bool ShowAreaType { get; set; }
         public bool ShowOrderCodition { get; set; }
+        public bool ShowLatestExamInfo { get; set; }
 
         /// <summary>Enum types whose members fill the matching drop-down lists of the query form.</summary>
         public Type PlasmaStatusEnumType { get; set; }

@@ -29,5 +29,7 @@ namespace CALNELIA.Service
         public static IRepositoryService CreateRepositoryService(Guid userId = default(Guid)) => new RepositoryService(userId);
         public static IRepositoryInService CreateRepositoryInService(Guid userId = default(Guid)) => new RepositoryInService(userId);
         public static IStationInfoService CreateStationInfoService(Guid userId = default(Guid)) => new StationInfoService(userId);
+        public static IRecentPhotoService CreateRecentPhotoService(Guid userId = default(Guid)) => new RecentPhotoService(userId);
+        public static IFaceDiscernRecordService CreateFaceDiscernRecordService(Guid userId = default(Guid)) => new FaceDiscernRecordService(userId);
     }
 }

@@ -37,6 +37,11 @@ namespace CALNELIA.Utility
             return (long)(time.ToUniversalTime() - Epoch).TotalMilliseconds;
         }
 
+        public static string ToDateString(this DateTime time, string format)
+        {
+            return time.ToString(format);
+        }
+
         private static FieldInfo Field(System.Enum value)
         {
             return value?.GetType().GetField(value.ToString());

@@ -49,6 +49,12 @@ namespace CALNELIA.Database.Entity
         public string SupplyNum { get; set; }
         public DateTime DateCollected { get; set; }
         public bool IsCanceled { get; set; }
+        public TestValidationResultEnum XRayResult { get; set; }
+        public TestValidationResultEnum MedicalHistoryResult { get; set; }
+        public TestValidationResultEnum ExamResult { get; set; }
+        public TestValidationResultEnum BloodTestResult { get; set; }
+        public Guid? ExamResultId { get; set; }
+        public Guid? BloodTestResultId { get; set; }
     }
 
     public class FingerIgnore

@@ -6,13 +6,13 @@ using System.Text.RegularExpressions;
 
 namespace CALNELIA.Service.Report
 {
-    public interface IReportDataService
+    public partial interface IReportDataService
     {
         IList<dynamic> GetReportData(string sql);
         IList<string> GetTableColumnData(string dbName, string tableName, string columnName);
     }
 
-    public class ReportDataService : ServiceBase, IReportDataService
+    public partial class ReportDataService : ServiceBase, IReportDataService
     {
         private static readonly Regex Identifier = new Regex(@"^[A-Za-z_][A-Za-z0-9_]*$");
 

@@ -16,8 +16,10 @@ namespace CALNELIA.Utility.Exception
     public class GoodsGroupFoundException : System.Exception { public GoodsGroupFoundException() { } public GoodsGroupFoundException(string message) : base(message) { } }
     public class GoodsGroupNotFoundException : System.Exception { public GoodsGroupNotFoundException() { } public GoodsGroupNotFoundException(string message) : base(message) { } }
     public class GoodsNotFoundException : System.Exception { public GoodsNotFoundException() { } public GoodsNotFoundException(string message) : base(message) { } }
+    public class InternalServerError : System.Exception { public InternalServerError() { } public InternalServerError(string message) : base(message) { } }
     public class InvenstoryShortageException : System.Exception { public InvenstoryShortageException() { } public InvenstoryShortageException(string message) : base(message) { } }
     public class MoreThanOneMainRepositoryException : System.Exception { public MoreThanOneMainRepositoryException() { } public MoreThanOneMainRepositoryException(string message) : base(message) { } }
+    public class NetworkFailedError : System.Exception { public NetworkFailedError() { } public NetworkFailedError(string message) : base(message) { } }
     public class NoAwardVindicateException : System.Exception { public NoAwardVindicateException() { } public NoAwardVindicateException(string message) : base(message) { } }
     public class NoCollectingReactionException : System.Exception { public NoCollectingReactionException() { } public NoCollectingReactionException(string message) : base(message) { } }
     public class NoElectrocardiogramException : System.Exception { public NoElectrocardiogramException() { } public NoElectrocardiogramException(string message) : base(message) { } }

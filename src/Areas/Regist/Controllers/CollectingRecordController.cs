@@ -1,4 +1,3 @@
-using CALNELIA.DTO.Plasma.Bases;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Service;
 using CALNELIA.Utility.Helper;
@@ -12,14 +11,10 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using CALNELIA.Service.Services;
 using CALNELIA.Utility;
 using Newtonsoft.Json.Linq;
-using CALNELIA.DTO.Plasma.Report;
 using CALNELIA.Utility.Enum;
 using System.Web.Mvc.Ajax;
-using CALNELIA.Database.Impl;
-using CALNELIA.Database.Intf;
 using Microsoft.Ajax.Utilities;
 
 namespace CALNELIA.Web.Areas.Regist.Controllers

@@ -1,21 +1,14 @@
-using CALNELIA.DTO.Plasma.Bases;
 using CALNELIA.DTO.Plasma.PersonalInfo;
-using CALNELIA.Service.Services;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.Regist.Controllers;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Models;
-using Microsoft.Owin.Security.Provider;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using CALNELIA.DTO.Plasma.Report;
-using CALNELIA.Database.Impl;
-using CALNELIA.Database.Intf;
-using CALNELIA.DTO.Main;
 using CALNELIA.Utility.Helper;
 using CALNELIA.Service;
 

@@ -1,7 +1,6 @@
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Service;
 using CALNELIA.Service.Plasma;
-using CALNELIA.Service.Plasma.PersonDonationRelated;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.Regist.Models;
 using System;

@@ -1,15 +1,11 @@
-using CALNELIA.DTO.Plasma.Archive;
 using CALNELIA.DTO.Plasma.Face;
 using CALNELIA.Service;
 using CALNELIA.Utility;
-using CALNELIA.Utility.Attributes;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Utility.Extensions;
 using CALNELIA.Utility.Helper;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Controllers;
-using CALNELIA.Web.Enums;
 using CALNELIA.Web.Models;
 using Newtonsoft.Json;
 using System;

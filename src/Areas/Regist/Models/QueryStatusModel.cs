@@ -48,7 +48,7 @@ namespace CALNELIA.Web.Areas.Regist.Models
     /// <summary>
     /// Orders results by the enum values given as order conditions.
     /// </summary>
-    public class QueryArchiveCollectingStatusModel : BaseQueryModel
+    public class QueryArchiveCollectingStatusModel : SupplySnQueryModel
     {
         public QueryArchiveCollectingStatusModel()
         {
