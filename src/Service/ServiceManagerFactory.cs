@@ -38,5 +38,7 @@ namespace CALNELIA.Service
         public static IGoodsService CreateGoodsService(Guid userId = default(Guid)) => new GoodsService(userId);
         public static IRepositoryOutService CreateRepositoryOutService(Guid userId = default(Guid)) => new RepositoryOutService(userId);
         public static IPurchasePlanService CreatePurchasePlanService(Guid userId = default(Guid)) => new PurchasePlanService(userId);
+        public static IRecentPhotoService CreateRecentPhotoService(Guid userId = default(Guid)) => new RecentPhotoService(userId);
+        public static IFaceDiscernRecordService CreateFaceDiscernRecordService(Guid userId = default(Guid)) => new FaceDiscernRecordService(userId);
     }
 }
