@@ -90,6 +90,30 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
+        public void The_ID_card_expiry_date_is_updated_only_where_the_setting_allows_it()
+        {
+            var idNum = Donors.Create(_admin);
+            var archiveId = Donors.ArchiveId(_admin, idNum);
+            Func<string> update = () => _admin.Post("Regist/Archive/Update", Form("Id", archiveId, "PersonalInfo.IDNum", idNum, "PersonalInfo.Name", "有效期",
+                "PersonalInfo.Birthday", "1990-01-01", "PersonalInfo.IDExpireDate", "2040-02-02", "AreaType", "0", "CardStatus", "1"), "Regist/Archive/Edit/" + idNum);
+            update();
+            Assert.DoesNotContain("2040-02-02", _admin.Get("Regist/Archive/Edit/" + idNum));
+
+            var settings = ServiceManagerFactory.CreateSettingService();
+            var key = SettingKeyEnum.IdExpireDateCanBeUpdate.ToString();
+            settings.UpdateSetting(new SettingDTO { Key = key, Value = "true" });
+            try
+            {
+                update();
+                Assert.Contains("2040-02-02", _admin.Get("Regist/Archive/Edit/" + idNum));
+            }
+            finally
+            {
+                settings.UpdateSetting(new SettingDTO { Key = key, Value = "false" });
+            }
+        }
+
+        [Fact]
         public void A_residence_permit_is_added_updated_and_removed()
         {
             var idNum = Donors.Create(_admin);
