@@ -21,6 +21,31 @@ namespace CALNELIA.DTO
         public string Text { get; set; }
         public int Order { get; set; }
     }
+
+    public class ReportDTO
+    {
+        public string Key { get; set; }
+        public string Title { get; set; }
+        public string Group { get; set; }
+        public int SortIndex { get; set; }
+    }
+
+    public class ConditionDTO
+    {
+        public Guid Id { get; set; }
+        public Guid ReportId { get; set; }
+        public ConditionTypeEnum Type { get; set; }
+        public string Title { get; set; }
+        public string Name { get; set; }
+        public string ReplaceName { get; set; }
+        public bool Required { get; set; }
+        public bool Hidden { get; set; }
+        public OperatorEnum Operator { get; set; }
+        public string DefaultValue { get; set; }
+        public string DefaultValueName { get; set; }
+        public ReportDropDownListDataType? DefaultValueType { get; set; }
+        public int Idx { get; set; }
+    }
 }
 
 namespace CALNELIA.DTO.Plasma.SysOptionLog

@@ -55,9 +55,10 @@ namespace CALNELIA.Database
             new[] { "Devices", "设备管理" },
             new[] { "Material", "物资管理" },
             new[] { "Regist", "浆员登记" },
+            new[] { "Report", "报表" },
         };
 
-        /// <summary>Menu pages, one line a page: area, controller, menu text, power.</summary>
+        /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
         private static readonly string[][] MenuPages =
         {
             new[] { "Admin", "User", "用户管理", "UserView" },
@@ -99,6 +100,7 @@ namespace CALNELIA.Database
             new[] { "Regist", "LastPsnphysicalExam", "最近检查结论", "LastPsnphysicalExam" },
             new[] { "Regist", "IntradayPlysicalExam", "当日检查状况", "IntradayPlysicalExam" },
             new[] { "Regist", "CollectingRecord", "采浆记录", "CollectingRecord" },
+            new[] { "Report", "Report", "报表查询", null },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -196,7 +198,7 @@ namespace CALNELIA.Database
                         db.Menus.Add(new Menu
                         {
                             Id = Guid.NewGuid(), Name = m[2], NavigateUrl = "/" + m[0] + "/" + m[1] + "/Index", Area = m[0],
-                            SortIndex = ++index, Enabled = true, Parent = parent, Power = power(m[3], m[2], area[1])
+                            SortIndex = ++index, Enabled = true, Parent = parent, Power = m[3] == null ? null : power(m[3], m[2], area[1])
                         });
                 }
             }
@@ -220,6 +222,8 @@ namespace CALNELIA.Database
             {
                 db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "用户数", Value = "SELECT COUNT(*) AS COUNT FROM Users", Order = 1 });
                 db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "角色数", Value = "SELECT COUNT(*) AS COUNT FROM Roles", Order = 2 });
+                db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "浆员档案数", Value = "SELECT COUNT(*) AS COUNT FROM Archives", Order = 3 });
+                db.Configurations.Add(new Configuration { Group = "DashboardReport", Text = "今日登记", Value = "SELECT COUNT(*) AS COUNT FROM Registrations WHERE IsCanceled = 0 AND DateCollected >= date('now', 'localtime')", Order = 4 });
             }
             // the cold-chain monitoring points whose readings ColdChainRecord/ChartShow draws
             if (!db.Configurations.Any(c => c.Group == "Monitor"))
@@ -231,9 +235,44 @@ namespace CALNELIA.Database
             db.Configurations.Add(new Configuration { Group = "fingerprint", Text = "右手食指", Value = "右手食指", Order = 1 });
             db.Configurations.Add(new Configuration { Group = "fingerprint", Text = "左手食指", Value = "左手食指", Order = 2 });
             foreach (var key in new[] { "CollectingRecordNew", "CollectingRecordOld" })
-                db.Reports.Add(new Report { Id = Guid.NewGuid(), Key = key, Title = "采浆记录", Group = "登记", Sql = CollectingRecordSql });
+                db.Reports.Add(new Report { Id = Guid.NewGuid(), Key = key, Title = "采浆记录", Sql = CollectingRecordSql });
+            SeedReports(db);
 
             db.SaveChanges();
+        }
+
+        /// <summary>The reports of the report menu (with a group) and the label reports, with their conditions.</summary>
+        private static void SeedReports(PowerContext db)
+        {
+            var archives = db.Reports.Add(new Report
+            {
+                Id = Guid.NewGuid(), Key = "ArchiveList", Title = "浆员建档明细", Group = "浆员", SortIndex = 1,
+                Sql = @"SELECT a.ArchiveCode AS 档案号, a.PlasmaCard AS 浆证号, p.Name AS 姓名, p.IDNum AS 身份证号, a.Created AS 建档时间
+FROM Archives a JOIN PersonalInfoes p ON p.Id = a.PersonalInfoId
+WHERE a.Created >= '{from}' AND a.Created < '{to}' AND {name}
+ORDER BY a.Created"
+            });
+            Func<int, string, string, string, ConditionTypeEnum, OperatorEnum, bool, ReportCondition> condition = (idx, title, name, replaceName, type, op, required) =>
+                db.ReportConditions.Add(new ReportCondition
+                {
+                    Id = Guid.NewGuid(), ReportId = archives.Id, Idx = idx, Title = title, Name = name, ReplaceName = replaceName,
+                    Type = type, Operator = op, Required = required
+                });
+            condition(1, "建档日期从", "a.Created", "{from}", ConditionTypeEnum.DateTime, OperatorEnum.Expression, true);
+            condition(2, "至", "a.Created", "{to}", ConditionTypeEnum.DateTime, OperatorEnum.Expression, true);
+            condition(3, "姓名", "p.Name", "{name}", ConditionTypeEnum.String, OperatorEnum.Like, false);
+            db.Reports.Add(new Report
+            {
+                Id = Guid.NewGuid(), Key = "UserList", Title = "用户清单", Group = "系统", SortIndex = 1,
+                Sql = "SELECT UserName AS 用户名, Name AS 姓名, Email AS 邮箱, Created AS 创建时间 FROM Users WHERE IsDeleted = 0 ORDER BY Created"
+            });
+            db.Reports.Add(new Report
+            {
+                Id = Guid.NewGuid(), Key = "ArchiveLabel", Title = "浆员标签",
+                Sql = @"SELECT a.ArchiveCode AS 档案号, a.PlasmaCard AS 浆证号, p.Name AS 姓名, p.IDNum AS 身份证号,
+    @userName AS 打印人, strftime('%Y-%m-%d %H:%M', 'now', 'localtime') AS 打印时间
+FROM Archives a JOIN PersonalInfoes p ON p.Id = a.PersonalInfoId WHERE p.IDNum = @para"
+            });
         }
 
         /// <summary>The collecting records of a plasma card (registrations with an exam or blood-test result),

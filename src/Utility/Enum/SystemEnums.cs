@@ -187,8 +187,8 @@ namespace CALNELIA.Utility.Enum
     {
         Expression = 0,
         FullExpression = 1,
-        Equal = 2,
-        Like = 3,
+        [Description("=")] Equal = 2,
+        [Description("LIKE")] Like = 3,
     }
 
     /// <summary>报表条件类型</summary>

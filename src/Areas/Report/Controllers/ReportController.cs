@@ -145,7 +145,9 @@ namespace CALNELIA.Web.Areas.Report.Controllers
             models.ShowReport = true;
             ViewBag.Group = model.Group;
             ViewBag.ReportTitle = model.Title ;
-            return View(UpdateSearchModelData(models,model.Conditions));
+            models = UpdateSearchModelData(models, model.Conditions);
+            TempData[model.Key] = models.Conditions.ToList();
+            return View(models);
            
         }
 
