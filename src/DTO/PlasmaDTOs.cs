@@ -50,13 +50,70 @@ namespace CALNELIA.DTO.Plasma
     {
         public Guid Id { get; set; }
         public Guid ArchiveId { get; set; }
+        public PersonalInfo.ArchiveDTO Archive { get; set; }
         public string SupplyNum { get; set; }
+        public int DailyOrder { get; set; }
+        public int RegisterType { get; set; }
+        public SourceTypeEnum SourceType { get; set; }
+        public string Status { get; set; }
+        public string ExpiredDate { get; set; }
+        public string Creator { get; set; }
+        public string RegisterBranchCode { get; set; }
+        public string RegisterBranch { get; set; }
         public DateTime DateCollected { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public bool IsCanceled { get; set; }
         public TestValidationResultEnum XRayResult { get; set; }
         public TestValidationResultEnum MedicalHistoryResult { get; set; }
         public TestValidationResultEnum ExamResult { get; set; }
         public TestValidationResultEnum BloodTestResult { get; set; }
+        public TestValidationResultEnum SpepResult { get; set; }
+        public ExamInfoValidationResultEnum ExamInfoValidateionResult { get; set; }
+        public ExamInfoValidationResultEnum SpepInfoValidationResult { get; set; }
+        public ValidationStatusEnum ValidationResult { get; set; }
         public Guid? ExamResultId { get; set; }
         public Guid? BloodTestResultId { get; set; }
+        public Guid? BloodSampleId { get; set; }
+        public Guid? XRayResultId { get; set; }
+        public Guid? MedicalHistoryResultId { get; set; }
+        public Guid? ElectrocardiogramId { get; set; }
+        public TestValidationResultEnum ElectrocardiogramResult { get; set; }
+        public Guid? QuickCheckResultId { get; set; }
+        public TestValidationResultEnum QuickCheckResult { get; set; }
+        public FingerPrintValidationEnum FingerValidated { get; set; }
+        public bool FingerIgnore { get; set; }
+        public string FingerIgnoreRemark { get; set; }
+        public decimal TransportFee { get; set; }
+        public string AddressFrom { get; set; }
+        public bool Chartered { get; set; }
+    }
+
+    /// <summary>A chest X-ray (胸透) of an archive.</summary>
+    public class XRayRecordDTO
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public Guid RegistrationId { get; set; }
+        public DateTime CheckDate { get; set; }
+        public DateTime Created { get; set; }
+        public string Creator { get; set; }
+        public string Doctor { get; set; }
+        public string Content { get; set; }
+        public string Diagnose { get; set; }
+        public PhysicalExamResultEnum Result { get; set; }
+        public string RegisterBranchCode { get; set; }
+        public string RegisterBranch { get; set; }
+        public DateTime ExpireDate { get; set; }
+        public string Status { get; set; }
+        public string ExamineOrgId { get; set; }
+        public string ExamineOrg { get; set; }
+        public DateTime Updated { get; set; }
+        public string Quote { get; set; }
+        public string ImageUrl { get; set; }
+        public string ImageUrla { get; set; }
+        public string ImageUrlb { get; set; }
+        public bool Used { get; set; }
+        public string RejectReason { get; set; }
     }
 }

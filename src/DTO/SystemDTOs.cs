@@ -21,6 +21,13 @@ namespace CALNELIA.DTO
         public string Text { get; set; }
         public int Order { get; set; }
     }
+
+    /// <summary>What a service did: whether it succeeded and the message a page shows.</summary>
+    public class MessageDTO
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+    }
 }
 
 namespace CALNELIA.DTO.Plasma.SysOptionLog

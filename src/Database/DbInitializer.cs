@@ -99,6 +99,7 @@ namespace CALNELIA.Database
             new[] { "Regist", "LastPsnphysicalExam", "最近检查结论", "LastPsnphysicalExam" },
             new[] { "Regist", "IntradayPlysicalExam", "当日检查状况", "IntradayPlysicalExam" },
             new[] { "Regist", "CollectingRecord", "采浆记录", "CollectingRecord" },
+            new[] { "Regist", "Registration", "每日登记", "RegistrationView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -136,6 +137,8 @@ namespace CALNELIA.Database
             { "SupplyPayModificationPermission", "All" }, { "RevisitSampleBoxNoRule", "Other" },
             { "ShowReportTimeDetail", "None" }, { "ResetPassword", "Calnelia@123" },
             { "CanCollectPlasmaMinAge", "18" }, { "CanCollectPlasmaMaxAge", "55" },
+            { "MinAge", "18" }, { "MaxAge", "55" }, { "RegularPlasmaMaxAge", "60" }, { "NearestTimeBetweenTwoPlasma", "14" },
+            { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

@@ -25,7 +25,7 @@ namespace CALNELIA.Web.Models
         public static RegistrationModel RegistrationTransfer(RegistrationDTO dto)
         {
             var model = Copy<RegistrationModel>(dto);
-            if (model != null) model.Archive.Id = dto.ArchiveId;
+            if (model != null) model.Archive = ArchiveTransfer(dto.Archive) ?? new ArchiveModel { Id = dto.ArchiveId };
             return model;
         }
 

@@ -40,5 +40,17 @@ namespace CALNELIA.Service
         public static IPurchasePlanService CreatePurchasePlanService(Guid userId = default(Guid)) => new PurchasePlanService(userId);
         public static IRecentPhotoService CreateRecentPhotoService(Guid userId = default(Guid)) => new RecentPhotoService(userId);
         public static IFaceDiscernRecordService CreateFaceDiscernRecordService(Guid userId = default(Guid)) => new FaceDiscernRecordService(userId);
+        public static IPlasmaService CreatePlasmaService(Guid userId = default(Guid)) => new PlasmaService(userId);
+        public static IRejectPlasmaReasonService CreateRejectPlasmaReasonService(Guid userId = default(Guid)) => new RejectPlasmaReasonService(userId);
+        public static IBloodSpepService CreateBloodSpepService(Guid userId = default(Guid)) => new BloodSpepService(userId);
+        public static IPlasmaStatusHandleService CreatePlasmaStatusHandleService(Guid userId = default(Guid)) => new PlasmaStatusHandleService(userId);
+        public static IElectrocardiogramService CreateIElectrocardiogramService(Guid userId = default(Guid)) => new ElectrocardiogramService(userId);
+        public static ISamplingService CreateSamplingService(Guid userId = default(Guid)) => new SamplingService(userId);
+        public static IQuickCheckResultService CreateQuickCheckResultService(Guid userId = default(Guid)) => new QuickCheckResultService(userId);
+        public static IAppointmentService CreateAppointmentService(Guid userId = default(Guid)) => new AppointmentService(userId);
+        public static ICollectingReactionService CreateCollectingReactionService(Guid userId = default(Guid)) => new CollectingReactionService(userId);
+        public static IInjectInfoService CreateInjectInfoService(Guid userId = default(Guid)) => new InjectInfoService(userId);
+        public static ITCUTestService CreateTCUTestService(Guid userId = default(Guid)) => new TCUTestService(userId);
+        public static IHBsAgAntibodyRecordService CreateHBsAgAntibodyRecordService(Guid userId = default(Guid)) => new HBsAgAntibodyRecordService(userId);
     }
 }

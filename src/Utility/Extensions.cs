@@ -66,10 +66,5 @@ namespace CALNELIA.Utility
         {
             return Field(value)?.GetCustomAttribute<PermissionAttribute>()?.Level ?? 1;
         }
-
-        public static string ToDateString(this DateTime time, string format)
-        {
-            return time.ToString(format);
-        }
     }
 }

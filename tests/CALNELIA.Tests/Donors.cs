@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Text.RegularExpressions;
 
 namespace CALNELIA.Tests
@@ -40,6 +41,27 @@ namespace CALNELIA.Tests
             if (!browser.Last.RequestMessage.RequestUri.AbsolutePath.EndsWith("/" + idNum))
                 throw new InvalidOperationException("the archive of " + idNum + " was not created");
             return idNum;
+        }
+
+        /// <summary>Posts the registration screen's form of the donor as it is filled in; returns the page it leads
+        /// to, or the screen when it offers no form (the donor can't be registered).</summary>
+        public static string TryRegister(Browser browser, string idNum)
+        {
+            var page = browser.Get("Regist/Registration/Create?IdNum=" + idNum);
+            if (!page.Contains("/Regist/Registration/Save")) return page;
+            var fields = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(page, "name=\"([^\"]+)\" type=\"hidden\" value=\"([^\"]*)\""))
+                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            return browser.Post("Regist/Registration/Save", fields);
+        }
+
+        /// <summary>Registers the donor today; returns the supply number.</summary>
+        public static string Register(Browser browser, string idNum)
+        {
+            if (!TryRegister(browser, idNum).Contains("登记成功"))
+                throw new InvalidOperationException(idNum + " was not registered");
+            var answer = browser.Post("Regist/Registration/GetSupplyNum", new Dictionary<string, string> { ["IDNum"] = idNum });
+            return Regex.Match(answer, "\"SupplyNum\":\"([^\"]+)\"").Groups[1].Value;
         }
 
         /// <summary>The archive's id, from its edit form.</summary>

@@ -55,6 +55,33 @@ namespace CALNELIA.Database.Entity
         public TestValidationResultEnum BloodTestResult { get; set; }
         public Guid? ExamResultId { get; set; }
         public Guid? BloodTestResultId { get; set; }
+        public int DailyOrder { get; set; }
+        public int RegisterType { get; set; }
+        public SourceTypeEnum SourceType { get; set; }
+        public string Status { get; set; }
+        public string ExpiredDate { get; set; }
+        public string Creator { get; set; }
+        public string RegisterBranchCode { get; set; }
+        public string RegisterBranch { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public TestValidationResultEnum SpepResult { get; set; }
+        public ExamInfoValidationResultEnum ExamInfoValidateionResult { get; set; }
+        public ExamInfoValidationResultEnum SpepInfoValidationResult { get; set; }
+        public ValidationStatusEnum ValidationResult { get; set; }
+        public Guid? BloodSampleId { get; set; }
+        public Guid? XRayResultId { get; set; }
+        public Guid? MedicalHistoryResultId { get; set; }
+        public Guid? ElectrocardiogramId { get; set; }
+        public TestValidationResultEnum ElectrocardiogramResult { get; set; }
+        public Guid? QuickCheckResultId { get; set; }
+        public TestValidationResultEnum QuickCheckResult { get; set; }
+        public FingerPrintValidationEnum FingerValidated { get; set; }
+        public bool FingerIgnore { get; set; }
+        public string FingerIgnoreRemark { get; set; }
+        public decimal TransportFee { get; set; }
+        public string AddressFrom { get; set; }
+        public bool Chartered { get; set; }
     }
 
     public class FingerIgnore
@@ -75,5 +102,7 @@ namespace CALNELIA.Database.Entity
     {
         public Guid Id { get; set; }
         public string Name { get; set; }
+        /// <summary>The kind of vaccine (InjectInfoTypeEnum's value).</summary>
+        public int Type { get; set; }
     }
 }

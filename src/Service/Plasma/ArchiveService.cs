@@ -12,7 +12,7 @@ using CALNELIA.Utility.Exception;
 
 namespace CALNELIA.Service.Plasma
 {
-    public interface IArchiveService
+    public partial interface IArchiveService
     {
         ResidenceDTO GetResidence(Guid archiveId);
         IList<ArchiveDTO> GetAllArchives(ArchiveStatusEnum? archiveStatus, PlasmaStatusEnum? plasmaStatus, AreaTypeEnum? areaType, string crteria,
@@ -41,19 +41,19 @@ namespace CALNELIA.Service.Plasma
         IList<LatestPersonPhysicalExamDTO> GetAllLatestPersonPhysicalExam(string crteria, DateTime from, DateTime to, int offset, int limit, out int total, string cardSn);
     }
 
-    public class ArchiveService : ServiceBase, IArchiveService
+    public partial class ArchiveService : ServiceBase, IArchiveService
     {
         public ArchiveService(Guid userId) : base(userId) { }
 
-        /// <summary>The archive's current residence permit: the available one that expires last
-        /// (null when the archive has none).</summary>
+        /// <summary>The archive's current residence permit: the available one that expires last;
+        /// EntityNotExistException when the archive has none.</summary>
         public ResidenceDTO GetResidence(Guid archiveId)
         {
             using (var db = NewContext())
             {
                 var r = db.Residences.Where(e => e.ArchiveId == archiveId && e.StatusEnum == AvailableOrNotEnum.Available)
                     .OrderByDescending(e => e.ExpiredDate).ThenByDescending(e => e.Created).FirstOrDefault();
-                if (r == null) return null;
+                if (r == null) throw new EntityNotExistException(archiveId.ToString());
                 return new ResidenceDTO
                 {
                     Id = r.Id, ArchiveId = r.ArchiveId, ResidencePermitNum = r.ResidencePermitNum, Address = r.Address,

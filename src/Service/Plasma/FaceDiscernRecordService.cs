@@ -4,12 +4,12 @@ using CALNELIA.DTO.Plasma.Face;
 
 namespace CALNELIA.Service.Plasma
 {
-    public interface IFaceDiscernRecordService
+    public partial interface IFaceDiscernRecordService
     {
         bool CreateFaceDiscernRecord(FaceDiscernRecordDto dto);
     }
 
-    public class FaceDiscernRecordService : ServiceBase, IFaceDiscernRecordService
+    public partial class FaceDiscernRecordService : ServiceBase, IFaceDiscernRecordService
     {
         public FaceDiscernRecordService(Guid userId) : base(userId) { }
 

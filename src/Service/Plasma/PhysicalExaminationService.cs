@@ -7,14 +7,14 @@ using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.Service.Plasma
 {
-    public interface IPhysicalExaminationService
+    public partial interface IPhysicalExaminationService
     {
         IList<PhysicalExamLimitDTO> GetPhysicalExamLimit(PhysicalExamLimitEnum item);
         PhysicalExamLimitDTO CreatePhysicalExamLimit(PhysicalExamLimitDTO limit);
         bool DeletePhysicalExamLimit(Guid id);
     }
 
-    public class PhysicalExaminationService : ServiceBase, IPhysicalExaminationService
+    public partial class PhysicalExaminationService : ServiceBase, IPhysicalExaminationService
     {
         public PhysicalExaminationService(Guid userId) : base(userId) { }
 

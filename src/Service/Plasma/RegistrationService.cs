@@ -5,13 +5,13 @@ using CALNELIA.DTO.Plasma;
 
 namespace CALNELIA.Service.Plasma
 {
-    public interface IRegistrationService
+    public partial interface IRegistrationService
     {
         RegistrationDTO GetTodayRegistration(Guid archiveId, bool check);
         IList<RegistrationDTO> GetRegistrationsWithBloodTestOrPhysicalExamResult(string plasmaCard, DateTime from, DateTime to);
     }
 
-    public class RegistrationService : ServiceBase, IRegistrationService
+    public partial class RegistrationService : ServiceBase, IRegistrationService
     {
         public RegistrationService(Guid userId) : base(userId) { }
 

@@ -4,6 +4,7 @@ namespace CALNELIA.Utility.Exception
     public class AlreadyExistException : System.Exception { public AlreadyExistException() { } public AlreadyExistException(string message) : base(message) { } }
     public class AlreadyHasRevistSampleException : System.Exception { public AlreadyHasRevistSampleException() { } public AlreadyHasRevistSampleException(string message) : base(message) { } }
     public class ArchiveExistException : System.Exception { public ArchiveExistException() { } public ArchiveExistException(string message) : base(message) { } }
+    public class ArchiveExistInOtherStation : System.Exception { public ArchiveExistInOtherStation() { } public ArchiveExistInOtherStation(string message) : base(message) { } }
     public class ArchiveNotFoundException : System.Exception { public ArchiveNotFoundException() { } public ArchiveNotFoundException(string message) : base(message) { } }
     public class AuthenticationFailedException : System.Exception { public AuthenticationFailedException() { } public AuthenticationFailedException(string message) : base(message) { } }
     public class CanNotCreateFailedElectrocardiogramException : System.Exception { public CanNotCreateFailedElectrocardiogramException() { } public CanNotCreateFailedElectrocardiogramException(string message) : base(message) { } }

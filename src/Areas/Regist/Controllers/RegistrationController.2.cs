@@ -4,7 +4,6 @@ using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
 using CALNELIA.DTO.Plasma.PlasmaStorage;
-using CALNELIA.DTO.Plasma.TCU;
 using CALNELIA.DTO.Plasma.Vaccine;
 using CALNELIA.Service;
 using CALNELIA.Service.Plasma;
@@ -12,7 +11,6 @@ using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Utility.Face;
-using CALNELIA.Utility.Util;
 using CALNELIA.Web.Areas.BloodTest.Models;
 using CALNELIA.Web.Areas.PhysicalExamination.Models;
 using CALNELIA.Web.Areas.QuickCheckResultMgmt.Models;
@@ -20,7 +18,6 @@ using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Areas.TCUTest.Models;
 using CALNELIA.Web.Areas.Vaccine.Models;
 using CALNELIA.Web.Models;
-using CALNELIA.Web.Util;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -29,7 +26,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
 using CALNELIA.Web.Areas.Collecting.Models;
-using CALNELIA.Web.Models.Plasma.Regist;
 using NLog;
 
 namespace CALNELIA.Web.Areas.Regist.Controllers
@@ -226,7 +222,7 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                                     break;
                             }
                         }
-                        else if (archiveService.IsInBlackList(archiveDto.PersonalInfo.IDNum, out content))
+                        else if (archiveService.IsInBlackList(archiveDto.PersonalInfo.IDNum, ref content))
                         {
                             ViewBag.CanRegister = false;
                             img = content;
@@ -239,7 +235,7 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                             // including the twelve-month count and the area check.
                             if (archiveDto.ArchiveStatus == ArchiveStatusEnum.Expired)
                             {
-                                if (archiveService.HasArchiveInCloudPlatform(archiveDto.PersonalInfo.IDNum, out content))
+                                if (archiveService.HasArchiveInCloudPlatform(archiveDto.PersonalInfo.IDNum, ref content))
                                 {
                                     ViewBag.CanRegister = false;
                                     img = content;

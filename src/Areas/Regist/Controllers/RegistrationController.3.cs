@@ -7,37 +7,23 @@ using CALNELIA.DTO.Plasma.SysOptionLog;
 using CALNELIA.Service;
 using CALNELIA.Service.Plasma;
 using CALNELIA.Utility;
-using CALNELIA.Utility.Attribute;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.Regist.Models;
-using CALNELIA.Web.Core;
-using CALNELIA.Web.Models.QueryDefine;
 using CALNELIA.Utility.Face;
 using CALNELIA.DTO.Plasma.Face;
-using CALNELIA.Service.ServiceImpl;
-using static CALNELIA.Web.Models.EnumEx;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.PersonalInfo;
-using CALNELIA.DTO.Plasma.InformationNotification;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
-using CALNELIA.DTO.Plasma.Queue;
-using CALNELIA.DTO.Plasma.Rebuild;
+using CALNELIA.DTO.Plasma.PlasmaStorage;
 using CALNELIA.Web.Models;
 using NPOI.HSSF.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
-using CALNELIA.DTO.Plasma.ServeGroup;
-using CALNELIA.DTO.Plasma.CancelCollection;
-using CALNELIA.DTO.Plasma.Collect;
 using CALNELIA.Utility.Helper;
+using CALNELIA.Redis;
 using Newtonsoft.Json;
-using RealtimeQueueModel = CALNELIA.Web.Models.RealtimeQueueModel;
-using CALNELIA.DTO.Plasma.ForbidBleeding;
-using CALNELIA.DTO.Plasma.RelatedVenous;
-using CALNELIA.DTO.Plasma.ConditonedService;
 using CALNELIA.DTO.Plasma.Vaccine;
-using CALNELIA.DTO.Plasma.TestedCups;
 using System.Security.Authentication;
 
 using NPOI.HSSF.Util;
@@ -137,7 +123,7 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
 
                     if (!isInserted)
                     {
-                        TempData["ErrorMessage"] = "登记失败，人脸图片保存错误";
+                        TempData["Registmessage"] = "登记失败，人脸图片保存错误";
                         return RedirectToAction("Create");
                     }
                 }
@@ -230,12 +216,12 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                     var callResult = Newtonsoft.Json.JsonConvert.DeserializeObject<CallResultModel>(json);
                     if (callResult.code != "1")
                     {
-                        TempData["ErrorMessage"] = "登记成功，叫号失败，请联系系统管理员";
+                        TempData["Registmessage"] = "登记成功，叫号失败，请联系系统管理员";
 
                     }
                     else
                     {
-                        TempData["CallCode"] = callResult.message;
+                        TempData["Registmessage"] = "登记成功，排队号：" + callResult.message;
                     }
                 }
 
@@ -281,7 +267,7 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                             break;
                     }
                 }
-                TempData["Registmessage"] = registrationResult ? "登记成功" : "登记失败";
+                TempData["Registmessage"] = TempData.Peek("Registmessage") ?? (registrationResult ? "登记成功" : "登记失败");
                 TempData["RegistSuccessed"] = registrationResult;
             }
             catch (Exception ex)
@@ -389,8 +375,8 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                 {
                     model = ModelTransfer.RegistrationTransfer(registration);
 
-                    FaceService face = new FaceService();
-                    string t = face.GetPictureByCondition(model.Archive.PersonalInfo.IDNum, model.Created, FacePictureTypeEnum.Register);
+                    FaceService faceService = new FaceService();
+                    string t = faceService.GetPictureByCondition(model.Archive.PersonalInfo.IDNum, model.Created, FacePictureTypeEnum.Register);
 
                     if (t != null)
                     {

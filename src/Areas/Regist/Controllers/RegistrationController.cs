@@ -1,7 +1,5 @@
-using CALNELIA.DTO.Common;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.Service;
-using CALNELIA.Web.Utils;
 using System.Web.Http;
 using CALNELIA.Utility;
 using NPOI.SS.Formula.Functions;

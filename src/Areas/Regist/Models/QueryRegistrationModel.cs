@@ -5,7 +5,7 @@ namespace CALNELIA.Web.Areas.Regist.Models
     /// <summary>
     /// The registration query shows station, time and supply number filters.
     /// </summary>
-    public class QueryRegistrationModel : BaseQueryModel
+    public class QueryRegistrationModel : SupplySnQueryModel
     {
         public QueryRegistrationModel()
         {

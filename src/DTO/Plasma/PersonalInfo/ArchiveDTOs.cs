@@ -119,4 +119,24 @@ namespace CALNELIA.DTO.Plasma.PersonalInfo
     public class LatestPersonPhysicalExamDTO : IntradayPlysicalExamDTO
     {
     }
+
+    /// <summary>A change of an archive's plasma status and its audit (浆员状态处理).</summary>
+    public class PlasmaStatusHandleDTO
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public PlasmaStatusEnum BeforeStatus { get; set; }
+        public PlasmaStatusEnum AfterStatus { get; set; }
+        public AvailableOrNotEnum Status { get; set; }
+        public string RejectReason { get; set; }
+        public string AuditUser { get; set; }
+        public DateTime? AuditDate { get; set; }
+        public int? TimeLimit { get; set; }
+        public Guid CreatorId { get; set; }
+        public string Creator { get; set; }
+        public Guid? UpdatorId { get; set; }
+        public string Updator { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+    }
 }

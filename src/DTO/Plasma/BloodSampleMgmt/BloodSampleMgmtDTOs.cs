@@ -1,0 +1,106 @@
+using System;
+using CALNELIA.Utility.Enum;
+using CALNELIA.DTO.Plasma.PersonalInfo;
+
+namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
+{
+    public class BloodSampleDTO
+    {
+        public Guid Id { get; set; }
+        public Guid Archiveid { get; set; }
+        public Guid? RegistrationId { get; set; }
+        public string SupplyNum { get; set; }
+        public string SampleNum { get; set; }
+        public SampleTypeEnum SampleType { get; set; }
+        public SampleStateEnum SampleState { get; set; }
+        public int PlasmaType { get; set; }
+        public float? CollectedVolume { get; set; }
+        public string CollectedAddress { get; set; }
+        public string CollectOperator { get; set; }
+        public string CollectOrgId { get; set; }
+        public string CollectDeptId { get; set; }
+        public string CollectDeptName { get; set; }
+        public DateTime CollectDate { get; set; }
+        public string Receiver { get; set; }
+        public string ReceiveOrgId { get; set; }
+        public string ReceiveDeptId { get; set; }
+        public string ReceiveDeptName { get; set; }
+        public DateTime? ReceiveDate { get; set; }
+        public string RejectedReason { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public ArchiveDTO Archive { get; set; }
+    }
+
+    public class BloodTestResultDTO
+    {
+        public Guid Id { get; set; }
+        public Guid SampleId { get; set; }
+        public Guid RegistrationId { get; set; }
+        public string SupplyNum { get; set; }
+        public SampleTestTypeEnum TestType { get; set; }
+        public int PlasmaType { get; set; }
+        public BloodTypeEnum BloodType { get; set; }
+        public TestResultEnum RHType { get; set; }
+        public decimal TPValue { get; set; }
+        public decimal ALTValue { get; set; }
+        public decimal HBValue { get; set; }
+        public bool? IsAnticoagulant { get; set; }
+        public TestItemResultEnum HBsAg { get; set; }
+        public TestItemResultEnum HCVAb { get; set; }
+        public TestItemResultEnum HIVAb { get; set; }
+        public TestItemResultEnum Syphilis { get; set; }
+        public double Titre { get; set; }
+        public double? TenaneTitre { get; set; }
+        public string Quote { get; set; }
+        public NormalOrNotEnum HB { get; set; }
+        public NormalOrNotEnum ALT { get; set; }
+        public NormalOrNotEnum TP { get; set; }
+        public NormalOrNotEnum PRO { get; set; }
+        public TestResultEnum Result { get; set; }
+        public Guid? ReviewTestId { get; set; }
+        public TestResultEnum? ReviewResult { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime DateCollected { get; set; }
+        public string Doctor { get; set; }
+        public string RegisterBranchCode { get; set; }
+        public string RegisterBranch { get; set; }
+        public DateTime? PrintDate { get; set; }
+        public string PrintOperator { get; set; }
+        public string TestOrgId { get; set; }
+        public string TestOrgName { get; set; }
+        public DateTime ExpiredDate { get; set; }
+        public AvailableOrNotEnum Status { get; set; }
+        public bool Used { get; set; }
+        public DateTime Updated { get; set; }
+        public BloodSampleDTO Sample { get; set; }
+    }
+
+    public class BloodSpepDTO
+    {
+        public Guid Id { get; set; }
+        public Guid SampleId { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string SupplySn { get; set; }
+        public string SpepCode { get; set; }
+        public TestResultEnum SpepResult { get; set; }
+        public decimal SpepNum { get; set; }
+        public DateTime CheckDate { get; set; }
+        public string CheckDoc { get; set; }
+        public string CheckBranch { get; set; }
+        public string Creator { get; set; }
+        public bool IsUsed { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    public class HBsAgAntibodyRecordDto
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public DateTime CheckDate { get; set; }
+        public HBsAgRecordResultEnum HBsAgAntibodyResult { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using CALNELIA.Utility.Enum;
+
+namespace CALNELIA.Database.Entity
+{
+    /// <summary>A donor's appointment for a vaccination; HandleFlag once it was handled.</summary>
+    public class Appointment
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public DateTime AppointmentDate { get; set; }
+        public Guid VaccineId { get; set; }
+        public ImmunityType Type { get; set; }
+        public float Dose { get; set; }
+        public string Unit { get; set; }
+        public string Creator { get; set; }
+        public bool HandleFlag { get; set; }
+        public string BranchCode { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    /// <summary>A vaccination (注射) given to a donor.</summary>
+    public class InjectInfo
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public Guid? AppointmentId { get; set; }
+        public Guid VaccineId { get; set; }
+        public ImmunityType Type { get; set; }
+        public int InjectTimes { get; set; }
+        public float Dose { get; set; }
+        public string Unit { get; set; }
+        public string VaccineBatch { get; set; }
+        public string Producer { get; set; }
+        public string Specification { get; set; }
+        public DateTime? ExpiredDate { get; set; }
+        public DateTime? BatchExpiredDate { get; set; }
+        public DateTime InjectDate { get; set; }
+        public string Nurse { get; set; }
+        public string Doctor { get; set; }
+        public bool Strengthen { get; set; }
+        public bool UntowardEffect { get; set; }
+        public string BranchCode { get; set; }
+        public string SuperviseNum { get; set; }
+        public string Location { get; set; }
+        public Guid CreatorId { get; set; }
+        public Guid? UpdaterId { get; set; }
+    }
+}

@@ -1,0 +1,85 @@
+using CALNELIA.DTO.Plasma;
+using CALNELIA.DTO.Plasma.BloodSampleMgmt;
+using CALNELIA.DTO.Plasma.PhysicalInfo;
+using CALNELIA.DTO.Plasma.PlasmaStorage;
+using CALNELIA.DTO.Plasma.QuickCheckResultManage;
+using CALNELIA.DTO.Plasma.Register;
+using CALNELIA.DTO.Plasma.Vaccine;
+using CALNELIA.Web.Areas.BloodTest.Models;
+using CALNELIA.Web.Areas.Collecting.Models;
+using CALNELIA.Web.Areas.PhysicalExamination.Models;
+using CALNELIA.Web.Areas.QuickCheckResultMgmt.Models;
+using CALNELIA.Web.Areas.Regist.Models;
+using CALNELIA.Web.Areas.Sampling.Models;
+using CALNELIA.Web.Areas.TCUTest.Models;
+using CALNELIA.Web.Areas.Vaccine.Models;
+
+namespace CALNELIA.Web.Models
+{
+    /// <summary>The records the registration screen shows of the other areas.</summary>
+    public static partial class ModelTransfer
+    {
+        public static PhysicalExamRecordModel PhysicalExamRecordTransfer(PhysicalExamRecordDTO dto, bool isEdit)
+        {
+            var model = Copy<PhysicalExamRecordModel>(dto);
+            if (model == null) return null;
+            model.IsEdit = isEdit;
+            model.Registration = RegistrationTransfer(dto.Registration);
+            return model;
+        }
+
+        public static XRayRecordModel XRayTransfer(XRayRecordDTO dto)
+        {
+            var model = Copy<XRayRecordModel>(dto);
+            if (model != null) model.Archive = new ArchiveModel { Id = dto.ArchiveId };
+            return model;
+        }
+
+        public static ElectrocardiogramModel ElectrocardiogramTransfer(ElectrocardiogramDto dto)
+        {
+            var model = Copy<ElectrocardiogramModel>(dto);
+            if (model != null) model.Archive = new ArchiveModel { Id = dto.ArchiveId };
+            return model;
+        }
+
+        public static MedicalRecordModel MedicalRecordTransfer(MedicalRecordDTO dto, bool isCreating)
+        {
+            var model = Copy<MedicalRecordModel>(dto);
+            if (model != null) model.IsCreating = isCreating;
+            return model;
+        }
+
+        public static QuickCheckResultModel QuickCheckResultTransfer(QuickCheckResultDto dto) => Copy<QuickCheckResultModel>(dto);
+
+        public static BloodSampleModel BloodSampleTransfer(BloodSampleDTO dto)
+        {
+            var model = Copy<BloodSampleModel>(dto);
+            if (model != null) model.ArchiveId = dto.Archiveid;
+            return model;
+        }
+
+        public static BloodTestResultModel BloodTestResultTransfer(BloodTestResultDTO dto, bool isEdit)
+        {
+            var model = Copy<BloodTestResultModel>(dto);
+            if (model == null) return null;
+            model.IsEdit = isEdit;
+            model.Sample = BloodSampleTransfer(dto.Sample);
+            return model;
+        }
+
+        public static AppointmentModel AppointmentTransfer(AppointmentDTO dto) => Copy<AppointmentModel>(dto);
+
+        public static PlasmaModel PlasmaTransfer(PlasmaDTO dto, bool withRegistration, bool allowEditWeighPlasmaBag)
+        {
+            var model = Copy<PlasmaModel>(dto);
+            if (model == null) return null;
+            if (withRegistration) model.Registration = RegistrationTransfer(dto.Registration);
+            model.AllowEditWeighPlasmaBag = allowEditWeighPlasmaBag;
+            return model;
+        }
+
+        public static InjectInfoModel InjectInfoTransfer(InjectInfoDTO dto) => Copy<InjectInfoModel>(dto);
+
+        public static TCUTestModel TCUTestTransfer(TCUTestDto dto) => Copy<TCUTestModel>(dto);
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using CALNELIA.DTO.Plasma.BloodSampleMgmt;
+using CALNELIA.Utility.Exception;
+
+namespace CALNELIA.Service.Plasma
+{
+    public partial interface IBloodSpepService
+    {
+        BloodSpepDTO GetLastBloodSpepByArchiveId(Guid archiveId, DateTime? before = null, bool earlier = false);
+    }
+
+    /// <summary>The serum protein electrophoresis (蛋白电泳) of the donors' samples.</summary>
+    public partial class BloodSpepService : ServiceBase, IBloodSpepService
+    {
+        public BloodSpepService(Guid userId) : base(userId) { }
+
+        /// <summary>The archive's latest electrophoresis, made up to before (earlier: before it) when given;
+        /// NotFoundException when none.</summary>
+        public BloodSpepDTO GetLastBloodSpepByArchiveId(Guid archiveId, DateTime? before = null, bool earlier = false)
+        {
+            using (var db = NewContext())
+            {
+                var q = db.BloodSpeps.Where(b => b.ArchiveId == archiveId);
+                if (before.HasValue)
+                {
+                    var at = before.Value;
+                    q = earlier ? q.Where(b => b.Created < at) : q.Where(b => b.Created <= at);
+                }
+                return q.OrderByDescending(b => b.Created).FirstOrDefault().CopyTo(new BloodSpepDTO()) ?? throw new NotFoundException(archiveId.ToString());
+            }
+        }
+    }
+}
