@@ -46,6 +46,13 @@ namespace CALNELIA.DTO
         public ReportDropDownListDataType? DefaultValueType { get; set; }
         public int Idx { get; set; }
     }
+
+    /// <summary>What a service did: whether it succeeded and the message a page shows.</summary>
+    public class MessageDTO
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+    }
 }
 
 namespace CALNELIA.DTO.Plasma.SysOptionLog

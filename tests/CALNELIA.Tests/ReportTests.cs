@@ -84,9 +84,12 @@ namespace CALNELIA.Tests
         [Fact]
         public void The_dashboard_counts_a_new_donor()
         {
-            var before = Dashboard("浆员档案数");
-            Donors.Create(_admin);
-            Assert.Equal(before + 1, Dashboard("浆员档案数"));
+            var archives = Dashboard("浆员档案数");
+            var registrations = Dashboard("今日登记");
+            var idNum = Donors.Create(_admin);
+            Assert.Equal(archives + 1, Dashboard("浆员档案数"));
+            Donors.Register(_admin, idNum);
+            Assert.Equal(registrations + 1, Dashboard("今日登记"));
         }
     }
 }
