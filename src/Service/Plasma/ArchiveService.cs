@@ -101,7 +101,7 @@ namespace CALNELIA.Service.Plasma
                 if (plasmaStatus.HasValue) q = q.Where(a => a.PlasmaStatus == plasmaStatus.Value);
                 if (areaType.HasValue) q = q.Where(a => a.AreaType == areaType.Value);
                 total = q.Count();
-                return q.OrderByDescending(a => a.Created).Skip(offset).Take(limit).ToList().Select(a => ToDto(a, false)).ToList();
+                return q.OrderByDescending(a => a.Created).Skip(offset * limit).Take(limit).ToList().Select(a => ToDto(a, false)).ToList();
             }
         }
 
@@ -318,7 +318,7 @@ namespace CALNELIA.Service.Plasma
             {
                 var q = Search(db, crteria, cardSn, station).Where(a => a.Created >= from && a.Created <= to);
                 total = q.Count();
-                return q.OrderByDescending(a => a.Created).Skip(offset).Take(limit).Select(a => a.PersonalInfo).ToList()
+                return q.OrderByDescending(a => a.Created).Skip(offset * limit).Take(limit).Select(a => a.PersonalInfo).ToList()
                     .Select(p => new IdPhotoDTO { IdNum = p.IDNum, Name = p.Name, IDPhoto = p.IDPhoto, IdPhotoBase64 = p.IDPhotoBase64 }).ToList();
             }
         }
@@ -372,7 +372,7 @@ namespace CALNELIA.Service.Plasma
                 var sorted = order == ArchiveCollectingStatusOrderConditionEnum.SupplyNum ? q.OrderBy(e => e.Registration.SupplyNum)
                     : order == ArchiveCollectingStatusOrderConditionEnum.Name ? q.OrderBy(e => e.PersonalInfo.Name)
                     : q.OrderBy(e => e.Registration.DateCollected);
-                return sorted.Skip(offset).Take(limit).ToList().Select(ToExamDto<IntradayPlysicalExamDTO>).ToList();
+                return sorted.Skip(offset * limit).Take(limit).ToList().Select(ToExamDto<IntradayPlysicalExamDTO>).ToList();
             }
         }
 
@@ -384,7 +384,7 @@ namespace CALNELIA.Service.Plasma
                 var latest = Registered(db, crteria, cardSn, from, to).OrderByDescending(e => e.Registration.DateCollected).ToList()
                     .GroupBy(e => e.Archive.Id).Select(g => g.First()).ToList();
                 total = latest.Count;
-                return latest.Skip(offset).Take(limit).Select(ToExamDto<LatestPersonPhysicalExamDTO>).ToList();
+                return latest.Skip(offset * limit).Take(limit).Select(ToExamDto<LatestPersonPhysicalExamDTO>).ToList();
             }
         }
     }

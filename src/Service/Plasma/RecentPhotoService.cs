@@ -32,7 +32,7 @@ namespace CALNELIA.Service.Plasma
                 if (!string.IsNullOrWhiteSpace(crteria))
                     q = from p in q join a in ArchiveService.Search(db, crteria, null, null) on p.ArchiveId equals a.Id select p;
                 total = q.Count();
-                return q.OrderByDescending(p => p.Created).Skip(offset).Take(limit).ToList().Select(ToDto).ToList();
+                return q.OrderByDescending(p => p.Created).Skip(offset * limit).Take(limit).ToList().Select(ToDto).ToList();
             }
         }
 
