@@ -19,6 +19,8 @@ namespace CALNELIA.Service.Plasma
             DateTime from, DateTime to, int offset, int limit, out int total, string cardSn, string station);
         ArchiveDTO GetArchiveByIdNum(string idNum);
         ArchiveDTO GetArchiveByPlasmaCard(string plasmaCard);
+        ArchiveDTO GetArchiveByArchiveId(Guid archiveId);
+        ArchiveDTO GetArchiveByArchiveCode(string archiveCode);
         bool HasArchiveInCloudPlatform(string idNum, ref string archiveDb);
         bool HasArchiveInNewCloudPlatform(string idNum, ref string archiveId);
         bool IsInBlackList(string idNum, ref string blackListDb);
@@ -124,6 +126,21 @@ namespace CALNELIA.Service.Plasma
             {
                 var archive = db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.PlasmaCard == plasmaCard);
                 return ToDto(archive ?? throw new ArchiveNotFoundException(plasmaCard));
+            }
+        }
+
+        public ArchiveDTO GetArchiveByArchiveId(Guid archiveId)
+        {
+            using (var db = NewContext())
+                return ToDto(Find(db, archiveId));
+        }
+
+        public ArchiveDTO GetArchiveByArchiveCode(string archiveCode)
+        {
+            using (var db = NewContext())
+            {
+                var archive = db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.ArchiveCode == archiveCode);
+                return ToDto(archive ?? throw new ArchiveNotFoundException(archiveCode));
             }
         }
 

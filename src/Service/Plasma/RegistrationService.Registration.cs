@@ -16,6 +16,8 @@ namespace CALNELIA.Service.Plasma
         IList<RegistrationDTO> GetAllRegistration(string crteria, DateTime from, DateTime to, int offset, int limit, out int total,
             string cardSn, string station, string supplySn);
         RegistrationDTO GetRegistrationId(Guid id);
+        RegistrationDTO GetRegistration(string supplyNum);
+        RegistrationDTO GetRegistration(Guid id, bool check);
         RegistrationDTO GetLastRegistration(Guid archiveId, bool check);
         RegistrationDTO GetLastSpepRegistration(Guid archiveId);
         RegistrationDTO HasApplyRegistrationOnToday(Guid archiveId);
@@ -72,6 +74,20 @@ namespace CALNELIA.Service.Plasma
                 return r == null ? null : ToDto(r, db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.Id == r.ArchiveId));
             }
         }
+
+        /// <summary>The registration of the supply number, with its archive; NoRegistrationException when there is none.</summary>
+        public RegistrationDTO GetRegistration(string supplyNum)
+        {
+            using (var db = NewContext())
+            {
+                var id = db.Registrations.Where(e => e.SupplyNum == supplyNum).Select(e => (Guid?)e.Id).FirstOrDefault();
+                return id == null ? throw new NoRegistrationException() : GetRegistrationId(id.Value);
+            }
+        }
+
+        /// <summary>The registration with its archive. check: NoRegistrationException when there is none; otherwise null.</summary>
+        public RegistrationDTO GetRegistration(Guid id, bool check) =>
+            GetRegistrationId(id) ?? (check ? throw new NoRegistrationException() : (RegistrationDTO)null);
 
         /// <summary>The archive's latest registration (not cancelled). check: NoRegistrationException when there
         /// is none; otherwise null.</summary>
