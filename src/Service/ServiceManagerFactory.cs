@@ -52,5 +52,6 @@ namespace CALNELIA.Service
         public static IInjectInfoService CreateInjectInfoService(Guid userId = default(Guid)) => new InjectInfoService(userId);
         public static ITCUTestService CreateTCUTestService(Guid userId = default(Guid)) => new TCUTestService(userId);
         public static IHBsAgAntibodyRecordService CreateHBsAgAntibodyRecordService(Guid userId = default(Guid)) => new HBsAgAntibodyRecordService(userId);
+        public static ICardService CreateCardService(Guid userId = default(Guid)) => new CardService(userId);
     }
 }
