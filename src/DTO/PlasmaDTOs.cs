@@ -115,5 +115,6 @@ namespace CALNELIA.DTO.Plasma
         public string ImageUrlb { get; set; }
         public bool Used { get; set; }
         public string RejectReason { get; set; }
+        public PersonalInfo.ArchiveDTO Archive { get; set; }
     }
 }

@@ -56,6 +56,7 @@ namespace CALNELIA.Database
             new[] { "Material", "物资管理" },
             new[] { "Regist", "浆员登记" },
             new[] { "Report", "报表" },
+            new[] { "PhysicalExamination", "体检" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -102,6 +103,14 @@ namespace CALNELIA.Database
             new[] { "Regist", "CollectingRecord", "采浆记录", "CollectingRecord" },
             new[] { "Report", "Report", "报表查询", null },
             new[] { "Regist", "Registration", "每日登记", "RegistrationView" },
+            new[] { "PhysicalExamination", "MedicalRecord", "病史询问", "MedicalView" },
+            new[] { "PhysicalExamination", "XRay", "胸片", "XRayView" },
+            new[] { "PhysicalExamination", "Electrocardiogram", "心电图", "Electrocardiogram" },
+            new[] { "PhysicalExamination", "ExamInfoValidation", "体征信息审核", "ExamInfoValidation" },
+            new[] { "PhysicalExamination", "SpepInfoValidation", "蛋白电泳审核", "SpepInfoValidation" },
+            new[] { "PhysicalExamination", "ModifiedView", "浆员状态变更", "ModifiedView" },
+            new[] { "PhysicalExamination", "SpepModifiedView", "蛋白电泳状态变更", "SpepModifiedView" },
+            new[] { "PhysicalExamination", "CollectingReaction", "献浆反应", "CollectingReaction" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

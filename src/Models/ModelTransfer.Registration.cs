@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
@@ -31,21 +33,34 @@ namespace CALNELIA.Web.Models
         public static XRayRecordModel XRayTransfer(XRayRecordDTO dto)
         {
             var model = Copy<XRayRecordModel>(dto);
-            if (model != null) model.Archive = new ArchiveModel { Id = dto.ArchiveId };
+            if (model == null) return null;
+            model.Archive = ArchiveTransfer(dto.Archive) ?? new ArchiveModel { Id = dto.ArchiveId };
+            model.CanModify = dto.Created.Date == DateTime.Today;
             return model;
         }
 
         public static ElectrocardiogramModel ElectrocardiogramTransfer(ElectrocardiogramDto dto)
         {
             var model = Copy<ElectrocardiogramModel>(dto);
-            if (model != null) model.Archive = new ArchiveModel { Id = dto.ArchiveId };
+            if (model == null) return null;
+            model.Archive = ArchiveTransfer(dto.Archive) ?? new ArchiveModel { Id = dto.ArchiveId };
+            model.CanModify = dto.Created.Date == DateTime.Today;
             return model;
         }
 
         public static MedicalRecordModel MedicalRecordTransfer(MedicalRecordDTO dto, bool isCreating)
         {
             var model = Copy<MedicalRecordModel>(dto);
-            if (model != null) model.IsCreating = isCreating;
+            if (model == null) return null;
+            model.IsCreating = isCreating;
+            model.StatusEnum = dto.Status;
+            model.CreatedOrgName = dto.CreatedOrgid;
+            model.Archive = ArchiveTransfer(dto.Archive) ?? new ArchiveModel { Id = dto.ArchiveId };
+            model.SubMedicalRecords = dto.SubMedicalRecords.Select(s => new SubMedicalRecordModel
+            {
+                Id = s.Id, MedicalRecorId = s.MedicalRecorId, Question = s.Question, Result = s.Result, Update = s.Updated
+            }).ToList();
+            model.CanModify = dto.Created.Date == DateTime.Today;
             return model;
         }
 

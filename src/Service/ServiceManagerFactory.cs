@@ -53,5 +53,6 @@ namespace CALNELIA.Service
         public static ITCUTestService CreateTCUTestService(Guid userId = default(Guid)) => new TCUTestService(userId);
         public static IHBsAgAntibodyRecordService CreateHBsAgAntibodyRecordService(Guid userId = default(Guid)) => new HBsAgAntibodyRecordService(userId);
         public static ICardService CreateCardService(Guid userId = default(Guid)) => new CardService(userId);
+        public static IModifiedPlasmaStatusService CreateModifiedPlasmaStatusService(Guid userId = default(Guid)) => new ModifiedPlasmaStatusService(userId);
     }
 }

@@ -37,7 +37,7 @@ namespace CALNELIA.Utility
             return (long)(time.ToUniversalTime() - Epoch).TotalMilliseconds;
         }
 
-        public static string ToDateString(this DateTime time, string format)
+        public static string ToDateString(this DateTime time, string format = "yyyy-MM-dd")
         {
             return time.ToString(format);
         }

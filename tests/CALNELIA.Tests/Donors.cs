@@ -64,6 +64,15 @@ namespace CALNELIA.Tests
             return Regex.Match(answer, "\"SupplyNum\":\"([^\"]+)\"").Groups[1].Value;
         }
 
+        /// <summary>Passes the exam-info validation of the donor's registration of today.</summary>
+        public static void Validate(Browser browser, string idNum)
+        {
+            var id = Regex.Match(browser.Get("PhysicalExamination/ExamInfoValidation/Index?Crteria=" + idNum), "ExamInfoValidation/Create/([0-9a-f-]{36})").Groups[1].Value;
+            var page = browser.Post("PhysicalExamination/ExamInfoValidation/Save", new Dictionary<string, string> { ["RegistrationId"] = id, ["Result"] = "1" },
+                "PhysicalExamination/ExamInfoValidation/Create/" + id);
+            if (!page.Contains("审核成功")) throw new InvalidOperationException(idNum + " did not pass the exam-info validation");
+        }
+
         /// <summary>The archive's id, from its edit form.</summary>
         public static string ArchiveId(Browser browser, string idNum) =>
             Regex.Match(browser.Get("Regist/Archive/Edit/" + idNum), "name=\"Id\" value=\"([^\"]+)\"").Groups[1].Value;

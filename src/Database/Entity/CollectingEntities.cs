@@ -72,6 +72,7 @@ namespace CALNELIA.Database.Entity
         public string Witness { get; set; }
         public string Remark { get; set; }
         public virtual ICollection<CollectingReactionItem> CollectingReactionItems { get; set; } = new List<CollectingReactionItem>();
+        public virtual ICollection<CollectingReactionHandlingItem> CollectingReactionHandlingItems { get; set; } = new List<CollectingReactionHandlingItem>();
     }
 
     public class CollectingReactionItem

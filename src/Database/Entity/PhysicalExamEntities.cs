@@ -105,10 +105,10 @@ namespace CALNELIA.Database.Entity
         public PhysicalExamResultEnum Result { get; set; }
         public DateTime? PrintDate { get; set; }
         public string PrintOperator { get; set; }
-        public string CreatedOrgName { get; set; }
+        public string CreatedOrgid { get; set; }
         public string ImageUrl { get; set; }
         public DateTime ExpireDate { get; set; }
-        public AvailableOrNotEnum StatusEnum { get; set; }
+        public AvailableOrNotEnum Status { get; set; }
         public string Remark { get; set; }
         public DateTime Updated { get; set; }
         public string BranchCode { get; set; }
@@ -127,9 +127,42 @@ namespace CALNELIA.Database.Entity
         public string Reason { get; set; }
         public string TimeLimit { get; set; }
         public ValudationType ValudationType { get; set; }
+        /// <summary>Made by the SPEP (protein) validation rather than the exam-info validation.</summary>
+        public bool IsSpep { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
         public Guid CreatorId { get; set; }
         public Guid? UpdaterId { get; set; }
+    }
+
+    /// <summary>One answer of a medical-history inquiry.</summary>
+    public class SubMedicalRecord
+    {
+        public Guid Id { get; set; }
+        public Guid MedicalRecorId { get; set; }
+        public string Question { get; set; }
+        public YesOrNoEnum Result { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    /// <summary>One measure taken while handling an adverse donation reaction.</summary>
+    public class CollectingReactionHandlingItem
+    {
+        public Guid Id { get; set; }
+        public Guid CollectingReactionId { get; set; }
+        public string HandlingTitle { get; set; }
+    }
+
+    /// <summary>A follow-up (回访) of an adverse donation reaction.</summary>
+    public class CollectingReactionFollowRecord
+    {
+        public Guid Id { get; set; }
+        public Guid CollectingReactionId { get; set; }
+        public DateTime Create { get; set; }
+        public DateTime Update { get; set; }
+        public Guid CreatorId { get; set; }
+        public string FollowPerson { get; set; }
+        public DateTime FollowTime { get; set; }
+        public string Context { get; set; }
     }
 }

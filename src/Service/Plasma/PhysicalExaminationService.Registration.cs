@@ -105,7 +105,7 @@ namespace CALNELIA.Service.Plasma
         public MedicalRecordDTO GetLastMedicalRecord(Guid archiveId)
         {
             using (var db = NewContext())
-                return db.MedicalRecords.Where(m => m.ArchiveId == archiveId && m.StatusEnum != AvailableOrNotEnum.作废)
+                return db.MedicalRecords.Where(m => m.ArchiveId == archiveId && m.Status != AvailableOrNotEnum.作废)
                     .OrderByDescending(m => m.Created).FirstOrDefault()
                     .CopyTo(new MedicalRecordDTO()) ?? throw new NoMedicalRecordException(archiveId.ToString());
         }

@@ -97,7 +97,7 @@ namespace CALNELIA.Service.Plasma
             {
                 var r = Valid(db, archiveId).OrderByDescending(e => e.DateCollected).FirstOrDefault();
                 if (r == null && check) throw new NoRegistrationException(archiveId.ToString());
-                return r == null ? null : ToDto(r);
+                return r == null ? null : ToDto(r, db.Archives.Include("PersonalInfo").First(a => a.Id == r.ArchiveId));
             }
         }
 

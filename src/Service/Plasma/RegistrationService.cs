@@ -30,7 +30,7 @@ namespace CALNELIA.Service.Plasma
                     if (check) throw new Utility.Exception.NoRegistrationException();
                     return null;
                 }
-                return new RegistrationDTO { Id = r.Id, ArchiveId = r.ArchiveId, SupplyNum = r.SupplyNum, DateCollected = r.DateCollected };
+                return ToDto(r, db.Archives.Include("PersonalInfo").First(a => a.Id == r.ArchiveId));
             }
         }
 

@@ -50,7 +50,7 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
                 .UpdatePhysicalExamRecordWithResult(ModelTransfer.PhysicalExamRecordTransfer(exam));
             // The message goes in TempData so it survives the redirect to the exam list.
             TempData["ErrorMsg"] = result ? "修改成功" : "修改失败";
-            return RedirectToAction("Index", "Exam");
+            return RedirectToAction("Index", "ExamInfoValidation");
         }
 
         public override string ViewPower

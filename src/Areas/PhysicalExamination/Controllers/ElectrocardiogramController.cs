@@ -1,7 +1,7 @@
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
 using CALNELIA.Service;
-using CALNELIA.Utility.Const;
+using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.PhysicalExamination.Models;
@@ -356,7 +356,7 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
                     }
                 }
             }
-            catch (NoXRayRecordException ex)
+            catch (NoElectrocardiogramException ex)
             {
                 ViewBag.ErrorMsg = "没有找到指定心电信息。";
             }

@@ -1,7 +1,6 @@
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
 using CALNELIA.Service;
-using CALNELIA.Web.Areas.Regist.Common;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Areas.PhysicalExamination.Models;
 using CALNELIA.Web.Models;
@@ -88,18 +87,18 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
                 if (result)
                 {
                     TempData["ErrorMsg"] = "审核成功";
-                    TempData["CreateSuccess"] = true;
+                    TempData["CreateSuccessed"] = true;
                 }
                 else
                 {
                     TempData["ErrorMsg"] = "审核失败，该浆员已审核，请查正。如未审核，请重新尝试提交，如果多次失败，请联系管理员。";
-                    TempData["CreateSuccess"] = false;
+                    TempData["CreateSuccessed"] = false;
                 }
             }
             catch (NoRegistrationException)
             {
                 TempData["ErrorMsg"] = "找不到对应的登记信息。";
-                TempData["CreateSuccess"] = false;
+                TempData["CreateSuccessed"] = false;
             }
 
             // The outcome message is in TempData, so the Index list can show it after the

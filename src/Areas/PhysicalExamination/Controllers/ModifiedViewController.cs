@@ -1,26 +1,17 @@
 using CALNELIA.DTO;
-using CALNELIA.DTO.Plasma.BasicInfo;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
-using CALNELIA.DTO.Plasma.Query;
 using CALNELIA.Service;
-using CALNELIA.Service.InternalService;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
-using CALNELIA.Web.Areas.ArchiveManage.Models;
-using CALNELIA.Web.Areas.Organization.Models;
 using CALNELIA.Web.Areas.PhysicalExamination.Models;
-using CALNELIA.Web.Areas.QueryDataManage.Models;
 using CALNELIA.Web.Areas.Regist.Models;
-using CALNELIA.Web.Areas.System.Models;
 using CALNELIA.Web.Models;
-using CALNELIA.Web.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using CALNELIA.Web.Areas.QualityControl.Models;
 using NPOI.SS.Formula.Functions;
 
 namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers

@@ -1,8 +1,6 @@
 using System.Web;
 using System.Web.Mvc;
 
-using CALNELIA.Utility.Common;
-using CALNELIA.Utility.Db;
 using CALNELIA.DTO;
 using CALNELIA.Service;
 using CALNELIA.Web.Controllers;

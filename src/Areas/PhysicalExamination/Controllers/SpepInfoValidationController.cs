@@ -69,18 +69,18 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
                 if (success)
                 {
                     TempData["ErrorMsg"] = "审核成功";
-                    TempData["CreateSuccess"] = true;
+                    TempData["CreateSuccessed"] = true;
                 }
                 else
                 {
                     TempData["ErrorMsg"] = "审核失败，请重新尝试提交，如果多次失败，请联系管理员。";
-                    TempData["CreateSuccess"] = false;
+                    TempData["CreateSuccessed"] = false;
                 }
             }
             catch (NoRegistrationException)
             {
                 TempData["ErrorMsg"] = "找不到对应的登记信息。";
-                TempData["CreateSuccess"] = false;
+                TempData["CreateSuccessed"] = false;
             }
 
             // Messages go into TempData, not ViewBag, so they survive this redirect and are read

@@ -1,6 +1,5 @@
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.PersonalInfo;
-using CALNELIA.DTO.Plasma.Regist;
 using CALNELIA.DTO.User;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
@@ -11,8 +10,6 @@ using CALNELIA.Web.Areas.PhysicalExamination.Models;
 using System.Web;
 using System.Web.Mvc;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Service.External;
-using CALNELIA.Web.Common;
 using CALNELIA.Web.Models;
 
 namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers

@@ -5,7 +5,7 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Models
     /// <summary>
     /// Physical exam query page; shows station and supply-number filters by default.
     /// </summary>
-    public class QueryPhysicalExamModel : BaseQueryModel
+    public class QueryPhysicalExamModel : SupplySnQueryModel
     {
         public QueryPhysicalExamModel()
         {

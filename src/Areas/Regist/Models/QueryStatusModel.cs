@@ -43,6 +43,9 @@ namespace CALNELIA.Web.Areas.Regist.Models
         {
             ShowArchiveStatusQueryInModifiedView = true;
         }
+
+        /// <summary>Whether the list shows the reason of each plasma-status change.</summary>
+        public bool ChangePlasmaStatusDescription { get; set; }
     }
 
     /// <summary>

@@ -62,6 +62,7 @@ namespace CALNELIA.DTO.Plasma.PhysicalInfo
         public string ImageUrl { get; set; }
         public bool Used { get; set; }
         public string RejectReason { get; set; }
+        public PersonalInfo.ArchiveDTO Archive { get; set; }
     }
 
     public class MedicalRecordDTO
@@ -76,15 +77,26 @@ namespace CALNELIA.DTO.Plasma.PhysicalInfo
         public PhysicalExamResultEnum Result { get; set; }
         public DateTime? PrintDate { get; set; }
         public string PrintOperator { get; set; }
-        public string CreatedOrgName { get; set; }
+        public string CreatedOrgid { get; set; }
         public string ImageUrl { get; set; }
         public DateTime ExpireDate { get; set; }
-        public AvailableOrNotEnum StatusEnum { get; set; }
+        public AvailableOrNotEnum Status { get; set; }
         public string Remark { get; set; }
         public DateTime Updated { get; set; }
         public string BranchCode { get; set; }
         public bool Used { get; set; }
         public string Accendant { get; set; }
+        public PersonalInfo.ArchiveDTO Archive { get; set; }
+        public IList<SubMedicalRecordDTO> SubMedicalRecords { get; set; } = new List<SubMedicalRecordDTO>();
+    }
+
+    public class SubMedicalRecordDTO
+    {
+        public Guid Id { get; set; }
+        public Guid MedicalRecorId { get; set; }
+        public string Question { get; set; }
+        public YesOrNoEnum Result { get; set; }
+        public DateTime Updated { get; set; }
     }
 
     public class ModifiedPlasmaStatusDTO
@@ -101,6 +113,7 @@ namespace CALNELIA.DTO.Plasma.PhysicalInfo
         public DateTime Updated { get; set; }
         public Guid CreatorId { get; set; }
         public Guid? UpdaterId { get; set; }
+        public RegistrationDTO Registration { get; set; }
     }
 
     public class RejectPlasmaReasonDTO
@@ -134,5 +147,28 @@ namespace CALNELIA.DTO.Plasma.PhysicalInfo
         public string Witness { get; set; }
         public string Remark { get; set; }
         public IList<CollectingReactionItemDTO> CollectingReactionItems { get; set; } = new List<CollectingReactionItemDTO>();
+        public IList<CollectingReactionHandlingItemDTO> CollectingReactionHandlingItems { get; set; } = new List<CollectingReactionHandlingItemDTO>();
+        public RegistrationDTO Registration { get; set; }
+    }
+
+    public class CollectingReactionFollowRecordDTO
+    {
+        public Guid Id { get; set; }
+        public Guid CollectingReactionId { get; set; }
+        public DateTime Create { get; set; }
+        public DateTime Update { get; set; }
+        public Guid CreatorId { get; set; }
+        public string FollowPerson { get; set; }
+        public DateTime FollowTime { get; set; }
+        public string Context { get; set; }
+    }
+
+    /// <summary>A physical exam to edit, with its registration's donor and the donor's exam before it.</summary>
+    public class PhysicalExamInfoEditDTO
+    {
+        public PersonalInfo.ArchiveDTO Archive { get; set; }
+        public RegistrationDTO CurrentRegistration { get; set; }
+        public PhysicalExamRecordDTO LastRecord { get; set; }
+        public PhysicalExamRecordDTO CurrentRecord { get; set; }
     }
 }
