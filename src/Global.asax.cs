@@ -35,9 +35,11 @@ namespace CALNELIA.Web
             AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
             NLog.GlobalDiagnosticsContext.Set("LogDirectory", System.IO.Path.Combine(dataDirectory, "logs"));
             AreaRegistration.RegisterAllAreas();
-            // TempData lives in Redis (MVC asks the resolver for its ITempDataProvider; null leaves the rest as it is)
+            // TempData lives in Redis, apart for each database a site serves (MVC asks the resolver for its
+            // ITempDataProvider; null leaves the rest as it is)
+            var tempDataOptions = new RedisTempDataProviderOptions { KeyPrefix = "TempData:" + dataDirectory };
             DependencyResolver.SetResolver(t => t == typeof(ITempDataProvider)
-                ? new RedisTempDataProvider(new RedisTempDataProviderOptions(), RedisConnection.Database((int)DatabaseIndexEnum.Session)) : null,
+                ? new RedisTempDataProvider(tempDataOptions, RedisConnection.Database((int)DatabaseIndexEnum.Session)) : null,
                 t => new object[0]);
             GlobalConfiguration.Configure(config =>
                 config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}/{id}", new { id = RouteParameter.Optional }));

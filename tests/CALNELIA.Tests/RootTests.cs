@@ -23,7 +23,7 @@ namespace CALNELIA.Tests
             using (var browser = _site.Open(SiteFixture.Admin, SiteFixture.AdminPassword))
             {
                 browser.Get("Home/Set");
-                Assert.True(RedisConnection.Database((int)DatabaseIndexEnum.Session).KeyExists("TempData:" + SiteFixture.Admin));
+                Assert.True(RedisConnection.Database((int)DatabaseIndexEnum.Session).KeyExists("TempData:" + AppDomain.CurrentDomain.GetData("DataDirectory") + ":" + SiteFixture.Admin));
                 var page = browser.Get("Home/Get");
                 Assert.Contains("Hello World", page);
                 Assert.Contains("1234", page);
