@@ -54,6 +54,7 @@ namespace CALNELIA.DTO.Plasma
         public string SupplyNum { get; set; }
         public int DailyOrder { get; set; }
         public int RegisterType { get; set; }
+        public int PlasmaType { get; set; }
         public SourceTypeEnum SourceType { get; set; }
         public string Status { get; set; }
         public string ExpiredDate { get; set; }

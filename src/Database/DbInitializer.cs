@@ -56,6 +56,10 @@ namespace CALNELIA.Database
             new[] { "Material", "物资管理" },
             new[] { "Regist", "浆员登记" },
             new[] { "Report", "报表" },
+            new[] { "Sampling", "血样管理" },
+            new[] { "BloodSampleHB", "HB管理" },
+            new[] { "QuickCheckResultMgmt", "快检管理" },
+            new[] { "RevisitSampleManage", "回访血样" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -102,6 +106,13 @@ namespace CALNELIA.Database
             new[] { "Regist", "CollectingRecord", "采浆记录", "CollectingRecord" },
             new[] { "Report", "Report", "报表查询", null },
             new[] { "Regist", "Registration", "每日登记", "RegistrationView" },
+            new[] { "Sampling", "BloodSample", "血样采集", "SamplingView" },
+            new[] { "Sampling", "SpepSample", "蛋白电泳血样", "SpepSamplingView" },
+            new[] { "Sampling", "ReceiveSample", "血样接收", "ReceiveSampleView" },
+            new[] { "BloodSampleHB", "SampleHB", "HB结果", "SampleHB" },
+            new[] { "QuickCheckResultMgmt", "QuickCheckResult", "快检结果", "KJ001" },
+            new[] { "RevisitSampleManage", "RevisitSampleManage", "回访队列", null },
+            new[] { "RevisitSampleManage", "CreateRevisitSample", "新建回访血样", "RevisitSampleManage/CreateRevisitSample" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -141,6 +152,7 @@ namespace CALNELIA.Database
             { "CanCollectPlasmaMinAge", "18" }, { "CanCollectPlasmaMaxAge", "55" },
             { "MinAge", "18" }, { "MaxAge", "55" }, { "RegularPlasmaMaxAge", "60" }, { "NearestTimeBetweenTwoPlasma", "14" },
             { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
+            { "SampleHBMaxTime", "48" }, { "Y_LIMIT_RECEIVE_HOURS", "48" }, { "R_LIMIT_RECEIVE_HOURS", "48" }, { "Receivefromdaybefore", "2" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

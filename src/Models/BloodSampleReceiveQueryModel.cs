@@ -15,4 +15,10 @@ namespace CALNELIA.Web.Models
         /// <summary>A SampleTypeEnum value; null for every type.</summary>
         public int? SampleType { get; set; }
     }
+
+    /// <summary>Query of blood samples; IsRevisit "1" lists the revisit samples only.</summary>
+    public class BloodSampleQueryModel : BloodSampleReceiveQueryModel
+    {
+        public string IsRevisit { get; set; }
+    }
 }

@@ -8,7 +8,7 @@ namespace CALNELIA.Web.Models
 {
     public static partial class ModelTransfer
     {
-        public static ArchiveModel ArchiveTransfer(ArchiveDTO dto)
+        public static ArchiveModel ArchiveTransfer(this ArchiveDTO dto)
         {
             var model = Copy<ArchiveModel>(dto);
             if (model == null) return null;

@@ -49,7 +49,14 @@ namespace CALNELIA.Web.Models
             return model;
         }
 
-        public static QuickCheckResultModel QuickCheckResultTransfer(QuickCheckResultDto dto) => Copy<QuickCheckResultModel>(dto);
+        public static QuickCheckResultModel QuickCheckResultTransfer(QuickCheckResultDto dto)
+        {
+            var model = Copy<QuickCheckResultModel>(dto);
+            if (model == null) return null;
+            model.Sample = dto.Sample == null ? null : BloodSampleTransfer(dto.Sample, true);
+            model.BloodTestConsumables = BloodTestConsumablesTransfer(dto.Consumables);
+            return model;
+        }
 
         public static BloodSampleModel BloodSampleTransfer(BloodSampleDTO dto)
         {

@@ -53,5 +53,7 @@ namespace CALNELIA.Service
         public static ITCUTestService CreateTCUTestService(Guid userId = default(Guid)) => new TCUTestService(userId);
         public static IHBsAgAntibodyRecordService CreateHBsAgAntibodyRecordService(Guid userId = default(Guid)) => new HBsAgAntibodyRecordService(userId);
         public static ICardService CreateCardService(Guid userId = default(Guid)) => new CardService(userId);
+        public static IBloodSampleHBService CreateBloodSampleHBService(Guid userId = default(Guid)) => new BloodSampleHBService(userId);
+        public static ITempBloodSampleService CreateTempBloodSampleService(Guid userId = default(Guid)) => new TempBloodSampleService(userId);
     }
 }

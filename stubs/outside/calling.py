@@ -2,8 +2,8 @@
 room ("<station>_Exam", "<station>_Plasma" ...) and numbers the day's arrivals of each room from 1.
 POST queue/Add {NowRoom|prefix, name, GuId|uid, Token|token} puts the donor at the end of the room's queue
 and answers {code: "1", message: <number>}; POST queue/ConfirmForStation {Queue|queue, Params|confirmValue,
-NextQueue, Token|token} takes the donor out of the queue (and into NextQueue when given). code "0" and the
-reason when the request can't be done."""
+NextQueue, Token|token} takes the donor out of the queue (and into NextQueue when given); POST queue/Waiting
+{Queue, Token} answers how many wait in the room. code "0" and the reason when the request can't be done."""
 import datetime
 
 QUEUES = {}
@@ -38,4 +38,10 @@ def confirm(request):
     return {"code": "1", "message": str(enqueue(following, uid, waiting[0]["name"])) if following else ""}
 
 
-ROUTES = {"/calling/queue/Add": add, "/calling/queue/ConfirmForStation": confirm}
+def waiting(request):
+    if not (request.value("Token") or request.value("token")):
+        return {"code": "0", "message": "no token"}
+    return {"code": "1", "message": str(len(QUEUES.get(request.value("Queue") or request.value("queue"), [])))}
+
+
+ROUTES = {"/calling/queue/Add": add, "/calling/queue/ConfirmForStation": confirm, "/calling/queue/Waiting": waiting}

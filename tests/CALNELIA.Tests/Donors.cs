@@ -49,10 +49,7 @@ namespace CALNELIA.Tests
         {
             var page = browser.Get("Regist/Registration/Create?IdNum=" + idNum);
             if (!page.Contains("/Regist/Registration/Save")) return page;
-            var fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(page, "name=\"([^\"]+)\" type=\"hidden\" value=\"([^\"]*)\""))
-                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
-            return browser.Post("Regist/Registration/Save", fields);
+            return browser.Post("Regist/Registration/Save", HiddenFields(page));
         }
 
         /// <summary>Registers the donor today; returns the supply number.</summary>
@@ -62,6 +59,54 @@ namespace CALNELIA.Tests
                 throw new InvalidOperationException(idNum + " was not registered");
             var answer = browser.Post("Regist/Registration/GetSupplyNum", new Dictionary<string, string> { ["IDNum"] = idNum });
             return Regex.Match(answer, "\"SupplyNum\":\"([^\"]+)\"").Groups[1].Value;
+        }
+
+        /// <summary>The hidden fields of the page's forms.</summary>
+        public static Dictionary<string, string> HiddenFields(string page)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(page, "name=\"([^\"]+)\" type=\"hidden\" value=\"([^\"]*)\""))
+                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            return fields;
+        }
+
+        /// <summary>Posts the new-sample form of a donor registered today as it is filled in (an exam sample collected
+        /// now); returns the page it leads to, or the form's page when it offers no form.</summary>
+        public static string TrySample(Browser browser, string idNum)
+        {
+            var page = browser.Get("Sampling/BloodSample/Create?IdNum=" + idNum);
+            if (!page.Contains("/Sampling/BloodSample/Save")) return page;
+            var fields = HiddenFields(page);
+            fields["SampleType"] = "11";
+            fields["CollectDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            return browser.Post("Sampling/BloodSample/Save", fields, "Sampling/BloodSample/Create?IdNum=" + idNum);
+        }
+
+        /// <summary>Takes the exam sample of a donor registered today; returns the sample's id.</summary>
+        public static string Sample(Browser browser, string idNum)
+        {
+            TrySample(browser, idNum);
+            var id = Regex.Match(browser.Get("Sampling/BloodSample/Index?Crteria=" + idNum), "/Sampling/BloodSample/Info/([0-9a-f-]{36})").Groups[1].Value;
+            return id != "" ? id : throw new InvalidOperationException("no sample of " + idNum + " was taken");
+        }
+
+        /// <summary>Receives the sample.</summary>
+        public static void Receive(Browser browser, string sampleId)
+        {
+            var fields = new Dictionary<string, string> { ["BloodSample.Id"] = sampleId, ["BloodSample.SampleState"] = "1" };
+            if (!browser.Post("Sampling/ReceiveSample/Receive", fields, "Sampling/ReceiveSample/Index").Contains("接收成功"))
+                throw new InvalidOperationException("sample " + sampleId + " was not received");
+        }
+
+        /// <summary>A new donor registered today whose exam sample is taken (and received when receive); returns the
+        /// ID number; supplyNum: the supply number (the sample's number too), sampleId: the sample's id.</summary>
+        public static string Sampled(Browser browser, out string supplyNum, out string sampleId, bool receive = false)
+        {
+            var idNum = Create(browser);
+            supplyNum = Register(browser, idNum);
+            sampleId = Sample(browser, idNum);
+            if (receive) Receive(browser, sampleId);
+            return idNum;
         }
 
         /// <summary>The archive's id, from its edit form.</summary>

@@ -15,7 +15,7 @@ namespace CALNELIA.Service.Plasma
     {
         public BloodSpepService(Guid userId) : base(userId) { }
 
-        /// <summary>The archive's latest electrophoresis, made up to before (earlier: before it) when given;
+        /// <summary>The archive's latest electrophoresis with its sample, made up to before (earlier: before it) when given;
         /// NotFoundException when none.</summary>
         public BloodSpepDTO GetLastBloodSpepByArchiveId(Guid archiveId, DateTime? before = null, bool earlier = false)
         {
@@ -27,7 +27,9 @@ namespace CALNELIA.Service.Plasma
                     var at = before.Value;
                     q = earlier ? q.Where(b => b.Created < at) : q.Where(b => b.Created <= at);
                 }
-                return q.OrderByDescending(b => b.Created).FirstOrDefault().CopyTo(new BloodSpepDTO()) ?? throw new NotFoundException(archiveId.ToString());
+                var spep = q.OrderByDescending(b => b.Created).FirstOrDefault().CopyTo(new BloodSpepDTO()) ?? throw new NotFoundException(archiveId.ToString());
+                spep.Sample = db.BloodSamples.FirstOrDefault(e => e.Id == spep.SampleId).CopyTo(new BloodSampleDTO());
+                return spep;
             }
         }
     }

@@ -89,7 +89,7 @@ namespace CALNELIA.Service.Plasma
         public RegistrationDTO GetRegistration(Guid id, bool check) =>
             GetRegistrationId(id) ?? (check ? throw new NoRegistrationException() : (RegistrationDTO)null);
 
-        /// <summary>The archive's latest registration (not cancelled). check: NoRegistrationException when there
+        /// <summary>The archive's latest registration (not cancelled) with its archive. check: NoRegistrationException when there
         /// is none; otherwise null.</summary>
         public RegistrationDTO GetLastRegistration(Guid archiveId, bool check)
         {
@@ -97,7 +97,7 @@ namespace CALNELIA.Service.Plasma
             {
                 var r = Valid(db, archiveId).OrderByDescending(e => e.DateCollected).FirstOrDefault();
                 if (r == null && check) throw new NoRegistrationException(archiveId.ToString());
-                return r == null ? null : ToDto(r);
+                return r == null ? null : ToDto(r, db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.Id == r.ArchiveId));
             }
         }
 

@@ -199,7 +199,7 @@ namespace CALNELIA.Utility.Enum
         Archive = 3,
         archive = Archive,
         Register = 5,
-        SimgleRegister = 6,
+        SimgleRegister = Archive,
         BloodSampleRegister = 7,
         BloodSampleRevisit = 8,
         BloodSampleHB = 9,

@@ -7,6 +7,7 @@ namespace CALNELIA.Utility.Exception
     public class ArchiveExistInOtherStation : System.Exception { public ArchiveExistInOtherStation() { } public ArchiveExistInOtherStation(string message) : base(message) { } }
     public class ArchiveNotFoundException : System.Exception { public ArchiveNotFoundException() { } public ArchiveNotFoundException(string message) : base(message) { } }
     public class AuthenticationFailedException : System.Exception { public AuthenticationFailedException() { } public AuthenticationFailedException(string message) : base(message) { } }
+    public class BloodSampleHBExistsExceptions : System.Exception { public BloodSampleHBExistsExceptions() { } public BloodSampleHBExistsExceptions(string message) : base(message) { } }
     public class CanNotCreateFailedElectrocardiogramException : System.Exception { public CanNotCreateFailedElectrocardiogramException() { } public CanNotCreateFailedElectrocardiogramException(string message) : base(message) { } }
     public class CanNotCreateFailedXrayRecordException : System.Exception { public CanNotCreateFailedXrayRecordException() { } public CanNotCreateFailedXrayRecordException(string message) : base(message) { } }
     public class CardSnDuplicatedException : System.Exception { public CardSnDuplicatedException() { } public CardSnDuplicatedException(string message) : base(message) { } }

@@ -7,7 +7,7 @@ namespace CALNELIA.Web.Areas.Payment.Models
     /// Query model for haemoglobin results of one sample; turns on the supply-number field shown by
     /// the base query form.
     /// </summary>
-    public class QueryBloodSampleHBModel : BaseQueryModel
+    public class QueryBloodSampleHBModel : SupplySnQueryModel
     {
         public QueryBloodSampleHBModel()
             : base()

@@ -138,7 +138,7 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
                     {
                         // 新建快速检验日志记录
                         QuickCheckResultDto dto = ServiceManagerFactory.CreateQuickCheckResultService(UserGuid).GetTodayQuickCheckResult(model.SampleId);
-                        var bloodSampleDto = ServiceManagerFactory.CreateSamplingService(UserGuid).GetSampleId(model.SampleId);
+                        var bloodSampleDto = ServiceManagerFactory.CreateSamplingService(UserGuid).GetSample(model.SampleId);
                         var registInfo = ServiceManagerFactory.CreateRegistrationService(UserGuid).GetLastRegistration(bloodSampleDto.Archiveid, true);
                         ISysOptionLogService optionLogService = ServiceManagerFactory.CreateSysOptionLogService(UserGuid);
                         SysOptionLogDto optionLog = optionLogService.GetLogOptionDto(SysOptionLogTypeEnum.新建快速检验信息, false);
@@ -282,7 +282,7 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
             }
 
             // 新建快速检验日志记录
-            QuickCheckResultDto dto = ServiceManagerFactory.CreateQuickCheckResultService(Guid.Empty).GetSamplmByQuickCheckResultId(id);
+            QuickCheckResultDto dto = ServiceManagerFactory.CreateQuickCheckResultService(Guid.Empty).GetCheckResultById(id);
             var registInfo = ServiceManagerFactory.CreateRegistrationService(UserGuid).GetLastRegistration(dto.Sample.Archiveid, true);
             ISysOptionLogService optionLogService = ServiceManagerFactory.CreateSysOptionLogService(UserGuid);
             SysOptionLogDto optionLog = optionLogService.GetLogOptionDto(SysOptionLogTypeEnum.审核快速检验信息, false);
@@ -382,7 +382,7 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
                     {                  
                         foreach (var entity in list)
                         {
-                            QuickCheckResultDto dto = ServiceManagerFactory.CreateQuickCheckResultService(Guid.Empty).GetSamplmByQuickCheckResultId(entity.Id);
+                            QuickCheckResultDto dto = ServiceManagerFactory.CreateQuickCheckResultService(Guid.Empty).GetCheckResultById(entity.Id);
                             var registInfo = ServiceManagerFactory.CreateRegistrationService(UserGuid).GetLastRegistration(dto.Sample.Archiveid, true);
                             ISysOptionLogService optionLogService = ServiceManagerFactory.CreateSysOptionLogService(UserGuid);
                             SysOptionLogDto optionLog = optionLogService.GetLogOptionDto(SysOptionLogTypeEnum.审核快速检验信息, false);

@@ -2,7 +2,7 @@ using CALNELIA.Web.Models;
 
 namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Models
 {
-    public class QueryQuickCheckResultModel : BaseQueryModel
+    public class QueryQuickCheckResultModel : SupplySnQueryModel
     {
         /// <summary>
         /// Set before model binding, so a posted ShowCrteria value still overrides this default.

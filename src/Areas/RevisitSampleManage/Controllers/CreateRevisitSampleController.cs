@@ -10,6 +10,7 @@ using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.DTO.Plasma.PlasmaStorage;
 using CALNELIA.DTO.Plasma.RevisitSampleManage;
 using CALNELIA.Service;
+using CALNELIA.Service.Plasma;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
@@ -137,7 +138,7 @@ namespace CALNELIA.Web.Areas.RevisitSampleManage.Controllers
                                                 BloodSampleDTO sample = new BloodSampleDTO();
                                                 // Cancelled samples are ignored, and only revisit
                                                 // samples count toward an open previous sample.
-                                                var tempSamples = samplingServcie.GetSamples(archive.Id).Where(e => e.SampleState != SampleStateEnum.Canceled && e.SampleType == SampleTypeEnum.Revisit);
+                                                var tempSamples = samplingServcie.GetSampleByArchiveId(archive.Id).Where(e => e.SampleState != SampleStateEnum.Canceled && e.SampleType == SampleTypeEnum.Revisit);
                                                 if (tempSamples.Count() != 0)
                                                 {
                                                     // The sample with the latest CollectDate is taken as

@@ -12,7 +12,6 @@ using CALNELIA.Utility.Helper;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Areas.Sampling.Models;
 using CALNELIA.Web.Models;
-using CALNELIA.Web.Models.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +58,7 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
             }
 
             var sampleList = samplingService.GetSampleList(queryModel.From, queryModel.To, queryModel.Crteria,
-                queryModel.SupplySn, station, queryModel.Offset, queryModel.Limit, ref resultCount, true, sampleType,
+                queryModel.SupplySn, station, queryModel.Offset, queryModel.Limit, out resultCount, true, sampleType,
                 queryModel.Station, SampleTypeEnum.TestHB).ToList();
 
             var list = new List<BloodSampleModel>(sampleList.Count);
@@ -186,7 +185,7 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
                     }
 
                     var count = 0;
-                    var sampleexistuser = samplingService.GetSampleList(null, null, null, registration.SupplyNum, null, 0, 0, ref count,true, null, "",SampleTypeEnum.TestHB);
+                    var sampleexistuser = samplingService.GetSampleList(null, null, null, registration.SupplyNum, null, 0, 0, out count,true, null, "",SampleTypeEnum.TestHB);
                     if (sampleexistuser.Any(d => d.SampleType != SampleTypeEnum.Revisit && (d.SampleState == SampleStateEnum.Normal || d.SampleState == SampleStateEnum.Received)))
                     {
                         ViewBag.ErrorMsg = "此登记已存在有效血样";
@@ -266,7 +265,7 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
                     ViewBag.ReceiveMessage = string.Empty;
                     //标记回访血样
                     var model1 = new BloodSampleDTO();
-                    var samples = samplingService.GetSamples(archive.Id).Where(e =>
+                    var samples = samplingService.GetSampleByArchiveId(archive.Id).Where(e =>
                         e.SampleState != SampleStateEnum.Deleted && e.SampleType == SampleTypeEnum.Revisit);
                     if (samples.Count() != 0)
                     {
@@ -440,7 +439,7 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
                                         {
                                             //存在时限内的回访血样不允许创建
                                             var lastsamples = new BloodSampleDTO();
-                                            var samples = samplingService.GetSamples(archive.Id).Where(e =>
+                                            var samples = samplingService.GetSampleByArchiveId(archive.Id).Where(e =>
                                                 e.SampleState != SampleStateEnum.Deleted && e.SampleType == SampleTypeEnum.Revisit);
 
                                             if (samples.Count() != 0)
@@ -918,7 +917,7 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
             var model = new BloodSampleModel();
             try
             {
-                var dto = ServiceManagerFactory.CreateSamplingService(UserGuid).GetSampleId(id);
+                var dto = ServiceManagerFactory.CreateSamplingService(UserGuid).GetSample(id);
 
                 if (dto != null)
                 {

@@ -1,6 +1,7 @@
 using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.Service;
+using CALNELIA.Service.Plasma;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.Sampling.Models;
@@ -136,6 +137,8 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
             // the number of the sample just handled.
             model.SupplySn = "";
             model.SampleNum = "";
+            // Index takes no sample as a route value (it would go as the type's name).
+            model.BloodSample = null;
             return RedirectToAction("Index", model);
         }
 

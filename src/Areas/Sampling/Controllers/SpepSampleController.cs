@@ -1,7 +1,7 @@
 using CALNELIA.Service;
 using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
-using CALNELIA.Service.DataProvider;
+using CALNELIA.Service.Plasma;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Models;
 using System;
@@ -11,7 +11,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using CALNELIA.Utility;
-using CALNELIA.DTO.Common;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.Web.Areas.Sampling.Models;
 using CALNELIA.Web.Areas.Regist.Models;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CALNELIA.Utility.Enum;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 
@@ -27,9 +28,71 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public string ReceiveDeptName { get; set; }
         public DateTime? ReceiveDate { get; set; }
         public string RejectedReason { get; set; }
+        public string Creator { get; set; }
+        public string RegisterBranch { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
         public ArchiveDTO Archive { get; set; }
+        public IList<BloodTestResultDTO> BloodTestResults { get; set; }
+    }
+
+    /// <summary>A sample taken at a registration.</summary>
+    public class BloodSampleRegistDTO : BloodSampleDTO
+    {
+        public RegistrationDTO Registration { get; set; }
+    }
+
+    /// <summary>A revisit sample (回访血样).</summary>
+    public class BloodSampleRevisitDTO : BloodSampleDTO
+    {
+        public string RevistCollecter { get; set; }
+    }
+
+    /// <summary>Samples received together: the receipt's fields apply to each.</summary>
+    public class BatchReceiveSampleDTO
+    {
+        public string Receiver { get; set; }
+        public string ReceiveOrgId { get; set; }
+        public string ReceiveDeptId { get; set; }
+        public string ReceiveDeptName { get; set; }
+        public DateTime? ReceiveDate { get; set; }
+        public SampleStateEnum SampleState { get; set; }
+        public IList<BloodSampleDTO> BloodSamples { get; set; }
+    }
+
+    public class BloodSampleHBDTO
+    {
+        public Guid Id { get; set; }
+        public Guid? SampleId { get; set; }
+        public Guid? RegistrationId { get; set; }
+        public NormalOrNotEnum HB { get; set; }
+        public double? HBValue { get; set; }
+        public DateTime DateCollected { get; set; }
+        public string Doctor { get; set; }
+        public string RegisterBranchCode { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public string SupplyNum { get; set; }
+        public int DailyOrder { get; set; }
+        public ArchiveDTO Archive { get; set; }
+    }
+
+    public class BloodTestConsumablesDTO
+    {
+        public Guid Id { get; set; }
+        public Guid? BloodTestResultId { get; set; }
+        public Guid? QuickCheckResultId { get; set; }
+        public Guid? HBId { get; set; }
+        public Guid? ALTId { get; set; }
+        public Guid? TPId { get; set; }
+        public Guid? PROId { get; set; }
+        public Guid? HBsAgId { get; set; }
+        public Guid? HCVAbId { get; set; }
+        public Guid? HIVAbId { get; set; }
+        public Guid? SyphilisId { get; set; }
+        public string Creator { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
     }
 
     public class BloodTestResultDTO
@@ -92,6 +155,7 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public bool IsUsed { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
+        public BloodSampleDTO Sample { get; set; }
     }
 
     public class HBsAgAntibodyRecordDto

@@ -1,4 +1,5 @@
 using System;
+using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.DTO.Plasma.QuickCheckResultManage
@@ -33,5 +34,7 @@ namespace CALNELIA.DTO.Plasma.QuickCheckResultManage
         public string RegisterBranchCode { get; set; }
         public string RegisterBranch { get; set; }
         public DateTime ExpiredDate { get; set; }
+        public BloodSampleDTO Sample { get; set; }
+        public BloodTestConsumablesDTO Consumables { get; set; }
     }
 }
