@@ -54,5 +54,7 @@ namespace CALNELIA.Service
         public static IHBsAgAntibodyRecordService CreateHBsAgAntibodyRecordService(Guid userId = default(Guid)) => new HBsAgAntibodyRecordService(userId);
         public static ICardService CreateCardService(Guid userId = default(Guid)) => new CardService(userId);
         public static IModifiedPlasmaStatusService CreateModifiedPlasmaStatusService(Guid userId = default(Guid)) => new ModifiedPlasmaStatusService(userId);
+        public static IBloodSampleHBService CreateBloodSampleHBService(Guid userId = default(Guid)) => new BloodSampleHBService(userId);
+        public static ITempBloodSampleService CreateTempBloodSampleService(Guid userId = default(Guid)) => new TempBloodSampleService(userId);
     }
 }
