@@ -8,6 +8,7 @@ namespace CALNELIA.Service.Plasma
     public partial interface IBloodSpepService
     {
         BloodSpepDTO GetLastBloodSpepByArchiveId(Guid archiveId, DateTime? before = null, bool earlier = false);
+        BloodSpepDTO GetSpepBySampleId(Guid sampleId);
     }
 
     /// <summary>The serum protein electrophoresis (蛋白电泳) of the donors' samples.</summary>
@@ -29,6 +30,18 @@ namespace CALNELIA.Service.Plasma
                 }
                 var spep = q.OrderByDescending(b => b.Created).FirstOrDefault().CopyTo(new BloodSpepDTO()) ?? throw new NotFoundException(archiveId.ToString());
                 spep.Sample = db.BloodSamples.FirstOrDefault(e => e.Id == spep.SampleId).CopyTo(new BloodSampleDTO());
+                return spep;
+            }
+        }
+
+        /// <summary>The electrophoresis of the sample, with it; SampleNotFoundException when none.</summary>
+        public BloodSpepDTO GetSpepBySampleId(Guid sampleId)
+        {
+            using (var db = NewContext())
+            {
+                var spep = db.BloodSpeps.Where(b => b.SampleId == sampleId).OrderByDescending(b => b.Created).FirstOrDefault()
+                    .CopyTo(new BloodSpepDTO()) ?? throw new SampleNotFoundException(sampleId.ToString());
+                spep.Sample = db.BloodSamples.FirstOrDefault(e => e.Id == sampleId).CopyTo(new BloodSampleDTO());
                 return spep;
             }
         }

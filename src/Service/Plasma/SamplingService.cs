@@ -23,6 +23,7 @@ namespace CALNELIA.Service.Plasma
         BloodSampleDTO GetLastSampleSpep(Guid archiveId, DateTime? before = null);
         BloodSampleDTO GetRecievedSample(string supplyNum);
         BloodTestResultDTO GetTestResultBySampleId(Guid sampleId);
+        BloodTestResultDTO GetTestResult(Guid id);
         bool HasBloodSampleToday(Guid archiveId);
         bool CanCreateRevisitSample(Guid archiveId);
         bool HasRevisitSampleNotReceive(Guid archiveId);
@@ -164,6 +165,18 @@ namespace CALNELIA.Service.Plasma
             using (var db = NewContext())
                 return db.BloodTestResults.Where(t => t.SampleId == sampleId && t.Status != AvailableOrNotEnum.作废)
                     .OrderByDescending(t => t.Created).FirstOrDefault().CopyTo(new BloodTestResultDTO());
+        }
+
+        /// <summary>The test with its sample and the sample's archive; SampleTestResultNotFoundException when none.</summary>
+        public BloodTestResultDTO GetTestResult(Guid id)
+        {
+            using (var db = NewContext())
+            {
+                var dto = db.BloodTestResults.FirstOrDefault(t => t.Id == id).CopyTo(new BloodTestResultDTO()) ?? throw new SampleTestResultNotFoundException(id.ToString());
+                var sample = db.BloodSamples.FirstOrDefault(e => e.Id == dto.SampleId);
+                dto.Sample = sample == null ? null : ToDto(sample, db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.Id == sample.Archiveid));
+                return dto;
+            }
         }
 
         /// <summary>Whether a sample of any type or state was entered for the archive today.</summary>
