@@ -61,6 +61,7 @@ namespace CALNELIA.Database
             new[] { "BloodSampleHB", "HB管理" },
             new[] { "QuickCheckResultMgmt", "快检管理" },
             new[] { "RevisitSampleManage", "回访血样" },
+            new[] { "Collecting", "采浆管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -122,6 +123,10 @@ namespace CALNELIA.Database
             new[] { "QuickCheckResultMgmt", "QuickCheckResult", "快检结果", "KJ001" },
             new[] { "RevisitSampleManage", "RevisitSampleManage", "回访队列", null },
             new[] { "RevisitSampleManage", "CreateRevisitSample", "新建回访血样", "RevisitSampleManage/CreateRevisitSample" },
+            new[] { "Collecting", "Validation", "采前核查", "ValidationView" },
+            new[] { "Collecting", "Collecting", "血浆采集", "CollectingView" },
+            new[] { "Collecting", "PlasmaHandleManage", "供浆者处理", "PlasmaHandleManage" },
+            new[] { "Collecting", "ScrapPlasma", "血浆报废", "ScrapPlasma" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

@@ -19,7 +19,9 @@ namespace CALNELIA.Web.Models
         public string Keyword { get; set; }
         public string Station { get; set; }
         public string SupplyNum { get; set; }
+        public string SupplySn { get; set; }
         public string CardSn { get; set; }
+        public bool? IsPaied { get; set; }
         public int faceType { get; set; }
         public int? PlasmaStatusValue { get; set; }
         public int? ArchiveStatusValue { get; set; }
@@ -70,7 +72,5 @@ namespace CALNELIA.Web.Models
         {
             ShowSupplyNum = true;
         }
-
-        public string SupplySn { get; set; }
     }
 }

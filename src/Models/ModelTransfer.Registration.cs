@@ -96,6 +96,7 @@ namespace CALNELIA.Web.Models
             var model = Copy<PlasmaModel>(dto);
             if (model == null) return null;
             if (withRegistration) model.Registration = RegistrationTransfer(dto.Registration);
+            if (dto.CollectingReaction != null) model.CollectingReaction = CollectingReactionTransfer(dto.CollectingReaction, false);
             model.AllowEditWeighPlasmaBag = allowEditWeighPlasmaBag;
             return model;
         }

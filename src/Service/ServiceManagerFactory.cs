@@ -56,5 +56,9 @@ namespace CALNELIA.Service
         public static IModifiedPlasmaStatusService CreateModifiedPlasmaStatusService(Guid userId = default(Guid)) => new ModifiedPlasmaStatusService(userId);
         public static IBloodSampleHBService CreateBloodSampleHBService(Guid userId = default(Guid)) => new BloodSampleHBService(userId);
         public static ITempBloodSampleService CreateTempBloodSampleService(Guid userId = default(Guid)) => new TempBloodSampleService(userId);
+        public static IValidationService CreateValidationService(Guid userId = default(Guid)) => new ValidationService(userId);
+        public static IScrapPlasmaService CreateScrapPlasmaService(Guid userId = default(Guid)) => new ScrapPlasmaService(userId);
+        public static IUnqualifiedArchiveHandleResponseService CreateUnqualifiedArchiveHandleResponseService(Guid userId = default(Guid)) => new UnqualifiedArchiveHandleResponseService(userId);
+        public static IUnqualifiedPlasmaHandleResponseService CreateUnqualifiedPlasmaHandleResponseService(Guid userId = default(Guid)) => new UnqualifiedPlasmaHandleResponseService(userId);
     }
 }

@@ -49,7 +49,9 @@ namespace CALNELIA.Tests
         {
             var page = browser.Get("Regist/Registration/Create?IdNum=" + idNum);
             if (!page.Contains("/Regist/Registration/Save")) return page;
-            return browser.Post("Regist/Registration/Save", HiddenFields(page));
+            var fields = HiddenFields(page);
+            fields["SourceType"] = "2";
+            return browser.Post("Regist/Registration/Save", fields);
         }
 
         /// <summary>Registers the donor today; returns the supply number.</summary>
@@ -115,6 +117,41 @@ namespace CALNELIA.Tests
             supplyNum = Register(browser, idNum);
             sampleId = Sample(browser, idNum);
             if (receive) Receive(browser, sampleId);
+            return idNum;
+        }
+
+        /// <summary>Posts the pre-collection validation (采前核查) of a donor registered today when the page offers it; returns the
+        /// page it leads to, or the page.</summary>
+        public static string TryValidateCollecting(Browser browser, string idNum)
+        {
+            var page = browser.Get("Collecting/Validation/Create?IdNum=" + idNum);
+            if (!page.Contains("/Collecting/Validation/FingerPrint")) return page;
+            return browser.Post("Collecting/Validation/FingerPrint", HiddenFields(page), "Collecting/Validation/Create");
+        }
+
+        /// <summary>Posts the collecting form of the donor as it is filled in (580 ml collected now) when the page offers it;
+        /// returns the page it leads to, or the page.</summary>
+        public static string TryCollect(Browser browser, string idNum)
+        {
+            var page = browser.Get("Collecting/Collecting/Create?IdNum=" + idNum);
+            if (!page.Contains("/Collecting/Collecting/Save")) return page;
+            var fields = HiddenFields(page);
+            fields["DateCollected"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            fields["CollectedVolume"] = "580";
+            fields["Creator"] = "采浆护士";
+            return browser.Post("Collecting/Collecting/Save", fields, "Collecting/Collecting/Create");
+        }
+
+        /// <summary>A new donor whose plasma is collected today (registered, exam information validated, sampled and
+        /// validated before collection); returns the ID number; supplyNum: the bag's supply number.</summary>
+        public static string Collected(Browser browser, out string supplyNum)
+        {
+            var idNum = Create(browser);
+            supplyNum = Register(browser, idNum);
+            Validate(browser, idNum);
+            Sample(browser, idNum);
+            if (!TryValidateCollecting(browser, idNum).Contains("验证成功")) throw new InvalidOperationException(idNum + " did not pass the pre-collection validation");
+            if (!TryCollect(browser, idNum).Contains("血浆采集信息录入成功")) throw new InvalidOperationException("no plasma of " + idNum + " was collected");
             return idNum;
         }
 

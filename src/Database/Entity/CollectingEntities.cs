@@ -81,4 +81,51 @@ namespace CALNELIA.Database.Entity
         public Guid CollectingReactionId { get; set; }
         public string ReactionTitle { get; set; }
     }
+
+    /// <summary>A scrapped bag (血浆报废); PackageId/PackNum: the box and place it left, IsAudit once audited.</summary>
+    public class ScrapPlasmaRecord
+    {
+        public Guid Id { get; set; }
+        public Guid PlasmaId { get; set; }
+        public string Handler { get; set; }
+        public string Reason { get; set; }
+        public string Remark { get; set; }
+        public DateTime ScrapDate { get; set; }
+        public DateTime Created { get; set; }
+        public Guid CreatorId { get; set; }
+        public Guid? PackageId { get; set; }
+        public int? PackNum { get; set; }
+        public string HandleInfo { get; set; }
+        public string HandleImg { get; set; }
+        public bool IsAudit { get; set; }
+        public Guid? AuditUserId { get; set; }
+        public DateTime? AuditTime { get; set; }
+    }
+
+    /// <summary>The handling of an unqualified donor (不合格供浆者处理), with a row for each of his bags concerned.</summary>
+    public class UnqualifiedArchiveHandleResponse
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string UnqualifiedArchiveReason { get; set; }
+        public DateTime UnqualifiedResponseDate { get; set; }
+        public PlasmaStatusEnum ChangeToStatus { get; set; }
+        public UnqualifiedArchiveSituationEnum UnqualifiedArchiveSituation { get; set; }
+        public LaboratoryInvestigationEnum LaboratoryInvestigation { get; set; }
+        public QualityCheckEnum QualityCheck { get; set; }
+        public string HandleMode { get; set; }
+        public DateTime HandleDate { get; set; }
+        public DateTime ResponseDate { get; set; }
+        public string ReviewUser { get; set; }
+        public Guid CreatorId { get; set; }
+        public DateTime Created { get; set; }
+    }
+
+    public class UnqualifiedPlasmaHandleResponse
+    {
+        public Guid Id { get; set; }
+        public Guid UnqualifiedArchiveId { get; set; }
+        public Guid PlasmaId { get; set; }
+        public string UnqualifiedPlasmaReason { get; set; }
+    }
 }

@@ -11,7 +11,7 @@ using CALNELIA.Utility.Exception;
 
 namespace CALNELIA.Service.UserMgm
 {
-    public interface IUserManagementService
+    public partial interface IUserManagementService
     {
         UserDTO CheckLogin(string userName, string encryptedPassword);
         IList<UserDTO> GetAllUsers();
@@ -27,7 +27,7 @@ namespace CALNELIA.Service.UserMgm
         bool UpdatePassword(AccountDTO account);
     }
 
-    public class UserManagementService : ServiceBase, IUserManagementService
+    public partial class UserManagementService : ServiceBase, IUserManagementService
     {
         /// <summary>Password a reset gives when the ResetPassword setting is empty.</summary>
         public const string DefaultResetPassword = "Calnelia@123";

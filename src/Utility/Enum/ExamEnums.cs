@@ -109,12 +109,13 @@ namespace CALNELIA.Utility.Enum
         [Description("不合格")] Unqualified = 2,
     }
 
-    /// <summary>校验状态</summary>
+    /// <summary>采前核查结果 (one passed state, named three ways by the code)</summary>
     public enum ValidationStatusEnum
     {
-        Success = 0,
-        Qualified = 1,
-        Succeeded = 2,
+        [Description("未核查")] NotValidated = 0,
+        [Description("通过")] Success = 1,
+        [Description("通过")] Qualified = Success,
+        [Description("通过")] Succeeded = Success,
         [Description("失败")] Failed = 3,
     }
 }

@@ -6,9 +6,11 @@ namespace CALNELIA.Utility.Enum
     public enum BloodStatusEnum
     {
         NoBlood = 0,
-        待打包 = 1,
-        未审核 = 2,
-        Normal = 3,
+        /// <summary>Scrapped (报废), the scrap not yet undone.</summary>
+        [Description("已报废")] 未审核 = 2,
+        /// <summary>Usable, in the station: what packaging takes and a manual scrap needs.</summary>
+        [Description("待打包")] Normal = 3,
+        [Description("待打包")] 待打包 = Normal,
         MKS_Input = 4,
         Storaged = 5,
         QuickFreezed = 6,

@@ -2,21 +2,16 @@ using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
 using CALNELIA.DTO.Plasma.PlasmaStorage;
-using CALNELIA.DTO.Plasma.RegistrationModule;
 using CALNELIA.DTO.Plasma.SysOptionLog;
-using CALNELIA.DTO.SysConfig;
 using CALNELIA.Service;
 using CALNELIA.Service.Plasma;
-using CALNELIA.Service.SysConfig;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.Collecting.Models;
-using CALNELIA.Web.Areas.Regist.CommonUse;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Controllers;
 using CALNELIA.Web.Models;
-using CALNELIA.Web.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,10 +111,10 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
                         // below.
                         if (registration.SourceType != SourceTypeEnum.GroupRAndD && registration.ValidationResult == ValidationStatusEnum.Success)
                         {
-                            // HasPlasmaRecordInDays fills daysLimit by ref, so the message can
+                            // HasPlasmaRecordInDays fills daysLimit, so the message can
                             // show the configured interval.
                             int daysLimit = 0;
-                            var result = ServiceManagerFactory.CreatePlasmaService(UserGuid).HasPlasmaRecordInDays(archive.Id, ref daysLimit);
+                            var result = ServiceManagerFactory.CreatePlasmaService(UserGuid).HasPlasmaRecordInDays(archive.Id, out daysLimit);
                             if (result)
                             {
                                 ViewBag.ErrorMsg = $"距上一次献浆的限制时间{daysLimit}天才能登记，暂时无法献浆";
@@ -259,7 +254,7 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
                 //判断是否”允许采集员变更血浆类型“，如果允许，将血浆类型设置成【普通】;否的话就不不管  
                 if (isChange)
                 {
-                    plasma.PlasmaType = PlasmaTypeEnum.Normal;
+                    plasma.PlasmaType = (int)PlasmaTypeEnum.Normal;
                 }
                 if (plasmaService.CreatePlasma(ModelTransfer.PlasmaTransfer(plasma)))
                 {

@@ -5,7 +5,6 @@ using CALNELIA.DTO.Plasma.PlasmaStorage;
 using CALNELIA.DTO.User;
 using CALNELIA.Service;
 using CALNELIA.Utility;
-using CALNELIA.Utility.Const;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.Collecting.Models;
 using CALNELIA.Web.Areas.Regist.Models;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
-using static CALNELIA.DTO.User.SecurityLogDTO;
 
 namespace CALNELIA.Web.Areas.Collecting.Controllers
 {

@@ -4,7 +4,7 @@ using System.Web;
 using System.Web.Mvc;
 using CALNELIA.DTO.Plasma.ScrapPlasma;
 using CALNELIA.Service;
-using CALNELIA.Utility.Dict;
+using CALNELIA.Service.Plasma;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.Collecting.Models;
 using CALNELIA.Web.Models;

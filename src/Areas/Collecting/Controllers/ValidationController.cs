@@ -25,7 +25,7 @@ using CALNELIA.DTO.Plasma.Face;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
 using CALNELIA.Database;
-using CALNELIA.Database.Entity.PersonalInfo;
+using CALNELIA.Database.Entity;
 using CALNELIA.DTO.Plasma.SysOptionLog;
 using CALNELIA.Service.Plasma;
 using Newtonsoft.Json;

@@ -47,6 +47,16 @@ namespace CALNELIA.DTO.Plasma.PlasmaStorage
         public DateTime? StartTime { get; set; }
         public DateTime? EndTime { get; set; }
         public float? PlasmaDuration { get; set; }
+        public PackageDTO Package { get; set; }
+        public PhysicalInfo.CollectingReactionDTO CollectingReaction { get; set; }
         public RegistrationDTO Registration { get; set; }
+    }
+
+    /// <summary>The box (包装箱) a bag is packed in.</summary>
+    public class PackageDTO
+    {
+        public Guid Id { get; set; }
+        public BloodLocationEnum BloodLocation { get; set; }
+        public Warehouse.WarehouseOutDTO WareHouseOutBill { get; set; }
     }
 }
