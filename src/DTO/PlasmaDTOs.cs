@@ -35,6 +35,8 @@ namespace CALNELIA.DTO.Plasma.Vaccine
     {
         public Guid Id { get; set; }
         public string Name { get; set; }
+        public int Type { get; set; }
+        public int Times { get; set; }
     }
 }
 

@@ -44,6 +44,7 @@ namespace CALNELIA.Database
             "WarehouseIn", "WarehouseMessageView", "WarehouseOut", "WarehouseSampleOut", "Weighing", "WorkerManage",
             "XRayView", "信访举报", "现场检查", "设备情况", "城镇收支",
             "ColdChainRecordView",
+            "CanteenView",
         };
 
         /// <summary>The menu's areas, in menu order: area, menu text.</summary>
@@ -56,6 +57,11 @@ namespace CALNELIA.Database
             new[] { "Material", "物资管理" },
             new[] { "Regist", "浆员登记" },
             new[] { "Report", "报表" },
+            new[] { "Vaccine", "免疫管理" },
+            new[] { "Card", "浆员卡管理" },
+            new[] { "CanteenDiningManage", "食堂管理" },
+            new[] { "FaceRecord", "人脸识别" },
+            new[] { "Message", "消息" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -102,6 +108,14 @@ namespace CALNELIA.Database
             new[] { "Regist", "CollectingRecord", "采浆记录", "CollectingRecord" },
             new[] { "Report", "Report", "报表查询", null },
             new[] { "Regist", "Registration", "每日登记", "RegistrationView" },
+            new[] { "Vaccine", "Appointment", "免疫预约", "Appointment" },
+            new[] { "Vaccine", "InjectInfo", "免疫注射", "InjectInfo" },
+            new[] { "Card", "Apply", "浆员卡申领", "CardApply" },
+            new[] { "Card", "Deliver", "浆员卡发放", "CardDeliver" },
+            new[] { "Card", "PlasmaCardRecord", "浆员卡状态", "PlasmaCardRecordView" },
+            new[] { "CanteenDiningManage", "Canteen", "用餐记录", "CanteenView" },
+            new[] { "FaceRecord", "FaceRecord", "人脸识别记录", null },
+            new[] { "Message", "Message", "消息记录", null },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -141,6 +155,7 @@ namespace CALNELIA.Database
             { "CanCollectPlasmaMinAge", "18" }, { "CanCollectPlasmaMaxAge", "55" },
             { "MinAge", "18" }, { "MaxAge", "55" }, { "RegularPlasmaMaxAge", "60" }, { "NearestTimeBetweenTwoPlasma", "14" },
             { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
+            { "VaccinesAppointment", "Unlimited" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>
@@ -240,6 +255,10 @@ namespace CALNELIA.Database
             foreach (var key in new[] { "CollectingRecordNew", "CollectingRecordOld" })
                 db.Reports.Add(new Report { Id = Guid.NewGuid(), Key = key, Title = "采浆记录", Sql = CollectingRecordSql });
             SeedReports(db);
+            // the vaccines (their stock: goods of the same name) and the injections of a full course
+            if (!db.Vaccines.Any())
+                foreach (var v in new[] { new { Type = InjectInfoTypeEnum.Hepatitis, Times = 3 }, new { Type = InjectInfoTypeEnum.Rabies, Times = 5 }, new { Type = InjectInfoTypeEnum.Tetanus, Times = 3 } })
+                    db.Vaccines.Add(new Vaccine { Id = Guid.NewGuid(), Name = ((VaccineType)(int)v.Type).ToDescription(), Type = (int)v.Type, Times = v.Times });
 
             db.SaveChanges();
         }

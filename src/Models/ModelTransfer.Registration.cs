@@ -67,7 +67,14 @@ namespace CALNELIA.Web.Models
             return model;
         }
 
-        public static AppointmentModel AppointmentTransfer(AppointmentDTO dto) => Copy<AppointmentModel>(dto);
+        public static AppointmentModel AppointmentTransfer(AppointmentDTO dto)
+        {
+            var model = Copy<AppointmentModel>(dto);
+            if (model == null) return null;
+            model.Archive = ArchiveTransfer(dto.Archive);
+            model.Vaccine = Copy<VaccineModel>(dto.Vaccine);
+            return model;
+        }
 
         public static PlasmaModel PlasmaTransfer(PlasmaDTO dto, bool withRegistration, bool allowEditWeighPlasmaBag)
         {
@@ -78,7 +85,14 @@ namespace CALNELIA.Web.Models
             return model;
         }
 
-        public static InjectInfoModel InjectInfoTransfer(InjectInfoDTO dto) => Copy<InjectInfoModel>(dto);
+        public static InjectInfoModel InjectInfoTransfer(InjectInfoDTO dto)
+        {
+            var model = Copy<InjectInfoModel>(dto);
+            if (model == null) return null;
+            model.Archive = ArchiveTransfer(dto.ArchiveDto);
+            model.Vaccine = Copy<VaccineModel>(dto.VaccineDto);
+            return model;
+        }
 
         public static TCUTestModel TCUTestTransfer(TCUTestDto dto) => Copy<TCUTestModel>(dto);
     }

@@ -8,7 +8,7 @@ using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.Service
 {
-    public interface IConfigurationService
+    public partial interface IConfigurationService
     {
         IList<ConfigurationDTO> GetConfiguratuinByGroup(string group);
         IList<ConfigurationDTO> GetConfiguratuinByGroupStart(string groupStart);
@@ -23,7 +23,7 @@ namespace CALNELIA.Service
     /// "Configuration:&lt;group&gt;" for ten minutes; every change drops the cached list. When Redis cannot be
     /// reached the database is read directly.
     /// </summary>
-    public class ConfigurationService : ServiceBase, IConfigurationService
+    public partial class ConfigurationService : ServiceBase, IConfigurationService
     {
         private const string CachePrefix = "Configuration:";
 

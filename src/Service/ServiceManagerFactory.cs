@@ -53,5 +53,7 @@ namespace CALNELIA.Service
         public static ITCUTestService CreateTCUTestService(Guid userId = default(Guid)) => new TCUTestService(userId);
         public static IHBsAgAntibodyRecordService CreateHBsAgAntibodyRecordService(Guid userId = default(Guid)) => new HBsAgAntibodyRecordService(userId);
         public static ICardService CreateCardService(Guid userId = default(Guid)) => new CardService(userId);
+        public static ICanteenService CreateCanteenService(Guid userId = default(Guid)) => new CanteenService(userId);
+        public static IPlasmaCardRecordService CreatePlasmaCardRecordService(Guid userId = default(Guid)) => new PlasmaCardRecordService(userId);
     }
 }

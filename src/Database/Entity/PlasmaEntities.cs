@@ -104,5 +104,7 @@ namespace CALNELIA.Database.Entity
         public string Name { get; set; }
         /// <summary>The kind of vaccine (InjectInfoTypeEnum's value).</summary>
         public int Type { get; set; }
+        /// <summary>The injections of a full course.</summary>
+        public int Times { get; set; }
     }
 }

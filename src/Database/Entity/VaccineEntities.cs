@@ -48,3 +48,51 @@ namespace CALNELIA.Database.Entity
         public Guid? UpdaterId { get; set; }
     }
 }
+
+namespace CALNELIA.Database.Entity
+{
+    /// <summary>A donor's meal in the canteen on the day of a registration.</summary>
+    public class Canteen
+    {
+        public Guid Id { get; set; }
+        public Guid RegistrationId { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime? Updated { get; set; }
+    }
+
+    /// <summary>A change of a donor's plasma card status (挂失, 停用 ...).</summary>
+    public class PlasmaCardRecord
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public CardStatusEnum Status { get; set; }
+        public string Remark { get; set; }
+        public Guid CreatorId { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    /// <summary>A card (IC card serial) handed to a donor (发卡).</summary>
+    public class DeliverRecord
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string CardSn { get; set; }
+        public string HandlerName { get; set; }
+        public DateTime Created { get; set; }
+    }
+
+    /// <summary>A message sent to a donor about a result (the message list).</summary>
+    public class Message
+    {
+        public Guid Id { get; set; }
+        public DateTime Created { get; set; }
+        public string Content { get; set; }
+        public string Name { get; set; }
+        public string PlasmaCard { get; set; }
+        public string SupplyNum { get; set; }
+        public DateTime? CollectedTime { get; set; }
+        public DateTime? ReportTime { get; set; }
+        public string Result { get; set; }
+    }
+}

@@ -6,10 +6,10 @@ using CALNELIA.DTO.Plasma.Vaccine;
 
 namespace CALNELIA.Service.Interface
 {
-    public interface IVaccineService { IList<VaccineDTO> GetAllVaccines(); }
+    public partial interface IVaccineService { IList<VaccineDTO> GetAllVaccines(); }
     public interface IStationInfoService { IList<StationInfoDTO> GetStationInfo(); }
 
-    public class VaccineService : ServiceBase, IVaccineService
+    public partial class VaccineService : ServiceBase, IVaccineService
     {
         public VaccineService(Guid userId) : base(userId) { }
 

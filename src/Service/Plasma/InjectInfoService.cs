@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CALNELIA.DTO.Plasma.Vaccine;
+using CALNELIA.Service.Interface;
 
 namespace CALNELIA.Service.Plasma
 {
@@ -16,8 +17,8 @@ namespace CALNELIA.Service.Plasma
     {
         public InjectInfoService(Guid userId) : base(userId) { }
 
-        /// <summary>The archive's vaccinations, oldest first: of the vaccine type (InjectInfoTypeEnum) unless -1,
-        /// given from..to when given.</summary>
+        /// <summary>The archive's vaccinations with their vaccines, the latest first: of the vaccine type
+        /// (InjectInfoTypeEnum) unless -1, given from..to when given.</summary>
         public IList<InjectInfoDTO> GetInjectInfoByArchiveId(Guid archiveId, int type = -1, DateTime? from = null, DateTime? to = null)
         {
             using (var db = NewContext())
@@ -26,7 +27,8 @@ namespace CALNELIA.Service.Plasma
                 if (type >= 0) q = from i in q join v in db.Vaccines on i.VaccineId equals v.Id where v.Type == type select i;
                 if (from.HasValue) { var f = from.Value; q = q.Where(i => i.InjectDate >= f); }
                 if (to.HasValue) { var t = to.Value; q = q.Where(i => i.InjectDate <= t); }
-                return q.OrderBy(i => i.InjectDate).ToList().Select(i => i.CopyTo(new InjectInfoDTO())).ToList();
+                var vaccines = VaccineService.All(db);
+                return q.OrderByDescending(i => i.InjectDate).ToList().Select(i => ToDto(i, vaccines)).ToList();
             }
         }
 

@@ -4,7 +4,6 @@ using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Utility.ExportExcel;
 using CALNELIA.Web.Areas.CanteenDiningManage.Models;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Controllers;

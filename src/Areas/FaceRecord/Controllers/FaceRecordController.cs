@@ -1,7 +1,6 @@
 using CALNELIA.DTO.Plasma.Face;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Service;
-using CALNELIA.Service.Material.Face;
 using CALNELIA.Utility;
 using CALNELIA.Web.Areas.FaceRecord.Models;
 using CALNELIA.Web.Controllers;

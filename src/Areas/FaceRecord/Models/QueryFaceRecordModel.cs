@@ -7,7 +7,7 @@ namespace CALNELIA.Web.Areas.FaceRecord.Models
     /// <summary>
     /// 人脸识别查询模型
     /// </summary>
-    public class QueryFaceRecordModel : BaseQueryModel
+    public class QueryFaceRecordModel : SupplySnQueryModel
     {
         public QueryFaceRecordModel()
         {

@@ -5,8 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.DTO.Plasma.Vaccine;
-using CALNELIA.DTO.Resource;
-using CALNELIA.DTO.SqlQueryModels;
 using CALNELIA.Service;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
@@ -15,7 +13,6 @@ using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Areas.Vaccine.Models;
 using CALNELIA.Web.Controllers;
 using CALNELIA.Web.Models;
-using CALNELIA.Web.Systems.Message;
 
 namespace CALNELIA.Web.Areas.Vaccine.Controllers
 {

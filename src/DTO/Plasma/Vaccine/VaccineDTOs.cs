@@ -17,6 +17,8 @@ namespace CALNELIA.DTO.Plasma.Vaccine
         public string BranchCode { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
+        public PersonalInfo.ArchiveDTO Archive { get; set; }
+        public VaccineDTO Vaccine { get; set; }
     }
 
     public class InjectInfoDTO
@@ -44,5 +46,7 @@ namespace CALNELIA.DTO.Plasma.Vaccine
         public string Location { get; set; }
         public Guid CreatorId { get; set; }
         public Guid? UpdaterId { get; set; }
+        public PersonalInfo.ArchiveDTO ArchiveDto { get; set; }
+        public VaccineDTO VaccineDto { get; set; }
     }
 }
