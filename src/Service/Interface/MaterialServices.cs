@@ -16,7 +16,7 @@ namespace CALNELIA.Service.Interface
         public IList<VaccineDTO> GetAllVaccines()
         {
             using (var db = NewContext())
-                return db.Vaccines.OrderBy(v => v.Name).Select(v => new VaccineDTO { Id = v.Id, Name = v.Name }).ToList();
+                return db.Vaccines.OrderBy(v => v.Name).Select(v => new VaccineDTO { Id = v.Id, Name = v.Name, Type = v.Type, Times = v.Times }).ToList();
         }
     }
 
