@@ -44,6 +44,7 @@ namespace CALNELIA.Database
             "WarehouseIn", "WarehouseMessageView", "WarehouseOut", "WarehouseSampleOut", "Weighing", "WorkerManage",
             "XRayView", "信访举报", "现场检查", "设备情况", "城镇收支",
             "ColdChainRecordView",
+            "CanteenView",
         };
 
         /// <summary>The menu's areas, in menu order: area, menu text.</summary>
@@ -61,6 +62,11 @@ namespace CALNELIA.Database
             new[] { "BloodSampleHB", "HB管理" },
             new[] { "QuickCheckResultMgmt", "快检管理" },
             new[] { "RevisitSampleManage", "回访血样" },
+            new[] { "Vaccine", "免疫管理" },
+            new[] { "Card", "浆员卡管理" },
+            new[] { "CanteenDiningManage", "食堂管理" },
+            new[] { "FaceRecord", "人脸识别" },
+            new[] { "Message", "消息" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -122,6 +128,14 @@ namespace CALNELIA.Database
             new[] { "QuickCheckResultMgmt", "QuickCheckResult", "快检结果", "KJ001" },
             new[] { "RevisitSampleManage", "RevisitSampleManage", "回访队列", null },
             new[] { "RevisitSampleManage", "CreateRevisitSample", "新建回访血样", "RevisitSampleManage/CreateRevisitSample" },
+            new[] { "Vaccine", "Appointment", "免疫预约", "Appointment" },
+            new[] { "Vaccine", "InjectInfo", "免疫注射", "InjectInfo" },
+            new[] { "Card", "Apply", "浆员卡申领", "CardApply" },
+            new[] { "Card", "Deliver", "浆员卡发放", "CardDeliver" },
+            new[] { "Card", "PlasmaCardRecord", "浆员卡状态", "PlasmaCardRecordView" },
+            new[] { "CanteenDiningManage", "Canteen", "用餐记录", "CanteenView" },
+            new[] { "FaceRecord", "FaceRecord", "人脸识别记录", null },
+            new[] { "Message", "Message", "消息记录", null },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -162,6 +176,7 @@ namespace CALNELIA.Database
             { "MinAge", "18" }, { "MaxAge", "55" }, { "RegularPlasmaMaxAge", "60" }, { "NearestTimeBetweenTwoPlasma", "14" },
             { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
             { "SampleHBMaxTime", "48" }, { "Y_LIMIT_RECEIVE_HOURS", "48" }, { "R_LIMIT_RECEIVE_HOURS", "48" }, { "Receivefromdaybefore", "2" },
+            { "VaccinesAppointment", "Unlimited" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>
@@ -261,6 +276,10 @@ namespace CALNELIA.Database
             foreach (var key in new[] { "CollectingRecordNew", "CollectingRecordOld" })
                 db.Reports.Add(new Report { Id = Guid.NewGuid(), Key = key, Title = "采浆记录", Sql = CollectingRecordSql });
             SeedReports(db);
+            // the vaccines (their stock: goods of the same name) and the injections of a full course
+            if (!db.Vaccines.Any())
+                foreach (var v in new[] { new { Type = InjectInfoTypeEnum.Hepatitis, Times = 3 }, new { Type = InjectInfoTypeEnum.Rabies, Times = 5 }, new { Type = InjectInfoTypeEnum.Tetanus, Times = 3 } })
+                    db.Vaccines.Add(new Vaccine { Id = Guid.NewGuid(), Name = ((VaccineType)(int)v.Type).ToDescription(), Type = (int)v.Type, Times = v.Times });
 
             db.SaveChanges();
         }

@@ -207,9 +207,11 @@ namespace CALNELIA.Tests
                 if (!edit.Contains("<textarea")) continue;
                 string Field(string n) => WebUtility.HtmlDecode(Regex.Match(edit, "name=\"" + n + "\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value);
                 var value = Unique("值");
-                var page = _admin.Post("Admin/Setting/Edit", Form("Id", link.Groups[1].Value, "Key", Field("Key"), "Title", Field("Title"),
-                    "Type", Field("Type"), "Description", Field("Description"), "Value", value));
-                Assert.Contains(value, page);
+                string Save(string v) => _admin.Post("Admin/Setting/Edit", Form("Id", link.Groups[1].Value, "Key", Field("Key"), "Title", Field("Title"),
+                    "Type", Field("Type"), "Description", Field("Description"), "Value", v));
+                Assert.Contains(value, Save(value));
+                // the setting is read by other pages: give it its value back
+                Save(WebUtility.HtmlDecode(Regex.Match(edit, "<textarea[^>]*>\\s*([^<]*)</textarea>").Groups[1].Value));
                 return;
             }
             Assert.Fail("no text setting listed");
