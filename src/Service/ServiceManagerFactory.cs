@@ -60,5 +60,7 @@ namespace CALNELIA.Service
         public static IScrapPlasmaService CreateScrapPlasmaService(Guid userId = default(Guid)) => new ScrapPlasmaService(userId);
         public static IUnqualifiedArchiveHandleResponseService CreateUnqualifiedArchiveHandleResponseService(Guid userId = default(Guid)) => new UnqualifiedArchiveHandleResponseService(userId);
         public static IUnqualifiedPlasmaHandleResponseService CreateUnqualifiedPlasmaHandleResponseService(Guid userId = default(Guid)) => new UnqualifiedPlasmaHandleResponseService(userId);
+        public static ICanteenService CreateCanteenService(Guid userId = default(Guid)) => new CanteenService(userId);
+        public static IPlasmaCardRecordService CreatePlasmaCardRecordService(Guid userId = default(Guid)) => new PlasmaCardRecordService(userId);
     }
 }

@@ -6,17 +6,17 @@ using CALNELIA.DTO.Plasma.Vaccine;
 
 namespace CALNELIA.Service.Interface
 {
-    public interface IVaccineService { IList<VaccineDTO> GetAllVaccines(); }
+    public partial interface IVaccineService { IList<VaccineDTO> GetAllVaccines(); }
     public interface IStationInfoService { IList<StationInfoDTO> GetStationInfo(); }
 
-    public class VaccineService : ServiceBase, IVaccineService
+    public partial class VaccineService : ServiceBase, IVaccineService
     {
         public VaccineService(Guid userId) : base(userId) { }
 
         public IList<VaccineDTO> GetAllVaccines()
         {
             using (var db = NewContext())
-                return db.Vaccines.OrderBy(v => v.Name).Select(v => new VaccineDTO { Id = v.Id, Name = v.Name }).ToList();
+                return db.Vaccines.OrderBy(v => v.Name).Select(v => new VaccineDTO { Id = v.Id, Name = v.Name, Type = v.Type, Times = v.Times }).ToList();
         }
     }
 
