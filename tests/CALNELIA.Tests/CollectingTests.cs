@@ -65,9 +65,9 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
-        public void A_donor_sampled_today_is_validated_and_his_plasma_collected_edited_and_shown()
+        public void A_card_holder_sampled_today_is_validated_and_his_plasma_collected_edited_and_shown()
         {
-            var idNum = Donors.Create(_admin);
+            var idNum = Donors.Carded(_admin);
             var supplyNum = Donors.Register(_admin, idNum);
             Donors.Validate(_admin, idNum);
             Donors.Sample(_admin, idNum);
@@ -109,10 +109,16 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
-        public void Validation_refuses_a_donor_not_registered_not_validated_not_sampled_or_with_a_failed_check_and_collection_needs_it()
+        public void Validation_refuses_a_donor_without_a_card_not_registered_not_validated_not_sampled_or_with_a_failed_check_and_collection_needs_it()
         {
-            var idNum = Donors.Create(_admin);
-            Assert.Contains("该浆员当天未登记，请先登记。", Donors.TryValidateCollecting(_admin, idNum));
+            var newcomer = Donors.Create(_admin);
+            Assert.Contains("该浆员当天未登记，请先登记。", Donors.TryValidateCollecting(_admin, newcomer));
+            Donors.Register(_admin, newcomer);
+            Donors.Validate(_admin, newcomer);
+            Donors.Sample(_admin, newcomer);
+            Assert.Contains("该浆员未通过审批或者没有有效浆证号，无法采浆", Donors.TryValidateCollecting(_admin, newcomer));
+
+            var idNum = Donors.Carded(_admin);
             var supplyNum = Donors.Register(_admin, idNum);
             Assert.Contains("该浆员体征信息审核未通过，无法采浆", Donors.TryValidateCollecting(_admin, idNum));
             Donors.Validate(_admin, idNum);
@@ -170,7 +176,7 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
-        public void An_unqualified_donors_handling_is_made_with_his_plasma_once_a_day_and_deleted()
+        public void An_unqualified_donors_handling_is_made_with_his_plasma_once_a_day_edited_and_deleted()
         {
             var idNum = Donors.Collected(_admin, out var supplyNum);
             var archiveId = Donors.ArchiveId(_admin, idNum);
@@ -191,8 +197,11 @@ namespace CALNELIA.Tests
             Assert.DoesNotContain("/Collecting/PlasmaHandleManage/Save", _admin.Get(Area + "PlasmaHandleManage/Create?IdNum=" + idNum));
 
             var id = Regex.Match(_admin.Get(Area + "PlasmaHandleManage/Index?Crteria=" + idNum), "/Collecting/PlasmaHandleManage/Info/([0-9a-f-]{36})").Groups[1].Value;
+            var edit = Form(_admin.Get(Area + "PlasmaHandleManage/Edit/" + id), "HandleMode=暂时屏蔽", "PlasmaHandleDetails[0].UnqualifiedPlasmaReason=复检阳性");
+            Assert.Contains("修改供浆者处理信息成功。", _admin.Post(Area + "PlasmaHandleManage/Edit", edit, Area + "PlasmaHandleManage/Edit/" + id));
             var info = _admin.Get(Area + "PlasmaHandleManage/Info/" + id);
-            Assert.Contains("永久淘汰", info);
+            Assert.Contains("暂时屏蔽", info);
+            Assert.Contains("复检阳性", info);
             Assert.Contains(supplyNum, info);
             Assert.Contains("系统管理员", info);
             Assert.Contains("删除成功", _admin.Get(Area + "PlasmaHandleManage/Delete/" + id));

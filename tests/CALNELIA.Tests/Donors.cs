@@ -120,6 +120,18 @@ namespace CALNELIA.Tests
             return idNum;
         }
 
+        /// <summary>A new donor whose card was applied for, approved and delivered (a card holder, 正常); returns the ID number.</summary>
+        public static string Carded(Browser browser)
+        {
+            var idNum = Create(browser);
+            var archiveId = ArchiveId(browser, idNum);
+            browser.Post("Card/Apply/Create/" + archiveId, new Dictionary<string, string>(), "Card/Apply/Index");
+            browser.Get("Card/Deliver/Approve?archiveId=" + archiveId);
+            if (!browser.Get($"Card/Deliver/CreatePlasmaCard?cardsn=IC{Guid.NewGuid():N}&archiveId={archiveId}").Contains("\"result\":true"))
+                throw new InvalidOperationException("no card was delivered to " + idNum);
+            return idNum;
+        }
+
         /// <summary>Posts the pre-collection validation (采前核查) of a donor registered today when the page offers it; returns the
         /// page it leads to, or the page.</summary>
         public static string TryValidateCollecting(Browser browser, string idNum)
@@ -142,11 +154,11 @@ namespace CALNELIA.Tests
             return browser.Post("Collecting/Collecting/Save", fields, "Collecting/Collecting/Create");
         }
 
-        /// <summary>A new donor whose plasma is collected today (registered, exam information validated, sampled and
+        /// <summary>A new card holder whose plasma is collected today (registered, exam information validated, sampled and
         /// validated before collection); returns the ID number; supplyNum: the bag's supply number.</summary>
         public static string Collected(Browser browser, out string supplyNum)
         {
-            var idNum = Create(browser);
+            var idNum = Carded(browser);
             supplyNum = Register(browser, idNum);
             Validate(browser, idNum);
             Sample(browser, idNum);

@@ -6,11 +6,12 @@ namespace CALNELIA.Utility.Enum
     public enum ArchiveStatusEnum
     {
         [Description("正常")] Normal = 0,
+        /// <summary>Normal as the registration screen and the card pages name it: approved, holding the card.</summary>
+        [Description("正常")] Approving = Normal,
         [Description("外地")] Outside = 1,
         [Description("已取消")] Canceled = 2,
         [Description("已激活")] Activated = 3,
         [Description("迁移中")] Migrating = 4,
-        [Description("审批中")] Approving = 5,
         [Description("已审批")] Approved = 6,
         [Description("拒绝")] Reject = 7,
         [Description("未申请")] Unapply = 8,
