@@ -61,6 +61,7 @@ namespace CALNELIA.Database
             new[] { "BloodSampleHB", "HB管理" },
             new[] { "QuickCheckResultMgmt", "快检管理" },
             new[] { "RevisitSampleManage", "回访血样" },
+            new[] { "BloodTest", "检验管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -122,6 +123,13 @@ namespace CALNELIA.Database
             new[] { "QuickCheckResultMgmt", "QuickCheckResult", "快检结果", "KJ001" },
             new[] { "RevisitSampleManage", "RevisitSampleManage", "回访队列", null },
             new[] { "RevisitSampleManage", "CreateRevisitSample", "新建回访血样", "RevisitSampleManage/CreateRevisitSample" },
+            new[] { "BloodTest", "Test", "检验信息", "BloodTestView" },
+            new[] { "BloodTest", "IntradayTest", "当日检验", "IntradayTest" },
+            new[] { "BloodTest", "BloodSpep", "蛋白电泳结果", "BloodSpepView" },
+            new[] { "BloodTest", "TCUTest", "TCU检测", "TCUTest" },
+            new[] { "BloodTest", "HBsAgAntibodyRecord", "乙肝抗体记录", "HBsAgAntibodyRecord" },
+            new[] { "BloodTest", "HBsAgAntibodyInject", "乙肝注射", "HBsAgAntibodyInject" },
+            new[] { "BloodTest", "BiologicalResponse", "生物反应", "ResponseView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -162,6 +170,7 @@ namespace CALNELIA.Database
             { "MinAge", "18" }, { "MaxAge", "55" }, { "RegularPlasmaMaxAge", "60" }, { "NearestTimeBetweenTwoPlasma", "14" },
             { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
             { "SampleHBMaxTime", "48" }, { "Y_LIMIT_RECEIVE_HOURS", "48" }, { "R_LIMIT_RECEIVE_HOURS", "48" }, { "Receivefromdaybefore", "2" },
+            { "SampleExpirationAlarm", "72" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

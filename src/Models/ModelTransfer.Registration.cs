@@ -5,7 +5,7 @@ using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.DTO.Plasma.PhysicalInfo;
 using CALNELIA.DTO.Plasma.PlasmaStorage;
 using CALNELIA.DTO.Plasma.QuickCheckResultManage;
-using CALNELIA.DTO.Plasma.Register;
+using CALNELIA.DTO.Plasma.TCU;
 using CALNELIA.DTO.Plasma.Vaccine;
 using CALNELIA.Web.Areas.BloodTest.Models;
 using CALNELIA.Web.Areas.Collecting.Models;
@@ -85,7 +85,7 @@ namespace CALNELIA.Web.Models
             var model = Copy<BloodTestResultModel>(dto);
             if (model == null) return null;
             model.IsEdit = isEdit;
-            model.Sample = BloodSampleTransfer(dto.Sample);
+            model.Sample = dto.Sample == null ? null : BloodSampleTransfer(dto.Sample, true);
             return model;
         }
 
@@ -102,6 +102,11 @@ namespace CALNELIA.Web.Models
 
         public static InjectInfoModel InjectInfoTransfer(InjectInfoDTO dto) => Copy<InjectInfoModel>(dto);
 
-        public static TCUTestModel TCUTestTransfer(TCUTestDto dto) => Copy<TCUTestModel>(dto);
+        public static TCUTestModel TCUTestTransfer(TCUTestDto dto)
+        {
+            var model = Copy<TCUTestModel>(dto);
+            if (model != null) model.Archive = ArchiveTransfer(dto.Archive) ?? new ArchiveModel { Id = dto.ArchiveId };
+            return model;
+        }
     }
 }

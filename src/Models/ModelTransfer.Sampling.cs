@@ -16,7 +16,7 @@ namespace CALNELIA.Web.Models
     public static partial class ModelTransfer
     {
         /// <summary>The sample with its archive (an empty one when the DTO has none) and its latest test.</summary>
-        public static BloodSampleModel BloodSampleTransfer(BloodSampleDTO dto, bool withArchive)
+        public static BloodSampleModel BloodSampleTransfer(this BloodSampleDTO dto, bool withArchive)
         {
             var model = BloodSampleTransfer(dto);
             if (model == null) return null;

@@ -56,5 +56,7 @@ namespace CALNELIA.Service
         public static IModifiedPlasmaStatusService CreateModifiedPlasmaStatusService(Guid userId = default(Guid)) => new ModifiedPlasmaStatusService(userId);
         public static IBloodSampleHBService CreateBloodSampleHBService(Guid userId = default(Guid)) => new BloodSampleHBService(userId);
         public static ITempBloodSampleService CreateTempBloodSampleService(Guid userId = default(Guid)) => new TempBloodSampleService(userId);
+        public static IHBsAgAntibodyInjectService CreateHBsAgAntibodyInjectService(Guid userId = default(Guid)) => new HBsAgAntibodyInjectService(userId);
+        public static IBiologicalResponseService CReateBiologicalResponseService(Guid userId = default(Guid)) => new BiologicalResponseService(userId);
     }
 }

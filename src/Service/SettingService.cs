@@ -8,7 +8,7 @@ using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.Service
 {
-    public interface ISettingService
+    public partial interface ISettingService
     {
         IList<SettingDTO> GetAllSettings();
         SettingDTO GetSetting(short id);
@@ -25,7 +25,7 @@ namespace CALNELIA.Service
     /// row yet, the dto is saved as that row and its value returned. Without a dto a missing key reads
     /// as ""/0/false. A key may also be given as the description of its SettingKeyEnum member.
     /// </summary>
-    public class SettingService : ServiceBase, ISettingService
+    public partial class SettingService : ServiceBase, ISettingService
     {
         public SettingService(Guid userId) : base(userId) { }
 

@@ -118,6 +118,29 @@ namespace CALNELIA.Tests
             return idNum;
         }
 
+        /// <summary>Posts the test form of the received sample of the supply number (a first test, every item negative, of the
+        /// result given, default 合格); returns the page it leads to. Without the setting NeedValidateTest it needs no review.</summary>
+        public static string Test(Browser browser, string supplyNum, string result = "0")
+        {
+            var fields = HiddenFields(browser.Get("BloodTest/Test/Create?sampleId=" + supplyNum));
+            foreach (var item in new[] { "HBsAg", "HCVAb", "HIVAb", "Syphilis" }) fields[item] = "0";
+            fields["TestType"] = "1";
+            fields["BloodType"] = "1";
+            fields["Result"] = result;
+            fields["Doctor"] = "检验医生";
+            fields["DateCollected"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            return browser.Post("BloodTest/Test/Create", fields, "BloodTest/Test/Index");
+        }
+
+        /// <summary>A new donor registered today whose exam sample is received and has a qualified test; returns the ID number.</summary>
+        public static string Tested(Browser browser, out string supplyNum, out string sampleId)
+        {
+            var idNum = Sampled(browser, out supplyNum, out sampleId, true);
+            if (!Test(browser, supplyNum).Contains("新建检验信息成功。"))
+                throw new InvalidOperationException("no test of " + supplyNum + " was entered");
+            return idNum;
+        }
+
         /// <summary>The archive's id, from its edit form.</summary>
         public static string ArchiveId(Browser browser, string idNum) =>
             Regex.Match(browser.Get("Regist/Archive/Edit/" + idNum), "name=\"Id\" value=\"([^\"]+)\"").Groups[1].Value;

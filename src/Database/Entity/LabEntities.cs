@@ -126,4 +126,39 @@ namespace CALNELIA.Database.Entity
         public DateTime Created { get; set; }
         public DateTime? Updated { get; set; }
     }
+
+    /// <summary>A hepatitis B vaccination (乙肝注射) of an archive.</summary>
+    public class HBsAgAntibodyInject
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public HBsAgAntibodyImmunityType Type { get; set; }
+        public VaccineType VaccineName { get; set; }
+        public int InjectTimes { get; set; }
+        public float Dose { get; set; }
+        public string Unit { get; set; }
+        public string VaccineBatch { get; set; }
+        public string Producer { get; set; }
+        public DateTime? ExpiredDate { get; set; }
+        public string Doctor { get; set; }
+        public DateTime InjectDate { get; set; }
+        public string Nurse { get; set; }
+        public string Creator { get; set; }
+        public string BranchCode { get; set; }
+        public bool Handled { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+    }
+
+    /// <summary>A biological response (生物反应) of an archive.</summary>
+    public class BiologicalResponse
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public BiologicalResponseEnum ResponseType { get; set; }
+        public DateTime ResponseDate { get; set; }
+        public string Creator { get; set; }
+        public Guid CreatorId { get; set; }
+        public DateTime Created { get; set; }
+    }
 }

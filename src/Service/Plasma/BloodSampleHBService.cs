@@ -8,7 +8,7 @@ using CALNELIA.Utility.Exception;
 
 namespace CALNELIA.Service.Plasma
 {
-    public interface IBloodSampleHBService
+    public partial interface IBloodSampleHBService
     {
         IList<BloodSampleHBDTO> GetAllBloodSampleHBList(string crteria, DateTime from, DateTime to, int offset, int limit, out int total, string supplySn);
         bool ExistBloodSampleHBIntraday(string crteria);
@@ -18,7 +18,7 @@ namespace CALNELIA.Service.Plasma
     }
 
     /// <summary>The donors' haemoglobin checks (HB), one a registration.</summary>
-    public class BloodSampleHBService : ServiceBase, IBloodSampleHBService
+    public partial class BloodSampleHBService : ServiceBase, IBloodSampleHBService
     {
         public BloodSampleHBService(Guid userId) : base(userId) { }
 

@@ -7,7 +7,7 @@ using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface ISamplingService
     {
@@ -33,7 +33,10 @@ namespace CALNELIA.Service.Plasma
         bool ReceiveSample(BloodSampleDTO dto);
         bool BatchReceiveSamples(BatchReceiveSampleDTO dto);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     /// <summary>The donors' blood samples (collected, then received or refused) and their lab tests.</summary>
     public partial class SamplingService : ServiceBase, ISamplingService
     {

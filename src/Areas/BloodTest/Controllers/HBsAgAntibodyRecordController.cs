@@ -1,6 +1,5 @@
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
-using CALNELIA.DTO.Plasma.BloodScreen;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;

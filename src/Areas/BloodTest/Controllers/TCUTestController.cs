@@ -1,6 +1,4 @@
-using CALNELIA.DTO.Plasma.Register;
 using CALNELIA.Service;
-using CALNELIA.Web.Areas.Bi.Models;
 using CALNELIA.Web.Areas.TCUTest.Models;
 using CALNELIA.Web.Controllers;
 using CALNELIA.Web.Models;
@@ -291,9 +289,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
             {
                 TempData["ErrorMsg"] = "找不到对应的信息";
             }
-            // The model is passed as route values, so Edit(Guid id) must bind its id from the
-            // model's properties for the page to reload the same record.
-            return RedirectToAction("Edit", model);
+            return RedirectToAction("Edit", new { id = model.Id });
         }
 
     }

@@ -3,7 +3,6 @@ using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.DTO.Plasma.QuickCheckResultManage;
-using CALNELIA.DTO.Plasma.RegistrationManage;
 using CALNELIA.DTO.Plasma.SysOptionLog;
 using CALNELIA.Redis;
 using CALNELIA.Service;

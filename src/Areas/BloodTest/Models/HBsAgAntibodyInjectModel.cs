@@ -18,7 +18,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Models
         /// <summary>
         /// 档案数据
         /// </summary>
-        public ArchiveModel Archive { get; set; }
+        public ArchiveModel Archive { get; set; } = new ArchiveModel();
 
         /// <summary>
         /// 注射类型（随访/预防性）

@@ -39,6 +39,7 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
     /// <summary>A sample taken at a registration.</summary>
     public class BloodSampleRegistDTO : BloodSampleDTO
     {
+        public new Guid RegistrationId { get => base.RegistrationId ?? Guid.Empty; set => base.RegistrationId = value; }
         public RegistrationDTO Registration { get; set; }
     }
 
@@ -137,6 +138,7 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public bool Used { get; set; }
         public DateTime Updated { get; set; }
         public BloodSampleDTO Sample { get; set; }
+        public BloodTestConsumablesDTO Consumables { get; set; }
     }
 
     public class BloodSpepDTO
@@ -164,6 +166,37 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public Guid ArchiveId { get; set; }
         public DateTime CheckDate { get; set; }
         public HBsAgRecordResultEnum HBsAgAntibodyResult { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public ArchiveDTO Archive { get; set; }
+    }
+
+    /// <summary>A protein (SPEP) sample with its registration and its electrophoresis, null while it has none.</summary>
+    public class BloodsampleSpepDTO
+    {
+        public BloodSampleRegistDTO Sample { get; set; }
+        public BloodSpepDTO SpepResult { get; set; }
+    }
+
+    public class HBsAgAntibodyInjectDto
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public ArchiveDTO ArchiveDto { get; set; }
+        public HBsAgAntibodyImmunityType Type { get; set; }
+        public VaccineType VaccineName { get; set; }
+        public int InjectTimes { get; set; }
+        public float Dose { get; set; }
+        public string Unit { get; set; }
+        public string VaccineBatch { get; set; }
+        public string Producer { get; set; }
+        public DateTime? ExpiredDate { get; set; }
+        public string Doctor { get; set; }
+        public DateTime InjectDate { get; set; }
+        public string Nurse { get; set; }
+        public string Creator { get; set; }
+        public string BranchCode { get; set; }
+        public bool Handled { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
     }

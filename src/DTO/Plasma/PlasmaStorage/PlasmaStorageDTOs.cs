@@ -48,5 +48,6 @@ namespace CALNELIA.DTO.Plasma.PlasmaStorage
         public DateTime? EndTime { get; set; }
         public float? PlasmaDuration { get; set; }
         public RegistrationDTO Registration { get; set; }
+        public BloodSampleMgmt.BloodTestResultDTO BloodTestResult { get; set; }
     }
 }

@@ -1,7 +1,8 @@
 using System;
+using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Utility.Enum;
 
-namespace CALNELIA.DTO.Plasma.Register
+namespace CALNELIA.DTO.Plasma.TCU
 {
     public class TCUTestDto
     {
@@ -17,5 +18,6 @@ namespace CALNELIA.DTO.Plasma.Register
         public TCUItemTesult XzResult { get; set; }
         public DateTime Created { get; set; }
         public DateTime? Updated { get; set; }
+        public ArchiveDTO Archive { get; set; }
     }
 }
