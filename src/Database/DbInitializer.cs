@@ -68,6 +68,7 @@ namespace CALNELIA.Database
             new[] { "CanteenDiningManage", "食堂管理" },
             new[] { "FaceRecord", "人脸识别" },
             new[] { "Message", "消息" },
+            new[] { "BloodTest", "检验管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -141,6 +142,13 @@ namespace CALNELIA.Database
             new[] { "CanteenDiningManage", "Canteen", "用餐记录", "CanteenView" },
             new[] { "FaceRecord", "FaceRecord", "人脸识别记录", null },
             new[] { "Message", "Message", "消息记录", null },
+            new[] { "BloodTest", "Test", "检验信息", "BloodTestView" },
+            new[] { "BloodTest", "IntradayTest", "当日检验", "IntradayTest" },
+            new[] { "BloodTest", "BloodSpep", "蛋白电泳结果", "BloodSpepView" },
+            new[] { "BloodTest", "TCUTest", "TCU检测", "TCUTest" },
+            new[] { "BloodTest", "HBsAgAntibodyRecord", "乙肝抗体记录", "HBsAgAntibodyRecord" },
+            new[] { "BloodTest", "HBsAgAntibodyInject", "乙肝注射", "HBsAgAntibodyInject" },
+            new[] { "BloodTest", "BiologicalResponse", "生物反应", "ResponseView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
@@ -182,6 +190,7 @@ namespace CALNELIA.Database
             { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
             { "SampleHBMaxTime", "48" }, { "Y_LIMIT_RECEIVE_HOURS", "48" }, { "R_LIMIT_RECEIVE_HOURS", "48" }, { "Receivefromdaybefore", "2" },
             { "VaccinesAppointment", "Unlimited" },
+            { "SampleExpirationAlarm", "72" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

@@ -62,5 +62,7 @@ namespace CALNELIA.Service
         public static IUnqualifiedPlasmaHandleResponseService CreateUnqualifiedPlasmaHandleResponseService(Guid userId = default(Guid)) => new UnqualifiedPlasmaHandleResponseService(userId);
         public static ICanteenService CreateCanteenService(Guid userId = default(Guid)) => new CanteenService(userId);
         public static IPlasmaCardRecordService CreatePlasmaCardRecordService(Guid userId = default(Guid)) => new PlasmaCardRecordService(userId);
+        public static IHBsAgAntibodyInjectService CreateHBsAgAntibodyInjectService(Guid userId = default(Guid)) => new HBsAgAntibodyInjectService(userId);
+        public static IBiologicalResponseService CReateBiologicalResponseService(Guid userId = default(Guid)) => new BiologicalResponseService(userId);
     }
 }

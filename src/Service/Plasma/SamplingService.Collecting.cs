@@ -3,13 +3,16 @@ using System.Linq;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface ISamplingService
     {
         bool NeedNewBloodSpep(string supplyNum);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     public partial class SamplingService
     {
         /// <summary>Whether the donor of the supply number is due an electrophoresis (SPEP) sample: none taken at this

@@ -50,6 +50,7 @@ namespace CALNELIA.DTO.Plasma.PlasmaStorage
         public PackageDTO Package { get; set; }
         public PhysicalInfo.CollectingReactionDTO CollectingReaction { get; set; }
         public RegistrationDTO Registration { get; set; }
+        public BloodSampleMgmt.BloodTestResultDTO BloodTestResult { get; set; }
     }
 
     /// <summary>The box (包装箱) a bag is packed in.</summary>
