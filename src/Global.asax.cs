@@ -9,8 +9,11 @@ using CALNELIA.Database;
 using CALNELIA.Redis.Cache;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Service.Quartz;
+using CALNELIA.Utility;
 using CALNELIA.Web.Controllers;
 using CALNELIA.Web.Infrastructure;
+using CALNELIA.Web.Infrastructure.Jobs;
+using CALNELIA.Web.Jobs;
 using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
 
@@ -46,6 +49,8 @@ namespace CALNELIA.Web
             GlobalFilters.Filters.Add(new HandleErrorAttribute());
             RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
             RouteTable.Routes.MapHubs();
+            // src/Jobs is a folder, so "/Jobs" is not routed: the Jobs pages' URLs name their action
+            RouteTable.Routes.MapRoute("Jobs", "Jobs/{action}", new { controller = "Jobs" }, new[] { "CALNELIA.Web.Controllers" });
             RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
                 new { controller = "Home", action = "Index", id = UrlParameter.Optional },
                 new[] { "CALNELIA.Web.Controllers" });
@@ -53,6 +58,11 @@ namespace CALNELIA.Web
             {
                 DbInitializer.Seed(context);
             }
+            JobConfig.Register<ApplySyncJob>(ConfigHelper.GetStr("Job.ApplySyncJob.Cron"));
+            JobConfig.Register<CreateRepositoryOutsJob>(ConfigHelper.GetStr("Job.CreateRepositoryOutsJob.Cron"));
+            JobConfig.Register<RejectOverAgePersonsJob>(ConfigHelper.GetStr("Job.RejectOverAgePersonsJob.Cron"));
+            JobConfig.Register<UpdateRegularArchiveJob>(ConfigHelper.GetStr("Job.UpdateRegularArchiveJob.Cron"));
+            JobConfig.Register<PlasmaStatusSyncJob>(ConfigHelper.GetStr("Job.PlasmaStatusSyncJob.Cron"));
             JobConfig.Start();
         }
 

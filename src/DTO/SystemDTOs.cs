@@ -3,6 +3,11 @@ using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.DTO
 {
+    public class DTOBase
+    {
+        public Guid Id { get; set; }
+    }
+
     public class SettingDTO
     {
         public short Id { get; set; }

@@ -177,6 +177,7 @@ namespace CALNELIA.Database
             { "SameDayCollectingPlasmaLimitTime", "180" }, { "RegistrationResidenceWillWxpiredInDays", "30" },
             { "SampleHBMaxTime", "48" }, { "Y_LIMIT_RECEIVE_HOURS", "48" }, { "R_LIMIT_RECEIVE_HOURS", "48" }, { "Receivefromdaybefore", "2" },
             { "VaccinesAppointment", "Unlimited" },
+            { "MaxAgeLimit", "55" }, { "RegularMaxAgeLimit", "60" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

@@ -1,6 +1,5 @@
 using CALNELIA.DTO.Plasma.Vaccine;
 using CALNELIA.Service;
-using CALNELIA.Service.Vaccine;
 using CALNELIA.Utility;
 using Quartz;
 using System;
@@ -12,7 +11,7 @@ namespace CALNELIA.Web.Jobs
 {
     public class PlasmaStatusSyncJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             var groupLog = new LogByGroup(Log, Guid.NewGuid().ToString()).Start();
             var hasError = false;

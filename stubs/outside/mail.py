@@ -2,7 +2,8 @@
 127.0.0.1:8025). It keeps every message it is given; GET /mail/List answers them (from, to, subject, body)."""
 import email, email.policy, socketserver, threading
 
-MESSAGES = []
+# one list for every copy of this module loaded into the server (a second copy finds the port served)
+MESSAGES = socketserver.__dict__.setdefault("stand_in_mail_messages", [])
 
 
 class Smtp(socketserver.StreamRequestHandler):

@@ -46,6 +46,8 @@ namespace CALNELIA.Database.Entity
         public string Location { get; set; }
         public Guid CreatorId { get; set; }
         public Guid? UpdaterId { get; set; }
+        /// <summary>Taken by PlasmaStatusSyncJob (the archive's plasma type follows a full course).</summary>
+        public bool HandleFlag { get; set; }
     }
 }
 

@@ -3,6 +3,7 @@ using CALNELIA.Utility.Queue;
 using Newtonsoft.Json;
 using Quartz;
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Diagnostics;
 using CALNELIA.Service;
@@ -18,7 +19,7 @@ namespace CALNELIA.Web.Infrastructure.Jobs
     /// </summary>
     public class ApplySyncJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             var logBatch = new LogByGroup(Log, Guid.NewGuid().ToString()).Start();
             try

@@ -1,11 +1,12 @@
 using CALNELIA.Utility;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace CALNELIA.Web.Infrastructure.Jobs
 {
     public class CreateRepositoryOutsJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
 
         }

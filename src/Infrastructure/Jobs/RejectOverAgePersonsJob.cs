@@ -8,6 +8,7 @@ using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Models;
 using Quartz;
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,7 +16,7 @@ namespace CALNELIA.Web.Infrastructure.Jobs
 {
     public class RejectOverAgePersonsJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             LogByGroup lbg = new LogByGroup(Log, Guid.NewGuid().ToString()).Start();
             bool e = false;

@@ -3,6 +3,7 @@ using CALNELIA.Utility.Queue;
 using Newtonsoft.Json;
 using Quartz;
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Diagnostics;
 using CALNELIA.Service;
@@ -19,7 +20,7 @@ namespace CALNELIA.Web.Infrastructure.Jobs
     /// </summary>
     public class UpdateRegularArchiveJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             var logBatch = new LogByGroup(Log, Guid.NewGuid().ToString()).Start();
             bool isException = false;

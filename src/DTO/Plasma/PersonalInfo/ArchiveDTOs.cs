@@ -4,9 +4,8 @@ using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.DTO.Plasma.PersonalInfo
 {
-    public class ArchiveDTO
+    public class ArchiveDTO : DTOBase
     {
-        public Guid Id { get; set; }
         public string ArchiveCode { get; set; }
         public PersonalInfoDTO PersonalInfo { get; set; }
         public IList<FingerPrintDTO> FingerPrints { get; set; } = new List<FingerPrintDTO>();
@@ -138,5 +137,13 @@ namespace CALNELIA.DTO.Plasma.PersonalInfo
         public string Updator { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
+    }
+
+    /// <summary>The cloud platform's answer to a card application (ApplySyncJob takes it from the queue named by
+    /// CloudPlatform.Token): the donor by ID number, passed or refused.</summary>
+    public class ApproveArchiveDto
+    {
+        public string IdNum { get; set; }
+        public bool Passed { get; set; }
     }
 }
