@@ -191,6 +191,7 @@ namespace CALNELIA.Database
             { "SampleHBMaxTime", "48" }, { "Y_LIMIT_RECEIVE_HOURS", "48" }, { "R_LIMIT_RECEIVE_HOURS", "48" }, { "Receivefromdaybefore", "2" },
             { "VaccinesAppointment", "Unlimited" },
             { "SampleExpirationAlarm", "72" },
+            { "MaxAgeLimit", "55" }, { "RegularMaxAgeLimit", "60" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

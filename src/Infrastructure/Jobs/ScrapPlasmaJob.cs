@@ -11,12 +11,13 @@ using Quartz;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace CALNELIA.Web.Infrastructure.Jobs
 {
     public class ScrapPlasmaJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             LogByGroup lbg = new LogByGroup(Log, Guid.NewGuid().ToString()).Start();
             bool e = false;
