@@ -192,6 +192,7 @@ namespace CALNELIA.Database
             { "VaccinesAppointment", "Unlimited" },
             { "SampleExpirationAlarm", "72" },
             { "MaxAgeLimit", "55" }, { "RegularMaxAgeLimit", "60" },
+            { "MinPlasmaAge", "18" }, { "MaxTempPlasmaAge", "55" }, { "MaxRegularPlasmaAge", "60" }, { "NormalTestHours", "72" }, { "RevisitTestHours", "72" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

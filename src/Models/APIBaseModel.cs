@@ -50,6 +50,8 @@ namespace CALNELIA.Web.Models
         /// Off unless the caller sets it, so an omitted field never turns automatic receipt on.
         /// </summary>
         public bool AutoReceive { get; set; } = false;
+
+        public Guid SampleId { get; set; }
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.Web.Models
@@ -13,5 +15,45 @@ namespace CALNELIA.Web.Models
     {
         public string SupplyNum { get; set; }
         public SampleTestTypeEnum SampleTestType { get; set; }
+    }
+}
+
+namespace CALNELIA.Web.Models
+{
+    /// <summary>A lab client's heartbeat; answered with itself.</summary>
+    public class ClientHeartBeatModel
+    {
+    }
+
+    public class MicroplateUserModel : APIBaseModel
+    {
+        public string Password { get; set; }
+        public string Token { get; set; }
+    }
+
+    public class GetUserModel : APIBaseModel
+    {
+    }
+
+    public class MicroplateArchiveModel : APIBaseModel
+    {
+        public string SampleNum { get; set; }
+    }
+
+    /// <summary>Lab tests sent by the microplate client, one a sample.</summary>
+    public class MicroplateTestResultModel : APIBaseModel
+    {
+        public bool IsAllowOtherProject { get; set; }
+        public List<Areas.BloodTest.Models.BloodTestResultModel> BloodTestResults { get; set; }
+    }
+
+    public class MicroplateBatchModel : APIBaseModel
+    {
+        public string RepositoryName { get; set; }
+    }
+
+    public class MicropalteAuditorModel : APIBaseModel
+    {
+        public string MicropalteAuditorName { get; set; }
     }
 }

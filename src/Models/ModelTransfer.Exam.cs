@@ -60,6 +60,11 @@ namespace CALNELIA.Web.Models
             CurrentRecord = PhysicalExamRecordTransfer(dto.CurrentRecord, true),
         };
 
-        public static PhysicalExamRecordDTO PhysicalExamRecordTransfer(PhysicalExamRecordModel model) => Copy<PhysicalExamRecordDTO>(model);
+        public static PhysicalExamRecordDTO PhysicalExamRecordTransfer(PhysicalExamRecordModel model)
+        {
+            var dto = Copy<PhysicalExamRecordDTO>(model);
+            if (model.Registration != null) dto.Registration = new RegistrationDTO { Id = model.Registration.Id };
+            return dto;
+        }
     }
 }

@@ -64,5 +64,7 @@ namespace CALNELIA.Service
         public static IPlasmaCardRecordService CreatePlasmaCardRecordService(Guid userId = default(Guid)) => new PlasmaCardRecordService(userId);
         public static IHBsAgAntibodyInjectService CreateHBsAgAntibodyInjectService(Guid userId = default(Guid)) => new HBsAgAntibodyInjectService(userId);
         public static IBiologicalResponseService CReateBiologicalResponseService(Guid userId = default(Guid)) => new BiologicalResponseService(userId);
+        public static IArchiveInfoForReciveService CreateArchiveInfoForReciveService(Guid userId = default(Guid)) => new ArchiveInfoForReciveService(userId);
+        public static IMicroplateDataService CreateMicroplateDataService(Guid userId = default(Guid)) => new MicroplateDataService(userId);
     }
 }

@@ -18,7 +18,6 @@ using System.Net.Http;
 using Microsoft.Ajax.Utilities;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.Face;
-using CALNELIA.Utility.Extensions;
 using CALNELIA.Redis;
 using CALNELIA.Utility.Helper;
 using CALNELIA.Web.Areas.PhysicalExamination.Models;
@@ -75,7 +74,7 @@ namespace CALNELIA.Web.Controllers.API
                 #endregion
 
                 #region 当天是否有过登记
-                var todayRegist = svrRegist.GetLastRegistrationByArchiveId(archive.Id);
+                var todayRegist = svrRegist.GetLastRegistration(archive.Id, false);
                 if ((todayRegist != null) && (todayRegist.DateCollected.Date == DateTime.Now.Date))
                 {
                     throw new Exception("当天已经存在登记记录");
@@ -84,7 +83,7 @@ namespace CALNELIA.Web.Controllers.API
 
                 #region 献浆限制时间
                 int daysRemain = 0;
-                if (svrPlasma.HasPlasmaRecordInDays(archive.Id, ref daysRemain))
+                if (svrPlasma.HasPlasmaRecordInDays(archive.Id, out daysRemain))
                 {
                     throw new Exception($"距上一次献浆的限制时间还有{daysRemain}天才能登记");
                 }
@@ -313,7 +312,7 @@ namespace CALNELIA.Web.Controllers.API
 
                 exam.Registration = m.CurrentRegistration;
                 string url = "";
-                if (exam.Registration.ExamResult != ExamResultEnum.NotExam)
+                if (exam.Registration.ExamResult != TestValidationResultEnum.NotChecked)
                 {
                     return SuccessResponse(new ApiReponseBase()
                     {

@@ -1,5 +1,4 @@
 using CALNELIA.DTO.Microplate;
-using CALNELIA.DTO.Warehouse;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Models;

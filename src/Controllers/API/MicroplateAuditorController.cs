@@ -1,8 +1,6 @@
 using CALNELIA.DTO;
-using CALNELIA.DTO.Models;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
-using CALNELIA.Web.Common;
 using CALNELIA.Web.Models;
 using System;
 using System.Collections.Generic;

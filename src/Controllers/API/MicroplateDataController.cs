@@ -1,6 +1,5 @@
 using CALNELIA.DTO.Microplate;
 using CALNELIA.Service;
-using CALNELIA.Web.Common;
 using CALNELIA.Web.Models;
 using CALNELIA.Web.Models.Microplate;
 

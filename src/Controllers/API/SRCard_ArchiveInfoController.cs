@@ -81,7 +81,7 @@ namespace CALNELIA.Web.Controllers.API
                 int number = 0;
                 //同一个献浆大类中,根据大类表中的“ 自助献浆在多少天内禁止自我登记(天)”来控制。如果登记筛选页面中，
                 //选中此人，计算此人上一次的献浆时间与当前登记的时间相隔是否在小于这个天数之内，是则进行弹窗警告
-                bool isInDays = plasmaService.HasPlasmaRecordInDays(archiveDTO.Id, ref number);
+                bool isInDays = plasmaService.HasPlasmaRecordInDays(archiveDTO.Id, out number);
                 if (isInDays)
                 {
                     apiReponseBase.Success = false;
@@ -140,7 +140,7 @@ namespace CALNELIA.Web.Controllers.API
                     ExpiredDate = DateTime.Now.ToString("yyMMdd"),
                     RegisterBranchCode = archiveDTO.BranchCode,
                     RegisterBranch = archiveDTO.Branch,
-                    RegisterType = archiveDTO.PlasmaType == PlasmaTypeEnum.None ? archiveDTO.TemplatePlasmaType : archiveDTO.PlasmaType,
+                    RegisterType = archiveDTO.PlasmaType == (int)PlasmaTypeEnum.None ? archiveDTO.TemplatePlasmaType : archiveDTO.PlasmaType,
                     SourceType = SourceTypeEnum.SelfService,//自助登记
                     Status = archiveDTO.ArchiveStatus.ToDescription(),
                     SupplyNum = archiveDTO.PlasmaCard + DateTime.Now.ToString("yyMMdd"),

@@ -1,7 +1,6 @@
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Utility.Wcf;
 using CALNELIA.Service;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Web.Areas.Regist.Models;
@@ -368,7 +367,7 @@ namespace CALNELIA.Web.Controllers.API
 
 
                     var day = 0;
-                    if (plasnamaService.HasPlasmaRecordInDays(archive.Id, ref day))
+                    if (plasnamaService.HasPlasmaRecordInDays(archive.Id, out day))
                     {
                         allowRegister = $"距上一次献浆的限制时间还有{day}天才能登记，暂时无法献浆";
                         finalCanRegister = false;

@@ -1,8 +1,6 @@
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Utility.CommonSetting;
-using CALNELIA.Utility.Wcf;
 using CALNELIA.Service;
 using CALNELIA.Web.Models;
 using CALNELIA.Web.Models.SelfServerConsult;

@@ -1,7 +1,6 @@
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
 using CALNELIA.DTO.Plasma.PersonalInfo;
-using CALNELIA.DTO.Plasma.QualityCheck;
 using CALNELIA.DTO.User;
 using CALNELIA.Redis;
 using CALNELIA.Service;

@@ -30,6 +30,7 @@ namespace CALNELIA.Database.Entity
         public string Creator { get; set; }
         public string RegisterBranch { get; set; }
         public string RevistCollecter { get; set; }
+        public bool IsAnticoagulant { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
     }

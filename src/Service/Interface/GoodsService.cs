@@ -8,7 +8,7 @@ using CALNELIA.Utility.Exception;
 
 namespace CALNELIA.Service.Interface
 {
-    public interface IGoodsService
+    public partial interface IGoodsService
     {
         IList<GoodsGroupDTO> GetGoodsGroupList(string criteria, DateTime from, DateTime to, int offset, int limit, out int count);
         GoodsGroupDTO GetGoodsGroup(Guid id);
@@ -18,7 +18,7 @@ namespace CALNELIA.Service.Interface
     }
 
     /// <summary>Goods kinds (GoodsGroup) and their goods, one per producer.</summary>
-    public class GoodsService : ServiceBase, IGoodsService
+    public partial class GoodsService : ServiceBase, IGoodsService
     {
         public GoodsService(Guid userId) : base(userId) { }
 

@@ -8,7 +8,7 @@ using CALNELIA.DTO.Plasma.Materials;
 
 namespace CALNELIA.Service.Interface
 {
-    public interface IInventoryService
+    public partial interface IInventoryService
     {
         IList<InventoryDTO> GetInventoryDetailByGoodsAndRepositoryName(string goodsName, string repositoryName);
         IList<InventoryDTO> GetFormerInventoryDetailByGoodsAndRepositoryName(string goodsName, string repositoryName);
@@ -19,7 +19,7 @@ namespace CALNELIA.Service.Interface
     }
 
     /// <summary>Stock: one row per goods and batch in a repository, moved by auditing bills.</summary>
-    public class InventoryService : ServiceBase, IInventoryService
+    public partial class InventoryService : ServiceBase, IInventoryService
     {
         public InventoryService(Guid userId) : base(userId) { }
 

@@ -7,7 +7,7 @@ using CALNELIA.Utility.Exception;
 
 namespace CALNELIA.Service.Interface
 {
-    public interface IRepositoryService
+    public partial interface IRepositoryService
     {
         IList<RepositoryDTO> GetRepositories();
         IList<RepositoryDTO> GetRepositories(string criteria, DateTime from, DateTime to, int offset, int limit, out int count);
@@ -18,7 +18,7 @@ namespace CALNELIA.Service.Interface
         RepositoryDTO GetRepositoryByDeptCode(string deptCode);
     }
 
-    public class RepositoryService : ServiceBase, IRepositoryService
+    public partial class RepositoryService : ServiceBase, IRepositoryService
     {
         public RepositoryService(Guid userId) : base(userId) { }
 

@@ -120,13 +120,15 @@ namespace CALNELIA.Service.Plasma
                 return db.BloodSamples.Where(s => s.Archiveid == archiveId).OrderBy(s => s.CollectDate).ToList().Select(s => ToDto(s)).ToList();
         }
 
-        /// <summary>The sample with its archive; SampleNotFoundException when there is none.</summary>
+        /// <summary>The sample with its archive and tests; SampleNotFoundException when there is none.</summary>
         public BloodSampleDTO GetSample(Guid id)
         {
             using (var db = NewContext())
             {
                 var s = db.BloodSamples.FirstOrDefault(e => e.Id == id) ?? throw new SampleNotFoundException(id.ToString());
-                return ToDto(s, db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.Id == s.Archiveid));
+                var dto = ToDto(s, db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.Id == s.Archiveid));
+                dto.BloodTestResults = Tests(db, s.Id);
+                return dto;
             }
         }
 

@@ -24,8 +24,8 @@ namespace CALNELIA.Utility.Enum
         [Description("通过")] Passd = 15,
         [Description("恢复建档")] RestoringRecord = 16,
         [Description("非浆员")] NotPlasma = 17,
-        [Description("生效")] Effective = 18,
-        [Description("有效")] Valid = 19,
+        [Description("正常")] Effective = Normal,
+        [Description("正常")] Valid = Normal,
         [Description("已注销")] Cancelled = 20,
         [Description("已迁出")] Transfered = 21,
         [Description("迁移中")] Transfering = 22,
@@ -64,7 +64,7 @@ namespace CALNELIA.Utility.Enum
     public enum PlasmaTypeEnum
     {
         [Description("普通")] Normal = 0,
-        [Description("无")] None = 1,
+        [Description("普通")] None = Normal,
     }
 
     /// <summary>血浆类型简称</summary>

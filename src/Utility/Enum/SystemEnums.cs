@@ -170,8 +170,8 @@ namespace CALNELIA.Utility.Enum
         [Description("正常")] Normal = 3,
         [Description("处理中")] Processing = 4,
         [Description("正常")] OK = 5,
-        [Description("禁用")] Disabled = 6,
-        [Description("启用")] Enabled = 7,
+        [Description("不可用")] Disabled = NotAvailable,
+        [Description("可用")] Enabled = Available,
     }
 
     /// <summary>是否过期</summary>

@@ -21,8 +21,8 @@ namespace CALNELIA.Utility.Enum
         ROUTINE_SAMPLE = 13,
         [Description("蛋白电泳血样")] Spep = ProteinSample,
         Reject = 15,
-        Test = 16,
-        RevisitSample = 17,
+        [Description("体检血样")] Test = Registration,
+        [Description("回访血样")] RevisitSample = Revisit,
     }
 
     /// <summary>样本状态</summary>

@@ -30,6 +30,7 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public string RejectedReason { get; set; }
         public string Creator { get; set; }
         public string RegisterBranch { get; set; }
+        public bool IsAnticoagulant { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
         public ArchiveDTO Archive { get; set; }

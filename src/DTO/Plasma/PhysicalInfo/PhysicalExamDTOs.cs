@@ -171,4 +171,10 @@ namespace CALNELIA.DTO.Plasma.PhysicalInfo
         public PhysicalExamRecordDTO LastRecord { get; set; }
         public PhysicalExamRecordDTO CurrentRecord { get; set; }
     }
+
+    /// <summary>What the exam page shows of a donor: his registration of today.</summary>
+    public class PhysicalExamInfoDTO
+    {
+        public RegistrationDTO CurrentRegistration { get; set; }
+    }
 }
