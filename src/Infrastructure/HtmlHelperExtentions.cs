@@ -205,7 +205,8 @@ namespace CALNELIA.Web.Infrastructure
         {
 
             IList<SelectListItem> itemList = new List<SelectListItem>();
-            var values = System.Enum.GetValues(enumType);
+            // one item a value: members that name the same value are one choice
+            var values = System.Enum.GetValues(enumType).Cast<object>().Distinct();
             foreach (var value in values)
             {
                 // Unboxing to int only works for enums with an int underlying type. Any other
