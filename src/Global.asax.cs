@@ -64,6 +64,7 @@ namespace CALNELIA.Web
             JobConfig.Register<UpdateRegularArchiveJob>(ConfigHelper.GetStr("Job.UpdateRegularArchiveJob.Cron"));
             JobConfig.Register<PlasmaStatusSyncJob>(ConfigHelper.GetStr("Job.PlasmaStatusSyncJob.Cron"));
             JobConfig.Register<ScrapPlasmaJob>(ConfigHelper.GetStr("Job.ScrapPlasmaJob.Cron"));
+            JobConfig.Register<CreateMissingSamplesJob>(ConfigHelper.GetStr("Job.CreateMissingSamplesJob.Cron"));
             JobConfig.Start();
         }
 

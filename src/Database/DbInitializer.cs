@@ -69,6 +69,8 @@ namespace CALNELIA.Database
             new[] { "FaceRecord", "人脸识别" },
             new[] { "Message", "消息" },
             new[] { "BloodTest", "检验管理" },
+            new[] { "PlasmaStorageMgmt", "血浆存储" },
+            new[] { "WarehouseMgmt", "成品库管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -149,12 +151,20 @@ namespace CALNELIA.Database
             new[] { "BloodTest", "HBsAgAntibodyRecord", "乙肝抗体记录", "HBsAgAntibodyRecord" },
             new[] { "BloodTest", "HBsAgAntibodyInject", "乙肝注射", "HBsAgAntibodyInject" },
             new[] { "BloodTest", "BiologicalResponse", "生物反应", "ResponseView" },
+            new[] { "PlasmaStorageMgmt", "Weighing", "血浆复称", "Weighing" },
+            new[] { "PlasmaStorageMgmt", "QuickFreeze", "血浆速冻", "QuickFreezeView" },
+            new[] { "PlasmaStorageMgmt", "Packaging", "血浆装箱", "Packaging" },
+            new[] { "WarehouseMgmt", "WarehouseIn", "成品入库", "WarehouseIn" },
+            new[] { "WarehouseMgmt", "WarehouseOut", "成品出库", "WarehouseOut" },
+            new[] { "WarehouseMgmt", "WarehouseSampleOut", "血样出库", "WarehouseSampleOut" },
+            new[] { "WarehouseMgmt", "WarehouseMessage", "库存预警", "WarehouseMessageView" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the
         /// default their callers give); every other SettingKeyEnum member is a switch ("false").</summary>
         private static readonly HashSet<string> IntSettings = new HashSet<string>
         {
+            "PackageItemNum",
             "SampleHBMaxTime", "SampleExpirationAlarm", "DefaultCollectedVolume", "DefaultCirculationTimes",
             "BiometricRecognitionType", "PayLastCount", "ElectrocardiogramDefaultResult",
             "ElectrocardiogramExpireDays", "MedicalRecordBiometricRecognitionType", "ExamInfoValidityPeriod",
@@ -192,6 +202,7 @@ namespace CALNELIA.Database
             { "VaccinesAppointment", "Unlimited" },
             { "SampleExpirationAlarm", "72" },
             { "MaxAgeLimit", "55" }, { "RegularMaxAgeLimit", "60" },
+            { "PackageItemNum", "30" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

@@ -64,5 +64,8 @@ namespace CALNELIA.Service
         public static IPlasmaCardRecordService CreatePlasmaCardRecordService(Guid userId = default(Guid)) => new PlasmaCardRecordService(userId);
         public static IHBsAgAntibodyInjectService CreateHBsAgAntibodyInjectService(Guid userId = default(Guid)) => new HBsAgAntibodyInjectService(userId);
         public static IBiologicalResponseService CReateBiologicalResponseService(Guid userId = default(Guid)) => new BiologicalResponseService(userId);
+        public static IPackagingService CreatePackagingService(Guid userId = default(Guid)) => new PackagingService(userId);
+        public static IQuickFreezeService CreateQuickFreezeService(Guid userId = default(Guid)) => new QuickFreezeService(userId);
+        public static IWarehouseService CreateWarehouseService(Guid userId = default(Guid)) => new WarehouseService(userId);
     }
 }

@@ -190,6 +190,23 @@ namespace CALNELIA.Tests
             return idNum;
         }
 
+        /// <summary>Posts the weighing form of the bag of the supply number (the volume, by 复称员); returns the page it leads to.</summary>
+        public static string Weigh(Browser browser, string supplyNum, string volume = "585")
+        {
+            var fields = HiddenFields(browser.Get("PlasmaStorageMgmt/Weighing/WeighPlasma?supplySn=" + supplyNum));
+            fields["ReweightVolume"] = volume;
+            fields["ReweightOperator"] = "复称员";
+            return browser.Post("PlasmaStorageMgmt/Weighing/OnWeigh", fields);
+        }
+
+        /// <summary>A new card holder whose plasma is collected and weighed today (待打包); returns the ID number.</summary>
+        public static string Weighed(Browser browser, out string supplyNum)
+        {
+            var idNum = Collected(browser, out supplyNum);
+            if (!Weigh(browser, supplyNum).Contains("保存成功")) throw new InvalidOperationException("the plasma " + supplyNum + " was not weighed");
+            return idNum;
+        }
+
         /// <summary>The archive's id, from its edit form.</summary>
         public static string ArchiveId(Browser browser, string idNum) =>
             Regex.Match(browser.Get("Regist/Archive/Edit/" + idNum), "name=\"Id\" value=\"([^\"]+)\"").Groups[1].Value;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -9,12 +10,14 @@ using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.DTO.Plasma.Vaccine;
 using CALNELIA.Service;
+using CALNELIA.Redis;
 using CALNELIA.Service.Plasma;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Queue;
 using CALNELIA.Web.Infrastructure.Jobs;
 using CALNELIA.Web.Jobs;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Quartz;
 using Xunit;
@@ -155,6 +158,29 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
+        public void A_bag_whose_sample_went_missing_is_sampled_by_the_job_from_its_file()
+        {
+            var supplyNum = Donors.Register(_admin, Donors.Create(_admin));
+            var registrations = ServiceManagerFactory.CreateRegistrationService();
+            var registration = registrations.GetRegistration(supplyNum);
+            var plasma = new Plasma { Id = Guid.NewGuid(), ArchiveId = registration.ArchiveId, RegistrationId = registration.Id, SupplySn = supplyNum, DateCollected = DateTime.Now };
+            using (var db = new PowerContext())
+            {
+                db.Plasmas.Add(plasma);
+                db.SaveChanges();
+            }
+            Directory.CreateDirectory(CacheHelper.FilePath);
+            var file = Path.Combine(CacheHelper.FilePath, supplyNum + ".json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(new { UserId = Guid.Empty, plasma.Id, plasma.SupplySn, ReweightOperator = "复称员", ReweightBranchCode = "001", ReweightBranch = "浆站" }));
+            Run(new CreateMissingSamplesJob());
+
+            Assert.False(File.Exists(file));
+            var sample = ServiceManagerFactory.CreateSamplingService().GetSample(registrations.GetRegistration(supplyNum).BloodSampleId.Value);
+            Assert.Equal("复称员", sample.CollectOperator);
+            Assert.Equal(supplyNum, sample.SampleNum);
+        }
+
+        [Fact]
         public void The_scheduler_is_paused_resumed_cleared_and_restarted_through_the_jobs_pages()
         {
             JToken[] Triggers() => JObject.Parse(_admin.Get("Jobs/Status"))["Jobs"].SelectMany(j => j["Triggers"]).ToArray();
@@ -166,10 +192,10 @@ namespace CALNELIA.Tests
                 Assert.Equal(count, triggers.Length);
                 Assert.All(triggers, t => Assert.Equal(state, (string)t["State"]));
             }
-            Go("Pause", "Paused", 6);
-            Go("Resume", "Normal", 6);
+            Go("Pause", "Paused", 7);
+            Go("Resume", "Normal", 7);
             Go("Clear", null, 0);
-            Go("Restart", "Normal", 6);
+            Go("Restart", "Normal", 7);
         }
     }
 }

@@ -32,6 +32,12 @@ namespace CALNELIA.Database.Entity
         public string RevistCollecter { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
+        public Guid? PackageId { get; set; }
+        public string PackNum { get; set; }
+        public int? PackageOrderNum { get; set; }
+        public DateTime? PackDate { get; set; }
+        public string Packer { get; set; }
+        public Guid? WarehouseOutId { get; set; }
     }
 
     /// <summary>The haemoglobin check (HB) of a donor at a registration, of a sample when SampleId is set.</summary>

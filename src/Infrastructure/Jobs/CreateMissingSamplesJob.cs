@@ -3,6 +3,7 @@ using CALNELIA.Service;
 using Quartz;
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using CALNELIA.DTO.Plasma;
 
@@ -14,7 +15,7 @@ namespace CALNELIA.Web.Infrastructure.Jobs
     /// </summary>
     public class CreateMissingSamplesJob : LogBase, IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             LogByGroup groupLog = new LogByGroup(Log, Guid.NewGuid().ToString()).Start();
 
@@ -39,7 +40,7 @@ namespace CALNELIA.Web.Infrastructure.Jobs
                         RegistrationDTO regist = ServiceManagerFactory.CreateRegistrationService(clientCode).GetRegistration(supplySn);
                         if (!regist.BloodSampleId.HasValue)
                         {
-                            service.CreateSample((Guid)obj.Id, (string)obj.ReweightOperator, (string)obj.ReweightBranchCode, (string)obj.ReweighBranch);
+                            service.CreateSample((Guid)obj.Id, (string)obj.ReweightOperator, (string)obj.ReweightBranchCode, (string)obj.ReweightBranch);
                         }
                         sr.Close();
                         sr.Dispose();

@@ -24,12 +24,14 @@ namespace CALNELIA.Service.Plasma
 
     public partial class PlasmaService
     {
-        /// <summary>The bag with its registration and the registration's archive.</summary>
+        /// <summary>The bag with its registration and the registration's archive, its box and its test.</summary>
         internal static PlasmaDTO ToDto(PowerContext db, Database.Entity.Plasma p)
         {
             var dto = p.CopyTo(new PlasmaDTO());
             var r = db.Registrations.FirstOrDefault(e => e.Id == p.RegistrationId);
             if (r != null) dto.Registration = RegistrationService.ToDto(r, db.Archives.Include("PersonalInfo").FirstOrDefault(a => a.Id == r.ArchiveId));
+            dto.Package = PackagingService.ToDto(db, db.Packages.FirstOrDefault(e => e.Id == p.PackageId));
+            dto.BloodTestResult = db.BloodTestResults.FirstOrDefault(t => t.Id == p.BloodTestResultId).CopyTo(new DTO.Plasma.BloodSampleMgmt.BloodTestResultDTO());
             return dto;
         }
 

@@ -12,11 +12,11 @@ namespace CALNELIA.Service.Plasma
 
     public partial class PlasmaService
     {
-        /// <summary>The bag (not deleted) of the supply number with its registration and archive; NotFoundException when there is none.</summary>
+        /// <summary>The bag (not deleted) of the supply number with its registration and archive; NotFoundException ("plasma") when there is none.</summary>
         public PlasmaDTO GetPlasma(string supplySn)
         {
             using (var db = NewContext())
-                return ToDto(db, db.Plasmas.FirstOrDefault(p => p.SupplySn == supplySn && !p.Deleted) ?? throw new NotFoundException(supplySn));
+                return ToDto(db, db.Plasmas.FirstOrDefault(p => p.SupplySn == supplySn && !p.Deleted) ?? throw new NotFoundException("plasma " + supplySn));
         }
     }
 }

@@ -104,6 +104,7 @@ namespace CALNELIA.Service.Plasma
                 if (plasma == null || plasma.BloodStatus != BloodStatusEnum.待打包 || plasma.BloodLocation == BloodLocationEnum.客户) return null;
                 var e = Scrap(db, plasma, dto);
                 db.SaveChanges();
+                PackagingService.CountPack(db, e.PackageId);
                 return e.CopyTo(new ScrapPlasmaRecordDTO());
             }
         }
@@ -155,7 +156,9 @@ namespace CALNELIA.Service.Plasma
                     plasma.Updated = DateTime.Now;
                 }
                 db.ScrapPlasmaRecords.Remove(e);
-                return db.SaveChanges() > 0;
+                var saved = db.SaveChanges() > 0;
+                PackagingService.CountPack(db, e.PackageId);
+                return saved;
             }
         }
 
@@ -174,8 +177,10 @@ namespace CALNELIA.Service.Plasma
                 var plasmas = SamplingService.Quarantined(db)
                     .Where(p => p.BloodStatus != BloodStatusEnum.未审核 && p.BloodLocation != BloodLocationEnum.客户
                                 && !db.Plasmas.Any(q => q.ArchiveId == p.ArchiveId && !q.Deleted && q.DateCollected >= since)).ToList();
+                var boxes = plasmas.Select(p => p.PackageId).Distinct().ToList();
                 foreach (var p in plasmas) Scrap(db, p, new ScrapPlasmaRecordDTO { Handler = "系统", Reason = "超过检疫期自动报废" });
                 db.SaveChanges();
+                foreach (var box in boxes) PackagingService.CountPack(db, box);
                 return plasmas.Count;
             }
         }

@@ -199,5 +199,7 @@ namespace CALNELIA.Utility.Enum
         RegularMaxAgeLimit = 191,
         AutoQuarantineScrapPlasma = 192,
         [Description("重置密码时使用的密码")] ResetPassword = 193,
+        [Description("允许血浆移出包装")] CanUnpackagePlasma = 194,
+        [Description("每箱装血浆袋数")] PackageItemNum = 195,
     }
 }

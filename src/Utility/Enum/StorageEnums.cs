@@ -21,37 +21,41 @@ namespace CALNELIA.Utility.Enum
     public enum BloodLocationEnum
     {
         Nowhere = 0,
-        客户 = 1,
-        PlasmaStation = 2,
+        [Description("已出库")] 客户 = 1,
+        [Description("浆站")] PlasmaStation = 2,
+        [Description("在库")] InStorage = 3,
     }
 
-    /// <summary>包装箱位置</summary>
+    /// <summary>包装箱位置: the BloodLocationEnum value of a box in the warehouse, and of one gone out of it.</summary>
     public enum PackageLocationEnum
     {
-        InStorage = 0,
-        [Description("已出库")] OutStorage = 1,
+        [Description("在库")] InStorage = (int)BloodLocationEnum.InStorage,
+        [Description("已出库")] OutStorage = (int)BloodLocationEnum.客户,
     }
 
-    /// <summary>出库类型</summary>
+    /// <summary>
+    /// 箱子/出入库单类型: a box (and a bill of boxes) of plasma or of samples, under the several names the pages
+    /// give them; BloodSample: a bill of samples out one by one (血样出库).
+    /// </summary>
     public enum WarehouseOutTypeEnum
     {
-        Sample = 0,
-        Plasma = 1,
-        ResBloodOut = 2,
-        Common = 3,
-        Revisit = 4,
-        Output = 5,
-        BloodSample = 6,
+        [Description("血样")] Sample = 0,
+        [Description("血浆")] Plasma = 1,
+        [Description("血样")] ResBloodOut = Sample,
+        [Description("血浆")] Common = Plasma,
+        [Description("血样")] Revisit = Sample,
+        [Description("血浆")] Output = Plasma,
+        [Description("血样出库")] BloodSample = 2,
     }
 
     /// <summary>出入库单状态</summary>
     public enum WarehouseBillStatusEnum
     {
-        NotApprove = 0,
-        WaitAudit = 1,
-        Normal = 2,
-        Audit = 3,
-        Unaudit = 4,
+        [Description("未审批")] NotApprove = 0,
+        [Description("待审核")] WaitAudit = 1,
+        [Description("正常")] Normal = 2,
+        [Description("已审核")] Audit = 3,
+        [Description("未审核")] Unaudit = 4,
     }
 
     /// <summary>物料入库类型</summary>

@@ -10,7 +10,7 @@ namespace CALNELIA.Utility.Enum
         CirculatSample = 2,
         Common = 3,
         [Description("回访血样")] Revisit = 4,
-        Pooled = 5,
+        [Description("蛋白电泳血样")] Pooled = ProteinSample,
         [Description("体检血样")] Check = Registration,
         UnRegist = 7,
         [Description("体检血样")] Regist = Registration,

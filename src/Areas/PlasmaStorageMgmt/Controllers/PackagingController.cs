@@ -6,10 +6,8 @@ using System.Web;
 using System.Web.Mvc;
 using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma.BloodSampleMgmt;
-using CALNELIA.DTO.Plasma.ClientMessageMgmt;
 using CALNELIA.DTO.Plasma.PlasmaStorage;
 using CALNELIA.DTO.Plasma.SysOptionLog;
-using CALNELIA.DTO.Plasma.UserMgmt;
 using CALNELIA.Redis;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
@@ -18,7 +16,6 @@ using CALNELIA.Web.Areas.Collecting.Models;
 using CALNELIA.Web.Areas.PlasmaStorageMgmt.Models;
 using CALNELIA.Web.Areas.Regist.Models;
 using CALNELIA.Web.Areas.Sampling.Models;
-using CALNELIA.Web.Filters.Action;
 using CALNELIA.Web.Models;
 using Newtonsoft.Json;
 
@@ -700,7 +697,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 
                         //3.免疫血漿，未检验/未通过检验的血浆不允许包装
 
-                        if (p.Registration.Archive.TemplatePlasmaType != PlasmaTypeEnum.Normal || p.Registration.Archive.PlasmaType != PlasmaTypeEnum.Normal)
+                        if (p.Registration.Archive.TemplatePlasmaType != (int)PlasmaTypeEnum.Normal || p.Registration.Archive.PlasmaType != (int)PlasmaTypeEnum.Normal)
                         {
                             var unCheckWhenTMPack = ConfigHelper.UnCheckWhenTMPack;
                             //机采场需求(20190110 #1177) 免疫血浆如果未检验包装时系统提示检验结果是否正常
@@ -754,7 +751,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 							// redirect opens the box the sample is already in.
 							s.Package = packagingService.GetPackage(packageId, false);
 							TempData["PackagingError"] = "添加失败，血样已入此箱：" + s.Package.BoxNo;
-							return RedirectToAction("EditPackage", new { packageId = s.PackageId.Value, plasmaId = Guid.Empty, sampleId = s.Id, IsRevisit = IsRevisit });
+							return RedirectToAction("EditPackage", new { packageId = s.PackageId.Value, plasmaId = Guid.Empty, BloodSampleId = s.Id, IsRevisit = IsRevisit });
 						}
 
 					}
@@ -1118,7 +1115,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 							return RedirectToAction("PrePackage", new { IsRevisit = isRevisit });
 						}
 						//添加免疫血浆检验未检验的拦截
-						if (pt.Registration.Archive.TemplatePlasmaType != PlasmaTypeEnum.Normal || pt.Registration.Archive.PlasmaType != PlasmaTypeEnum.Normal)
+						if (pt.Registration.Archive.TemplatePlasmaType != (int)PlasmaTypeEnum.Normal || pt.Registration.Archive.PlasmaType != (int)PlasmaTypeEnum.Normal)
 						{
 							var unCheckWhenTMPack = ConfigHelper.UnCheckWhenTMPack;
 							if (!unCheckWhenTMPack && (pt.BloodTestResult == null || pt.BloodTestResult.Result != TestResultEnum.Normal))
@@ -1417,7 +1414,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 				if (ConfigHelper.StationCode == "44027")
 				{
 					var psr = Service.ServiceManagerFactory.CreatePackagingService(UserGuid);
-					var realTimePlasma = psr.GetPlasmaInPackageByBoxNo(package.BoxNo);
+					var realTimePlasma = psr.GetPlasmaInBoxNo(package.BoxNo);
 					isfull = realTimePlasma.Count() >= package.ItemNum;
 				}
 				else

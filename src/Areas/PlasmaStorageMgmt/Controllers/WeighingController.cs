@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
-using CALNELIA.Database.Repository;
 using CALNELIA.DTO;
 using CALNELIA.DTO.Plasma;
 using CALNELIA.DTO.Plasma.PlasmaStorage;
@@ -12,7 +11,6 @@ using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.Collecting.Models;
 using CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers;
 using CALNELIA.Web.Areas.Regist.Models;
-using CALNELIA.Web.Filters;
 using CALNELIA.Web.Models;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.Mvc;
 using CALNELIA.Service;
 using CALNELIA.Utility.Exception;
-using CALNELIA.Web.Extentions;
 using CALNELIA.Service.Plasma;
 using CALNELIA.DTO.Plasma.SysOptionLog;
 using CALNELIA.Utility.Enum;

@@ -1,4 +1,5 @@
 using CALNELIA.Service;
+using CALNELIA.Service.Plasma;
 using System;
 using System.Collections.Generic;
 using System.Web.Mvc;

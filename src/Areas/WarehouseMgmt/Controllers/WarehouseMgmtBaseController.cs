@@ -10,5 +10,7 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
     [Authorize]
     public abstract class WarehouseMgmtBaseController : BaseController
     {
+        /// <summary>The most items an operation log names one by one.</summary>
+        protected const int BatchBounceBoxMaxNum = 10;
     }
 }

@@ -125,13 +125,13 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
         {
             try
             {
-                string LogPath = @"D:\LogFile";
+                string LogPath = Path.Combine(NLog.GlobalDiagnosticsContext.Get("LogDirectory"), "LogFile");
                 if (!Directory.Exists(LogPath))
                 {
                     Directory.CreateDirectory(LogPath);
                 }
-                //文件路径为D:/LogFile/20160328.txt
-                File.AppendAllText(LogPath + "\\" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt",
+                //文件路径为站点日志目录下的 LogFile/20160328.txt
+                System.IO.File.AppendAllText(LogPath + "/" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt",
                 DateTime.Now.ToString("yyyyMMdd_HHmmss") + "   " + Content + Environment.NewLine);
             }
             catch
@@ -422,7 +422,7 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
 
                 var List = wareHouseOutDto.Packages.Select(e => e.Id).ToList();
                 wareHouseOutDto.PlasmaCount = CreatePlasmaService(UserGuid).GetPlasmaCountByPackageIds(List);
-                wareHouseOutDto.BloodSampleCount = CreatePlasmaService(UserGuid).GetBloodSampleByPackageIds(List);
+                wareHouseOutDto.BloodSampleCount = CreateSamplingService(UserGuid).GetBloodSampleCountByPackageIds(List);
                 CreateWarehouseService(UserGuid).UpdateWarehouseOut(wareHouseOutDto);
                 TempData["ErrorMsg"] = "箱子编号：【" + packageDto.BoxNo + "】移除成功";
                 TempData["CreateSuccess"] = true;
@@ -468,7 +468,7 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
 
                 var warehouseOutDto = CreateWarehouseService(UserGuid).GetWarehouseOut(model.AddBoxToWarehouseOutId);
                 warehouseOutDto.PlasmaCount += CreatePlasmaService(UserGuid).GetPlasmaCountByPackageIds(packageIds);
-                warehouseOutDto.BloodSampleCount += CreatePlasmaService(UserGuid).GetBloodSampleByPackageIds(packageIds);
+                warehouseOutDto.BloodSampleCount += CreateSamplingService(UserGuid).GetBloodSampleCountByPackageIds(packageIds);
                 CreateWarehouseService(UserGuid).UpdateWarehouseOut(warehouseOutDto);
             }
             return Json(new { Success = res, Msg = res ? "添加成功" : "添加失败" });

@@ -4,7 +4,6 @@ using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.Sampling.Models;
 using CALNELIA.Web.Areas.WarehouseMgmt.Models;
-using CALNELIA.Web.Hubs;
 using CALNELIA.Web.Models;
 using System;
 using System.Collections.Generic;

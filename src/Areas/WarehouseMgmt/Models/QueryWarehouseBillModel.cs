@@ -15,6 +15,7 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Models
         public Guid id { set; get; }
         public string SampleNum { get; set; }
         public int? PlasmaType { get; set; }
+        public int? SampleType { get; set; }
         public DateTime outDate { get; set; }
         public string warehouseOutYear { get; set; }
 

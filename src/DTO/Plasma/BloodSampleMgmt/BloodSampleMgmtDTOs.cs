@@ -34,6 +34,12 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public DateTime Updated { get; set; }
         public ArchiveDTO Archive { get; set; }
         public IList<BloodTestResultDTO> BloodTestResults { get; set; }
+        public Guid? PackageId { get; set; }
+        public string PackNum { get; set; }
+        public int? PackageOrderNum { get; set; }
+        public DateTime? PackDate { get; set; }
+        public string Packer { get; set; }
+        public PlasmaStorage.PackageDTO Package { get; set; }
     }
 
     /// <summary>A sample taken at a registration.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CALNELIA.Utility.Enum;
 
 namespace CALNELIA.DTO.Plasma.PlasmaStorage
@@ -53,11 +54,40 @@ namespace CALNELIA.DTO.Plasma.PlasmaStorage
         public BloodSampleMgmt.BloodTestResultDTO BloodTestResult { get; set; }
     }
 
-    /// <summary>The box (包装箱) a bag is packed in.</summary>
+    /// <summary>The box (包装箱) a bag or a sample is packed in.</summary>
     public class PackageDTO
     {
         public Guid Id { get; set; }
+        public string BoxNo { get; set; }
+        public int PlasmaType { get; set; }
+        public int ItemNum { get; set; }
+        public float CountWeight { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime DateCollected { get; set; }
+        public string FirstPackOperator { get; set; }
         public BloodLocationEnum BloodLocation { get; set; }
+        public BloodStatusEnum BloodStatus { get; set; }
+        public string PackAddressCode { get; set; }
+        public DateTime LastModified { get; set; }
+        public WarehouseOutTypeEnum Type { get; set; }
+        public Guid? WarehouseInId { get; set; }
+        public Guid? WarehouseOutId { get; set; }
+        public IList<PlasmaDTO> Plasma { get; set; }
+        public IList<BloodSampleMgmt.BloodSampleDTO> BloodSamples { get; set; }
         public Warehouse.WarehouseOutDTO WareHouseOutBill { get; set; }
+    }
+
+    public class QuickFreezeDTO
+    {
+        public Guid Id { get; set; }
+        public Guid CreatorId { get; set; }
+        public Guid? UpdaterId { get; set; }
+        public Guid RegistationId { get; set; }
+        public DateTime QuickFreezeIn { get; set; }
+        public DateTime? QuickFreezeOut { get; set; }
+        public DateTime Created { get; set; }
+        public Guid? QuickFreezeOutId { get; set; }
+        public DateTime? Updated { get; set; }
+        public RegistrationDTO Registration { get; set; }
     }
 }
