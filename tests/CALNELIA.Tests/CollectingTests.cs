@@ -138,7 +138,13 @@ namespace CALNELIA.Tests
         {
             Donors.Collected(_admin, out var supplyNum);
             Assert.Contains("无法手动报废", _admin.Get(Area + "ScrapPlasma/Record?supplyNum=" + supplyNum));
-            Change(supplyNum, (p, r) => { p.BloodStatus = BloodStatusEnum.Normal; p.PackageId = Guid.NewGuid(); p.PackageOrderNum = 3; });
+            var box = new Package { Id = Guid.NewGuid(), BoxNo = "SCRAP" + supplyNum };
+            using (var db = new PowerContext())
+            {
+                db.Packages.Add(box);
+                db.SaveChanges();
+            }
+            Change(supplyNum, (p, r) => { p.BloodStatus = BloodStatusEnum.Normal; p.PackageId = box.Id; p.PackageOrderNum = 3; });
             var page = _admin.Get(Area + "ScrapPlasma/Record?supplyNum=" + supplyNum);
             Assert.Contains("/Collecting/ScrapPlasma/ScrapAndAudit", page);
             var fields = Form(page, "Reason=破袋");
