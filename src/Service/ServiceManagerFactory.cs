@@ -66,5 +66,8 @@ namespace CALNELIA.Service
         public static IBiologicalResponseService CReateBiologicalResponseService(Guid userId = default(Guid)) => new BiologicalResponseService(userId);
         public static IArchiveInfoForReciveService CreateArchiveInfoForReciveService(Guid userId = default(Guid)) => new ArchiveInfoForReciveService(userId);
         public static IMicroplateDataService CreateMicroplateDataService(Guid userId = default(Guid)) => new MicroplateDataService(userId);
+        public static IPackagingService CreatePackagingService(Guid userId = default(Guid)) => new PackagingService(userId);
+        public static IQuickFreezeService CreateQuickFreezeService(Guid userId = default(Guid)) => new QuickFreezeService(userId);
+        public static IWarehouseService CreateWarehouseService(Guid userId = default(Guid)) => new WarehouseService(userId);
     }
 }
