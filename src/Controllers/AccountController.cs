@@ -38,7 +38,7 @@ namespace CALNELIA.Web.Controllers
                 {
                     UserName = user.UserName,
                     IsAdmin = user.UserName.Contains("admin"),
-                    User = new UserModel { Id = user.Id.ToString(), UserId = user.Id, UserName = user.UserName, Name = user.Name, DeptName = user.DeptName, DeptCode = user.DeptCode }
+                    User = new UserModel { Id = user.Id.ToString(), UserId = user.Id, UserName = user.UserName, Name = user.Name, DeptName = user.DeptName, DeptCode = user.DeptCode, TopDeptCode = user.TopDeptCode }
                 };
                 var ticket = new FormsAuthenticationTicket(1, user.UserName, DateTime.Now, DateTime.Now.Add(FormsAuthentication.Timeout),
                     false, JsonConvert.SerializeObject(model));

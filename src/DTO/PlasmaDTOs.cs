@@ -120,4 +120,35 @@ namespace CALNELIA.DTO.Plasma
         public string RejectReason { get; set; }
         public PersonalInfo.ArchiveDTO Archive { get; set; }
     }
+
+    /// <summary>The payment (付费) of a registration's plasma; Count: the donor's payments of its year, FindIndex: those before it.</summary>
+    public class PaymentDTO
+    {
+        public Guid Id { get; set; }
+        public Guid RegistrationId { get; set; }
+        public RegistrationDTO RegistrationDto { get; set; }
+        public decimal LostIncome { get; set; }
+        public decimal TransportFee { get; set; }
+        public decimal Awarded { get; set; }
+        public decimal Awarded2 { get; set; }
+        public decimal VaccineSubvention { get; set; }
+        public decimal ExtendFee1 { get; set; }
+        public decimal ExtendFee2 { get; set; }
+        public decimal ExtendFee3 { get; set; }
+        public decimal TotalFee { get; set; }
+        public bool IsOnlinePaid { get; set; }
+        public string Payer { get; set; }
+        public string Dept { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public int Count { get; set; }
+        public int FindIndex { get; set; }
+    }
+
+    /// <summary>A collection's award by the award rules and its per-volume subsidy.</summary>
+    public class AwardDTO
+    {
+        public decimal Award { get; set; }
+        public decimal AdditionalAwardDraveLia { get; set; }
+    }
 }

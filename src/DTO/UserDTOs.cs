@@ -16,6 +16,8 @@ namespace CALNELIA.DTO.User
         /// <summary>Code of the user's last department (empty when none).</summary>
         public string DeptCode { get; set; }
         public string DeptName { get; set; }
+        /// <summary>Code of the top department above the user's last one (empty when none).</summary>
+        public string TopDeptCode { get; set; }
     }
 
     public class AccountDTO
@@ -70,5 +72,20 @@ namespace CALNELIA.DTO.User
         public bool Enabled { get; set; }
         public PowerDTO ViewPower { get; set; }
         public IList<MenuDTO> Children { get; set; } = new List<MenuDTO>();
+    }
+
+    /// <summary>An award rule: archives created in ArchiveCreatedYears get, in their AwardYears-th year at their AwardTimes-th
+    /// plasma of the year, AwardFee and VindicateFee a 500 ml.</summary>
+    public class AwardVindicateDTO
+    {
+        public Guid Id { get; set; }
+        public int ArchiveCreatedYears { get; set; }
+        public int AwardYears { get; set; }
+        public int AwardTimes { get; set; }
+        public decimal AwardFee { get; set; }
+        public decimal VindicateFee { get; set; }
+        public bool Status { get; set; }
+        public Guid CreatorId { get; set; }
+        public Guid? UpdaterId { get; set; }
     }
 }

@@ -69,6 +69,7 @@ namespace CALNELIA.Database
             new[] { "FaceRecord", "人脸识别" },
             new[] { "Message", "消息" },
             new[] { "BloodTest", "检验管理" },
+            new[] { "Payment", "付费管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -149,6 +150,9 @@ namespace CALNELIA.Database
             new[] { "BloodTest", "HBsAgAntibodyRecord", "乙肝抗体记录", "HBsAgAntibodyRecord" },
             new[] { "BloodTest", "HBsAgAntibodyInject", "乙肝注射", "HBsAgAntibodyInject" },
             new[] { "BloodTest", "BiologicalResponse", "生物反应", "ResponseView" },
+            new[] { "Payment", "Payment", "血浆付费", "Payment" },
+            new[] { "Payment", "Integral", "积分管理", "Integral" },
+            new[] { "Payment", "AwardVindicate", "奖励规则", "AwardVindicate" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

@@ -98,7 +98,7 @@ namespace CALNELIA.Web.Models
             return model;
         }
 
-        public static PlasmaModel PlasmaTransfer(PlasmaDTO dto, bool withRegistration, bool allowEditWeighPlasmaBag)
+        public static PlasmaModel PlasmaTransfer(PlasmaDTO dto, bool withRegistration, bool allowEditWeighPlasmaBag = false)
         {
             var model = Copy<PlasmaModel>(dto);
             if (model == null) return null;

@@ -47,8 +47,15 @@ namespace CALNELIA.Service
                 Id = e.Id, UserName = e.UserName, Name = e.Name, Email = e.Email, IsActived = e.IsActived,
                 Title = e.Title.ToDto(), Depts = depts,
                 DeptCode = depts.LastOrDefault()?.Code ?? string.Empty,
-                DeptName = depts.LastOrDefault()?.Name ?? string.Empty
+                DeptName = depts.LastOrDefault()?.Name ?? string.Empty,
+                TopDeptCode = Top(e.Depts.LastOrDefault())?.Code ?? string.Empty
             };
+        }
+
+        private static Dept Top(Dept d)
+        {
+            while (d?.Parent != null) d = d.Parent;
+            return d;
         }
 
         public static RoleDTO ToDto(this Role e) =>

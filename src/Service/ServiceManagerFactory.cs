@@ -64,5 +64,8 @@ namespace CALNELIA.Service
         public static IPlasmaCardRecordService CreatePlasmaCardRecordService(Guid userId = default(Guid)) => new PlasmaCardRecordService(userId);
         public static IHBsAgAntibodyInjectService CreateHBsAgAntibodyInjectService(Guid userId = default(Guid)) => new HBsAgAntibodyInjectService(userId);
         public static IBiologicalResponseService CReateBiologicalResponseService(Guid userId = default(Guid)) => new BiologicalResponseService(userId);
+        public static IPaymentService CreatePaymentService(Guid userId = default(Guid)) => new PaymentService(userId);
+        public static IIntegralService CreateIntegralService(Guid userId = default(Guid)) => new IntegralService(userId);
+        public static IAwardVindicateService CreateAwardVindicateService(Guid userId = default(Guid)) => new AwardVindicateService(userId);
     }
 }

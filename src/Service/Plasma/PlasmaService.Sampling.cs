@@ -16,7 +16,7 @@ namespace CALNELIA.Service.Plasma
         public PlasmaDTO GetPlasma(string supplySn)
         {
             using (var db = NewContext())
-                return ToDto(db, db.Plasmas.FirstOrDefault(p => p.SupplySn == supplySn && !p.Deleted) ?? throw new NotFoundException(supplySn));
+                return ToDto(db, db.Plasmas.FirstOrDefault(p => p.SupplySn == supplySn && !p.Deleted) ?? throw new NotFoundException("plasma " + supplySn));
         }
     }
 }

@@ -40,7 +40,13 @@ namespace CALNELIA.Utility.Exception
         public string Org { get; }
     }
     public class NotEnouthMarksException : System.Exception { public NotEnouthMarksException() { } public NotEnouthMarksException(string message) : base(message) { } }
-    public class NotFoundException : System.Exception { public NotFoundException() { } public NotFoundException(string message) : base(message) { } }
+    /// <summary>The message names what was not found ("plasma ...", "package ..."); Contains tells whether it is that.</summary>
+    public class NotFoundException : System.Exception
+    {
+        public NotFoundException() { }
+        public NotFoundException(string message) : base(message) { }
+        public bool Contains(string what) => Message.IndexOf(what, System.StringComparison.OrdinalIgnoreCase) >= 0;
+    }
     public class NotFoundMainRepositoryException : System.Exception { public NotFoundMainRepositoryException() { } public NotFoundMainRepositoryException(string message) : base(message) { } }
     public class PackageIsNotEnouthException : System.Exception { public PackageIsNotEnouthException() { } public PackageIsNotEnouthException(string message) : base(message) { } }
     public class PersonalInfoNotFoundException : System.Exception { public PersonalInfoNotFoundException() { } public PersonalInfoNotFoundException(string message) : base(message) { } }

@@ -2,7 +2,6 @@ using CALNELIA.DTO.User;
 using CALNELIA.Web.Areas.Payment.Models;
 using CALNELIA.Web.Models;
 using CALNELIA.Service;
-using CALNELIA.Utility.Status;
 using System;
 using System.Collections.Generic;
 using System.Web.Mvc;

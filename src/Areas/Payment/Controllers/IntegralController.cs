@@ -2,7 +2,6 @@ using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.Payment.Models;
 using CALNELIA.Service;
-using CALNELIA.Utility.Status;
 using CALNELIA.Web.Models;
 using System;
 using System.Collections.Generic;

@@ -60,4 +60,11 @@ namespace CALNELIA.DTO.Plasma.PlasmaStorage
         public BloodLocationEnum BloodLocation { get; set; }
         public Warehouse.WarehouseOutDTO WareHouseOutBill { get; set; }
     }
+
+    /// <summary>A supply number's bag and the donor's bag before it (null when it is his first).</summary>
+    public class LastTwoPlasmaRecordDTO
+    {
+        public PlasmaDTO LastPlasma { get; set; }
+        public PlasmaDTO CurrentPlasma { get; set; }
+    }
 }
