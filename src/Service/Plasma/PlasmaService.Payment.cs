@@ -52,13 +52,14 @@ namespace CALNELIA.Service.Plasma
                         }).ToList();
         }
 
-        /// <summary>The last count bags, newest first, of the donor of the supply number (or else of the archive the criteria finds).</summary>
+        /// <summary>The last count bags, newest first, of the donor of the supply number (or else of the archive the criteria finds; none without criteria).</summary>
         public IList<PlasmaDTO> GetPlasmas(string crteria, int count)
         {
             using (var db = NewContext())
             {
-                var archiveId = db.Registrations.Where(r => r.SupplyNum == crteria).Select(r => (Guid?)r.ArchiveId).FirstOrDefault()
-                    ?? ArchiveService.Search(db, crteria, null, null).Select(a => (Guid?)a.Id).FirstOrDefault();
+                var archiveId = string.IsNullOrWhiteSpace(crteria) ? null
+                    : db.Registrations.Where(r => r.SupplyNum == crteria).Select(r => (Guid?)r.ArchiveId).FirstOrDefault()
+                      ?? ArchiveService.Search(db, crteria, null, null).Select(a => (Guid?)a.Id).FirstOrDefault();
                 if (archiveId == null) return new List<PlasmaDTO>();
                 return Plasmas(db, archiveId.Value, DateTime.MinValue, DateTime.MaxValue).Reverse().Take(count).ToList();
             }
