@@ -71,6 +71,7 @@ namespace CALNELIA.Database
             new[] { "BloodTest", "检验管理" },
             new[] { "PlasmaStorageMgmt", "血浆存储" },
             new[] { "WarehouseMgmt", "成品库管理" },
+            new[] { "Payment", "付费管理" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -158,6 +159,9 @@ namespace CALNELIA.Database
             new[] { "WarehouseMgmt", "WarehouseOut", "成品出库", "WarehouseOut" },
             new[] { "WarehouseMgmt", "WarehouseSampleOut", "血样出库", "WarehouseSampleOut" },
             new[] { "WarehouseMgmt", "WarehouseMessage", "库存预警", "WarehouseMessageView" },
+            new[] { "Payment", "Payment", "血浆付费", "Payment" },
+            new[] { "Payment", "Integral", "积分管理", "Integral" },
+            new[] { "Payment", "AwardVindicate", "奖励规则", "AwardVindicate" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

@@ -69,5 +69,8 @@ namespace CALNELIA.Service
         public static IPackagingService CreatePackagingService(Guid userId = default(Guid)) => new PackagingService(userId);
         public static IQuickFreezeService CreateQuickFreezeService(Guid userId = default(Guid)) => new QuickFreezeService(userId);
         public static IWarehouseService CreateWarehouseService(Guid userId = default(Guid)) => new WarehouseService(userId);
+        public static IPaymentService CreatePaymentService(Guid userId = default(Guid)) => new PaymentService(userId);
+        public static IIntegralService CreateIntegralService(Guid userId = default(Guid)) => new IntegralService(userId);
+        public static IAwardVindicateService CreateAwardVindicateService(Guid userId = default(Guid)) => new AwardVindicateService(userId);
     }
 }

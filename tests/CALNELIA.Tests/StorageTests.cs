@@ -70,7 +70,7 @@ namespace CALNELIA.Tests
             freeze["QuickFreezeIn"] = at.ToString("yyyy-MM-dd HH:mm:ss");
             Assert.Contains("新增速冻记录成功", _admin.Post(Storage + "QuickFreeze/Save", freeze));
             Assert.Contains("已存在当前人员的血浆速冻信息", _admin.Post(Storage + "QuickFreeze/Save", freeze));
-            var freezeId = Id(_admin.Get(Storage + "QuickFreeze/Index?CrteriaStr=" + supplyNum), "QuickFreeze/Edit");
+            var freezeId = Id(_admin.Get(Storage + "QuickFreeze/Index?CrteriaStr=" + supplyNum + "&From=" + at.ToString("yyyy-MM-dd")), "QuickFreeze/Edit");
             var freezeOut = Donors.HiddenFields(_admin.Get(Storage + "QuickFreeze/Edit/" + freezeId));
             freezeOut["QuickFreezeOut"] = at.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
             Assert.Contains("速冻出库时间必须大于速冻入库时间", _admin.Post(Storage + "QuickFreeze/Edit", freezeOut));
