@@ -87,6 +87,7 @@ namespace CALNELIA.DTO.Plasma
         public FingerPrintValidationEnum FingerValidated { get; set; }
         public bool FingerIgnore { get; set; }
         public string FingerIgnoreRemark { get; set; }
+        public FingerIgnoreStatusEnum FingerIgnoreStatus { get; set; }
         public decimal TransportFee { get; set; }
         public string AddressFrom { get; set; }
         public bool Chartered { get; set; }
@@ -114,6 +115,7 @@ namespace CALNELIA.DTO.Plasma
         public DateTime Updated { get; set; }
         public string Quote { get; set; }
         public string ImageUrl { get; set; }
+        public string FileName { get; set; }
         public string ImageUrla { get; set; }
         public string ImageUrlb { get; set; }
         public bool Used { get; set; }

@@ -45,6 +45,7 @@ namespace CALNELIA.Database
             "XRayView", "信访举报", "现场检查", "设备情况", "城镇收支",
             "ColdChainRecordView",
             "CanteenView",
+            "IdChecking", "ApproveMigrate_Read", "ApproveMigrate_Approve", "MigrateArchive_Read", "MigrateArchive_Create",
         };
 
         /// <summary>The menu's areas, in menu order: area, menu text.</summary>
@@ -72,6 +73,10 @@ namespace CALNELIA.Database
             new[] { "PlasmaStorageMgmt", "血浆存储" },
             new[] { "WarehouseMgmt", "成品库管理" },
             new[] { "Payment", "付费管理" },
+            new[] { "ArchiveInfo", "档案查询" },
+            new[] { "Approve", "指纹审核" },
+            new[] { "MigrateArchive", "档案迁移" },
+            new[] { "History", "修改历史" },
         };
 
         /// <summary>Menu pages, one line a page: area, controller, menu text, power (null: every user).</summary>
@@ -162,6 +167,12 @@ namespace CALNELIA.Database
             new[] { "Payment", "Payment", "血浆付费", "Payment" },
             new[] { "Payment", "Integral", "积分管理", "Integral" },
             new[] { "Payment", "AwardVindicate", "奖励规则", "AwardVindicate" },
+            new[] { "ArchiveInfo", "Archive", "档案查询", "ArchiveManageInfo" },
+            new[] { "ArchiveInfo", "PlasmaStatusHandle", "浆员状态处理", "PlasmaStatusHandle" },
+            new[] { "Approve", "Review", "指纹审核", "IdChecking" },
+            new[] { "MigrateArchive", "MigrateArchive", "档案迁移", "MigrateArchive" },
+            new[] { "MigrateArchive", "ApproveMigrate", "迁移审批", "ApproveMigrate" },
+            new[] { "History", "History", "修改历史", "System_Admin" },
         };
 
         /// <summary>Settings read as numbers (default "0"); settings read as text (default "" or the

@@ -17,9 +17,9 @@ namespace CALNELIA.Service
             UserId = userId;
         }
 
-        protected static PowerContext NewContext()
+        protected PowerContext NewContext()
         {
-            return new PowerContext();
+            return new PowerContext { OperatorId = UserId };
         }
     }
 

@@ -72,5 +72,7 @@ namespace CALNELIA.Service
         public static IPaymentService CreatePaymentService(Guid userId = default(Guid)) => new PaymentService(userId);
         public static IIntegralService CreateIntegralService(Guid userId = default(Guid)) => new IntegralService(userId);
         public static IAwardVindicateService CreateAwardVindicateService(Guid userId = default(Guid)) => new AwardVindicateService(userId);
+        public static IMigrateArchiveService CreateMigrateArchiveService(Guid userId = default(Guid)) => new MigrateArchiveService(userId);
+        public static IHistoryService CreateHistoryService(Guid userId = default(Guid)) => new HistoryService(userId);
     }
 }

@@ -37,6 +37,9 @@ namespace CALNELIA.Utility
             return (long)(time.ToUniversalTime() - Epoch).TotalMilliseconds;
         }
 
+        /// <summary>At least two digits: 7 gives "07".</summary>
+        public static string ToD2(this int value) => value.ToString("D2");
+
         public static string ToDateString(this DateTime time, string format = "yyyy-MM-dd")
         {
             return time.ToString(format);

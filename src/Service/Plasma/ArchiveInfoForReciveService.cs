@@ -35,7 +35,7 @@ namespace CALNELIA.Service.Plasma
         public IList<ArchiveInfoForReciveDTO> GetAllArchiveInfoForRejectList(DateTime from, DateTime to) => List(SampleStateEnum.Refused, from, to);
 
         /// <summary>The samples received (or refused) from..to with their donors, in the order of receipt.</summary>
-        private static IList<ArchiveInfoForReciveDTO> List(SampleStateEnum state, DateTime from, DateTime to)
+        private IList<ArchiveInfoForReciveDTO> List(SampleStateEnum state, DateTime from, DateTime to)
         {
             using (var db = NewContext())
                 return (from s in db.BloodSamples

@@ -7,7 +7,7 @@ using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface IArchiveService
     {
@@ -20,7 +20,10 @@ namespace CALNELIA.Service.Plasma
         IList<FaceRecordDTO> GetPhotoListByParam(DateTime from, DateTime to, int offset, int limit, out int total, string station, int? type,
             string crteria, string cardSn, string supplySn);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     public partial class ArchiveService
     {
         /// <summary>The archive of the ID number, plasma card or archive code (or name); ArchiveNotFoundException when none.</summary>

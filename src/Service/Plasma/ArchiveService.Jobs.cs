@@ -6,7 +6,7 @@ using CALNELIA.DTO.Plasma.PersonalInfo;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface IArchiveService
     {
@@ -16,7 +16,10 @@ namespace CALNELIA.Service.Plasma
         bool UpdateArchiveTemplatePlasmaType(Guid archiveId, int templatePlasmaType);
         bool Approve(ApproveArchiveDto dto);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     public partial class ArchiveService
     {
         /// <summary>The donors not yet refused for good who reached the age limit (MaxAgeLimit, for regular donors

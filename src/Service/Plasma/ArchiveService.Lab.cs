@@ -4,13 +4,16 @@ using CALNELIA.DTO.Plasma.Biological;
 using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface IArchiveService
     {
         bool CreateRejectReasonByBiologicalResponse(BiologicalResponseDTO dto, PlasmaStatusEnum rejectType);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     public partial class ArchiveService
     {
         /// <summary>Records the donor's biological response and refuses him for it: a reject reason of the type, which becomes

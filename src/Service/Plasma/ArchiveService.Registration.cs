@@ -2,14 +2,17 @@ using System;
 using System.Linq;
 using CALNELIA.DTO.Plasma.PersonalInfo;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface IArchiveService
     {
         bool UpdateIsRegular(Guid archiveId, bool isRegular);
         ArchiveDTO GetArchiveBySupplyNum(string supplyNum);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     public partial class ArchiveService
     {
         /// <summary>Marks the donor a regular (固定) donor or not.</summary>

@@ -10,7 +10,7 @@ using CALNELIA.Utility.CloudPlatForm;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 
-namespace CALNELIA.Service.Plasma
+namespace CALNELIA.Service
 {
     public partial interface IArchiveService
     {
@@ -42,7 +42,10 @@ namespace CALNELIA.Service.Plasma
             ArchiveCollectingStatusOrderConditionEnum? order, string supplySn);
         IList<LatestPersonPhysicalExamDTO> GetAllLatestPersonPhysicalExam(string crteria, DateTime from, DateTime to, int offset, int limit, out int total, string cardSn);
     }
+}
 
+namespace CALNELIA.Service.Plasma
+{
     public partial class ArchiveService : ServiceBase, IArchiveService
     {
         public ArchiveService(Guid userId) : base(userId) { }

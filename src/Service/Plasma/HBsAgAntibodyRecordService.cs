@@ -10,7 +10,7 @@ namespace CALNELIA.Service.Plasma
     {
         HBsAgAntibodyRecordDto GetLastRecord(Guid archiveId);
         IList<HBsAgAntibodyRecordDto> GetAllList(string crteria, DateTime from, DateTime to, int offset, int limit, out int total);
-        List<HBsAgAntibodyRecordDto> GetListByArchiveId(Guid archiveId, DateTime from, DateTime to);
+        List<HBsAgAntibodyRecordDto> GetListByArchiveId(Guid archiveId, DateTime? from, DateTime? to);
         HBsAgAntibodyRecordDto GetHBsAgAntibodyRecord(Guid id);
         bool CreateHBsAgAntibodyRecord(HBsAgAntibodyRecordDto dto);
         bool UpdateHBsAgAntibodyRecord(HBsAgAntibodyRecordDto dto);
@@ -49,11 +49,13 @@ namespace CALNELIA.Service.Plasma
             }
         }
 
-        /// <summary>The archive's checks created from..to, newest first.</summary>
-        public List<HBsAgAntibodyRecordDto> GetListByArchiveId(Guid archiveId, DateTime from, DateTime to)
+        /// <summary>The archive's checks created from..to (each bound only when given), newest first.</summary>
+        public List<HBsAgAntibodyRecordDto> GetListByArchiveId(Guid archiveId, DateTime? from, DateTime? to)
         {
+            var f = from ?? DateTime.MinValue;
+            var t = to ?? DateTime.MaxValue;
             using (var db = NewContext())
-                return db.HBsAgAntibodyRecords.Where(r => r.ArchiveId == archiveId && r.Created >= @from && r.Created <= to).OrderByDescending(r => r.Created)
+                return db.HBsAgAntibodyRecords.Where(r => r.ArchiveId == archiveId && r.Created >= f && r.Created <= t).OrderByDescending(r => r.Created)
                     .ToList().Select(r => r.CopyTo(new HBsAgAntibodyRecordDto())).ToList();
         }
 

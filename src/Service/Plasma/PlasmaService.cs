@@ -38,7 +38,7 @@ namespace CALNELIA.Service.Plasma
                 return dto;
             }).ToList();
 
-        private static PlasmaDTO Last(Guid archiveId)
+        private PlasmaDTO Last(Guid archiveId)
         {
             using (var db = NewContext())
                 return Plasmas(db, archiveId, DateTime.MinValue, DateTime.MaxValue).LastOrDefault();

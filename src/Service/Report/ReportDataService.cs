@@ -32,7 +32,7 @@ namespace CALNELIA.Service.Report
         /// </summary>
         public IList<dynamic> GetReportData(string sql) => Query(sql, new Dictionary<string, object>());
 
-        private static IList<dynamic> Query(string sql, IDictionary<string, object> parameters)
+        private IList<dynamic> Query(string sql, IDictionary<string, object> parameters)
         {
             var rows = new List<dynamic>();
             using (var db = NewContext())

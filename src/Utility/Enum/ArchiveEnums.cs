@@ -157,9 +157,10 @@ namespace CALNELIA.Utility.Enum
     {
         PASS = 0,
         NOPASS = 1,
-        Forbidden = 2,
-        IgnoreAduit = 3,
-        Allowed = 4,
+        /// <summary>PASS as the sampling, validation and medical-record pages read it: the face check may be skipped.</summary>
+        Forbidden = PASS,
+        IgnoreAduit = PASS,
+        Allowed = PASS,
         Apply = 5,
     }
 

@@ -5,7 +5,7 @@ namespace CALNELIA.Utility.Enum
     /// <summary>样本类型</summary>
     public enum SampleTypeEnum
     {
-        RevisitBS = 0,
+        [Description("回访血样")] RevisitBS = Revisit,
         [Description("蛋白电泳血样")] ProteinSample = 1,
         CirculatSample = 2,
         Common = 3,

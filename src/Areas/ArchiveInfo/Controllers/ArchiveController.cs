@@ -12,7 +12,6 @@ using CALNELIA.DTO;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Util;
 using NPOI.SS.UserModel;
-using CALNELIA.Web.Core;
 using CALNELIA.Utility;
 using CALNELIA.Redis;
 using CALNELIA.DTO.Plasma;
@@ -24,14 +23,11 @@ using CALNELIA.DTO.Plasma.QuickCheckResultManage;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Web.Areas.ArchiveInfo.Models;
 using CALNELIA.Web.Areas.Regist.Models;
-using CALNELIA.Web.Areas.QuarantineReport.Models;
-using CALNELIA.Web.Areas.DataMaintenance.Models;
 using CALNELIA.Web.Areas.BloodTest.Models;
-using CALNELIA.Web.Areas.DataCollect.Models;
 
 namespace CALNELIA.Web.Areas.ArchiveInfo.Controllers
 {
-    public class ArchiveController : BaseController
+    public partial class ArchiveController : BaseController
     {
         /// <summary>
         /// The permission key that the base controller checks before these actions are shown.

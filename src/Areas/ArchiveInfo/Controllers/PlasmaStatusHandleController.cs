@@ -3,8 +3,6 @@ using CALNELIA.Service;
 using CALNELIA.Service.Plasma;
 using CALNELIA.Service.UserMgm;
 using CALNELIA.Utility;
-using CALNELIA.Utility.CommonClass;
-using CALNELIA.Utility.Config;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Exception;
 using CALNELIA.Web.Areas.ArchiveInfo.Models;

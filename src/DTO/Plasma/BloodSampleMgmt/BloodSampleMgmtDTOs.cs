@@ -146,6 +146,31 @@ namespace CALNELIA.DTO.Plasma.BloodSampleMgmt
         public DateTime Updated { get; set; }
         public BloodSampleDTO Sample { get; set; }
         public BloodTestConsumablesDTO Consumables { get; set; }
+
+        // The archive history's names (ArchiveInfo): the sample with its registration, the items' signs, and the
+        // reader-interface values (AntiHav ... speedPerformDate) that no page of this program records.
+        public BloodSampleRegistDTO BloodSample { get; set; }
+        public Guid BloodSampleId => SampleId;
+        public Guid BloodTestResultId => Id;
+        public DateTime TestDate => Created;
+        public DateTime DataGetTime => Updated;
+        public string Operator => Doctor;
+        public bool Deleted => Status == AvailableOrNotEnum.作废;
+        public ExtraResultInterfaceEnum? Hbv { get; set; }
+        public ExtraResultInterfaceEnum? Hcv { get; set; }
+        public ExtraResultInterfaceEnum? Hiv { get; set; }
+        public ExtraResultInterfaceEnum? Trep { get; set; }
+        public ExtraResultInterfaceEnum? HivForNoCall { get; set; }
+        public ExtraResultInterfaceEnum? AntiHav { get; set; }
+        public ExtraResultInterfaceEnum? DHav { get; set; }
+        public TestItemResultEnum? Hbsab { get; set; }
+        public TestItemResultEnum? HbcIgm { get; set; }
+        public string PackNum { get; set; }
+        public int? TIN { get; set; }
+        public string RackCoord { get; set; }
+        public int? RackNum { get; set; }
+        public string speedData { get; set; }
+        public DateTime? speedPerformDate { get; set; }
     }
 
     public class BloodSpepDTO

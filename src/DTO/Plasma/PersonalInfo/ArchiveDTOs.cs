@@ -137,6 +137,22 @@ namespace CALNELIA.DTO.Plasma.PersonalInfo
         public string Updator { get; set; }
         public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
+        public ArchiveDTO Archive { get; set; }
+    }
+
+    public class MigrateArchiveDTO
+    {
+        public Guid Id { get; set; }
+        public Guid ArchiveId { get; set; }
+        public string MigrateReason { get; set; }
+        public MigrateStatusEnum MigrateStatus { get; set; }
+        public DateTime Created { get; set; }
+        public DateTime Updated { get; set; }
+        public string Creator { get; set; }
+        public string Operator { get; set; }
+        public Guid CreatorId { get; set; }
+        public Guid? UpdaterId { get; set; }
+        public ArchiveDTO Archive { get; set; }
     }
 
     /// <summary>The cloud platform's answer to a card application (ApplySyncJob takes it from the queue named by

@@ -60,6 +60,7 @@ namespace CALNELIA.DTO.Plasma.PhysicalInfo
         public DateTime Updated { get; set; }
         public string Quote { get; set; }
         public string ImageUrl { get; set; }
+        public string FileName { get; set; }
         public bool Used { get; set; }
         public string RejectReason { get; set; }
         public PersonalInfo.ArchiveDTO Archive { get; set; }

@@ -33,6 +33,10 @@ namespace CALNELIA.DTO.Plasma.PlasmaStorage
         public bool IsOnlinePaid { get; set; }
         public BloodLocationEnum BloodLocation { get; set; }
         public BloodStatusEnum BloodStatus { get; set; }
+        /// <summary>BloodStatus as the archive history names it.</summary>
+        public BloodStatusEnum BloodStatus1 => BloodStatus;
+        /// <summary>Whole days since the donor's collection before (archive history); null for his first.</summary>
+        public int? SpaceDays { get; set; }
         public DateTime Updated { get; set; }
         public TestValidationResultEnum QuarantineStatus { get; set; }
         public TestValidationResultEnum TestResult { get; set; }
