@@ -36,25 +36,23 @@ namespace CALNELIA.Web.Controllers
         private void InitTask()
         {
             if (TaskRunning) return;
+            TaskRunning = true;
 
             var ct = _cts.Token;
 
-            _queueHelper =new QueueHelper();
+            // the task keeps its own helper: after a restart the field holds the next task's
+            var queueHelper = _queueHelper = new QueueHelper();
 
             Task.Factory.StartNew(() =>
             {
-
-                TaskRunning = true;
-
-                _queueHelper.Subscription(new QueueImpl(_queueName), _callback, out var resultId);
+                queueHelper.Subscription(new QueueImpl(_queueName), _callback, out var resultId);
 
                 ct.WaitHandle.WaitOne();
                 while (true)
                     if (ct.IsCancellationRequested)
                     {
-                        _queueHelper.CancelSub(new QueueImpl(_queueName), resultId);
-                        TaskRunning = false;
-                        _queueHelper.Dispose();
+                        queueHelper.CancelSub(new QueueImpl(_queueName), resultId);
+                        queueHelper.Dispose();
                         return;
                     }
             }, ct);
