@@ -10,6 +10,7 @@ using CALNELIA.Utility.Enum;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -28,15 +29,6 @@ namespace CALNELIA.Tests
         }
 
         private JToken Api(string url, object body) => JToken.Parse(_api.Send(HttpMethod.Post, "api/" + url, JsonConvert.SerializeObject(body)));
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
-        }
 
         private void Regular(string idNum) => ServiceManagerFactory.CreateArchiveService().UpdateIsRegular(Guid.Parse(Donors.ArchiveId(_admin, idNum)), true);
 

@@ -9,6 +9,7 @@ using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Helper;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -22,15 +23,6 @@ namespace CALNELIA.Tests
         public ArchiveInfoTests(SiteFixture site)
         {
             _admin = site.Open(SiteFixture.Admin, SiteFixture.AdminPassword);
-        }
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
         }
 
         private static Guid ArchiveId(string idNum)

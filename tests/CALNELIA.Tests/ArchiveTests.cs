@@ -10,6 +10,7 @@ using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Helper;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -26,13 +27,6 @@ namespace CALNELIA.Tests
         public ArchiveTests(SiteFixture site)
         {
             _admin = site.Open(SiteFixture.Admin, SiteFixture.AdminPassword);
-        }
-
-        private static Dictionary<string, string> Form(params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            return form;
         }
 
         private static string Picture(string text) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("GIF89a" + text));

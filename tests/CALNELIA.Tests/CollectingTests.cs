@@ -9,6 +9,7 @@ using CALNELIA.DTO;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -53,15 +54,6 @@ namespace CALNELIA.Tests
         private static string RegistrationId(string supplyNum)
         {
             using (var db = new PowerContext()) return db.Registrations.Single(r => r.SupplyNum == supplyNum).Id.ToString();
-        }
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
         }
 
         [Fact]

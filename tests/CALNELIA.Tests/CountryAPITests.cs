@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -14,13 +15,6 @@ namespace CALNELIA.Tests
         public CountryAPITests(SiteFixture site)
         {
             _admin = site.Open(SiteFixture.Admin, SiteFixture.AdminPassword);
-        }
-
-        private static Dictionary<string, string> Form(params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            return form;
         }
 
         /// <summary>The id of the row of the list page that shows text.</summary>

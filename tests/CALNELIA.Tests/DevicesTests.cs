@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -16,13 +17,6 @@ namespace CALNELIA.Tests
         public DevicesTests(SiteFixture site)
         {
             _admin = site.Open(SiteFixture.Admin, SiteFixture.AdminPassword);
-        }
-
-        private static Dictionary<string, string> Form(params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            return form;
         }
 
         private string CreateDevice(string type = "")

@@ -11,6 +11,7 @@ using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -26,15 +27,6 @@ namespace CALNELIA.Tests
         public LabTests(SiteFixture site)
         {
             _admin = site.Open(SiteFixture.Admin, SiteFixture.AdminPassword);
-        }
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
         }
 
         private static Database.Entity.Registration Registration(string supplyNum)

@@ -6,6 +6,7 @@ using CALNELIA.DTO;
 using CALNELIA.Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -26,13 +27,6 @@ namespace CALNELIA.Tests
         }
 
         private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        private static Dictionary<string, string> Form(params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            return form;
-        }
 
         /// <summary>The id in the first link to /{action}/{id} in the row that shows text (the first row when text is null).</summary>
         private static string RowId(string page, string text, string action)

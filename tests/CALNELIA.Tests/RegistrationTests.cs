@@ -10,6 +10,7 @@ using CALNELIA.Utility;
 using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Helper;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -23,15 +24,6 @@ namespace CALNELIA.Tests
         public RegistrationTests(SiteFixture site)
         {
             _admin = site.Open(SiteFixture.Admin, SiteFixture.AdminPassword);
-        }
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
         }
 
         private string PlasmaCard(string idNum) => Regex.Match(_admin.Get("Regist/Archive/Info/" + idNum), "浆证号 (\\w+)").Groups[1].Value;

@@ -13,6 +13,7 @@ using CALNELIA.Utility.Enum;
 using CALNELIA.Utility.Helper;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -29,15 +30,6 @@ namespace CALNELIA.Tests
         }
 
         private static Guid Id(string id) => Guid.Parse(id);
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
-        }
 
         private string QuickCheck(string supplyNum)
         {

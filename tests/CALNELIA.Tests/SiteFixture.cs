@@ -6,6 +6,9 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
+using CALNELIA.DTO;
+using CALNELIA.Service;
+using CALNELIA.Utility.Enum;
 using Xunit;
 
 namespace CALNELIA.Tests
@@ -19,6 +22,24 @@ namespace CALNELIA.Tests
         private static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("CALNELIA_TEST_PORT") ?? "8090");
         public readonly Uri BaseUri = new Uri("http://127.0.0.1:" + Port + "/");
         private readonly Process _site;
+
+        /// <summary>A form's fields from name, value pairs.</summary>
+        public static Dictionary<string, string> Form(params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (var i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            return form;
+        }
+
+        /// <summary>Runs the action with the setting at the value, then sets it back.</summary>
+        public static void WithSetting(SettingKeyEnum key, string value, Action action)
+        {
+            var settings = ServiceManagerFactory.CreateSettingService();
+            var old = settings.GetStringValue(key);
+            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
+            try { action(); }
+            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
+        }
 
         public SiteFixture()
         {

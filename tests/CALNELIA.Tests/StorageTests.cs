@@ -8,6 +8,7 @@ using CALNELIA.DTO;
 using CALNELIA.Service;
 using CALNELIA.Utility.Enum;
 using Xunit;
+using static CALNELIA.Tests.SiteFixture;
 
 namespace CALNELIA.Tests
 {
@@ -24,15 +25,6 @@ namespace CALNELIA.Tests
         private static Plasma Plasma(string supplyNum)
         {
             using (var db = new PowerContext()) return db.Plasmas.Single(p => p.SupplySn == supplyNum);
-        }
-
-        private static void WithSetting(SettingKeyEnum key, string value, Action action)
-        {
-            var settings = ServiceManagerFactory.CreateSettingService();
-            var old = settings.GetStringValue(key);
-            settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = value });
-            try { action(); }
-            finally { settings.UpdateSetting(new SettingDTO { Key = key.ToString(), Value = old }); }
         }
 
         /// <summary>Scans the bag (or sample) on the packing page into the latest open box; returns the box page.</summary>
