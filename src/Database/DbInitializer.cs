@@ -179,7 +179,7 @@ namespace CALNELIA.Database
         /// default their callers give); every other SettingKeyEnum member is a switch ("false").</summary>
         private static readonly HashSet<string> IntSettings = new HashSet<string>
         {
-            "PackageItemNum",
+            "PackageItemNum", "LostIncome", "ExtendFee1", "ExtendFee2", "ExtendFee3", "VaccineSubvention", "IntegralPerPlasma",
             "SampleHBMaxTime", "SampleExpirationAlarm", "DefaultCollectedVolume", "DefaultCirculationTimes",
             "BiometricRecognitionType", "PayLastCount", "ElectrocardiogramDefaultResult",
             "ElectrocardiogramExpireDays", "MedicalRecordBiometricRecognitionType", "ExamInfoValidityPeriod",
@@ -218,7 +218,7 @@ namespace CALNELIA.Database
             { "SampleExpirationAlarm", "72" },
             { "MaxAgeLimit", "55" }, { "RegularMaxAgeLimit", "60" },
             { "MinPlasmaAge", "18" }, { "MaxTempPlasmaAge", "55" }, { "MaxRegularPlasmaAge", "60" }, { "NormalTestHours", "72" }, { "RevisitTestHours", "72" },
-            { "PackageItemNum", "30" },
+            { "PackageItemNum", "30" }, { "IntegralPerPlasma", "10" },
         };
 
         /// <summary>Creates the database when missing and seeds it.</summary>

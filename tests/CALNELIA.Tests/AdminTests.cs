@@ -243,6 +243,14 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
+        public void A_test_doctor_added_on_the_config_page_is_answered_to_the_lab_clients()
+        {
+            var name = Unique("医生");
+            Assert.Contains("配置项：检验医生", _admin.Post("Admin/Config/Add", Form("Enum", "TestDoctors", "Value", name, "Text", name)));
+            Assert.Contains("{\"DoctorName\":\"" + name + "\"", _admin.Send(HttpMethod.Post, "api/TestDoctor/GetTestDoctors", "{}"));
+        }
+
+        [Fact]
         public void Residence_counties_of_a_city_are_saved()
         {
             var city = Unique("市");

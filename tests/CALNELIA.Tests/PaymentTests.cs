@@ -145,7 +145,9 @@ namespace CALNELIA.Tests
             var payments = ServiceManagerFactory.CreatePaymentService();
             try
             {
-                Setting("LostIncome", "100");
+                var settings = _admin.Get("Admin/Setting");
+                var lostIncome = Regex.Match(settings, "<td>误工补助标准</td>\\s*<td>LostIncome</td>.*?/Admin/Setting/Edit/(\\d+)", RegexOptions.Singleline).Groups[1].Value;
+                _admin.Post("Admin/Setting/Edit", Form(_admin.Get("Admin/Setting/Edit/" + lostIncome), "Value=100"));
                 Setting("VaccineSubvention", "30");
                 Setting(SettingKeyEnum.Is194AddVaccineSubvention.ToString(), "true");
                 using (var db = new PowerContext())
@@ -154,6 +156,7 @@ namespace CALNELIA.Tests
                     db.SaveChanges();
                 }
                 var page = _admin.Get(Area + "Payment/Create?SupplyNum=" + supplyNum);
+                Assert.Equal(100m, Field(page, "LostIncome"));
                 Assert.Equal(50m, Field(page, "Awarded"));
                 Assert.Equal(11.6m, Field(page, "Awarded2"));
                 Assert.Equal(30m, Field(page, "VaccineSubvention"));

@@ -58,7 +58,7 @@ namespace CALNELIA.Tests
         [Fact]
         public void A_medical_record_is_made_on_the_question_list_for_a_donor_registered_today_once_a_day()
         {
-            ServiceManagerFactory.CreateConfigurationService().AddConfiguration("MedicalRecordQuestion", "1", "近期是否献过血");
+            _admin.Post("Admin/Config/Add", SiteFixture.Form("Enum", "MedicalRecordQuestion", "Value", "1", "Text", "近期是否献过血"));
             var idNum = Donors.Create(_admin, name: "病史测试");
             var supplyNum = Donors.Register(_admin, idNum);
             var archiveId = Guid.Parse(Donors.ArchiveId(_admin, idNum));

@@ -102,7 +102,7 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
-        public void In_face_mode_a_sample_needs_the_donors_face_unless_his_finger_ignore_is_allowed()
+        public void In_face_mode_a_sample_needs_the_donors_face_unless_his_finger_ignore_is_allowed_and_its_face_check_is_listed()
         {
             var idNum = Donors.Create(_admin);
             var supplyNum = Donors.Register(_admin, idNum);
@@ -127,8 +127,11 @@ namespace CALNELIA.Tests
                 fields["SampleType"] = "11";
                 fields["CollectDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 fields["Archive.PersonalInfo.PictureBase64"] = face;
+                fields["Score"] = "0.913";
                 Assert.Contains("新建血样成功", _admin.Post("Sampling/BloodSample/Save", fields, "Sampling/BloodSample/Create?IdNum=" + idNum));
             });
+            foreach (var query in new[] { "Crteria=" + idNum, "SupplySn=" + supplyNum })
+                Assert.Contains("<td>0.91</td>", _admin.Get("FaceRecord/FaceRecord/Index?" + query));
             var id = Regex.Match(_admin.Get("Sampling/BloodSample/Index?Crteria=" + idNum), "/Sampling/BloodSample/Info/([0-9a-f-]{36})").Groups[1].Value;
             Assert.Contains("base64," + face, _admin.Get("Sampling/BloodSample/Info/" + id));
         }
@@ -217,7 +220,7 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
-        public void A_donor_with_plasma_in_quarantine_is_queued_and_his_revisit_sample_fills_the_queue()
+        public void A_donor_with_plasma_in_quarantine_is_queued_and_his_revisit_sample_fills_the_queue_and_finds_his_archive()
         {
             var idNum = Donors.Create(_admin);
             var archiveId = Id(Donors.ArchiveId(_admin, idNum));
@@ -244,6 +247,7 @@ namespace CALNELIA.Tests
                 Assert.Equal(SampleTypeEnum.Revisit, sample.SampleType);
                 Assert.Equal(sample.Id, db.TempBloodSamples.Single(t => t.ArchiveId == archiveId).SampleId);
                 Assert.Contains(sample.SampleNum, _admin.Get("RevisitSampleManage/RevisitSampleManage/Index?Crteria=" + idNum));
+                Assert.Contains(idNum, _admin.Get("ArchiveInfo/Archive/GetInfoBySampleIdOrSupplyNum?SampleNumOrSupplyNum=" + sample.SampleNum));
             }
         }
     }

@@ -99,8 +99,8 @@ namespace CALNELIA.Service.Plasma
         }
 
         /// <summary>One page of the face-recognition records made from..to (of the picture type when given), the latest
-        /// first, with the donor: the registration's (the event is a registration) or the archive's. The records are
-        /// this station's.</summary>
+        /// first, with the donor: the event is a registration, an archive, or a sample, medical record or exam record traced
+        /// to its archive and registration. The records are this station's.</summary>
         public IList<FaceRecordDTO> GetPhotoListByParam(DateTime from, DateTime to, int offset, int limit, out int total, string station, int? type,
             string crteria, string cardSn, string supplySn)
         {
@@ -108,10 +108,18 @@ namespace CALNELIA.Service.Plasma
             {
                 var archives = Search(db, crteria, cardSn, null);
                 var q = from f in db.FaceDiscernRecords
-                        join r in db.Registrations on f.EventId equals (Guid?)r.Id into rs
+                        join s in db.BloodSamples on f.EventId equals (Guid?)s.Id into ss
+                        from s in ss.DefaultIfEmpty()
+                        join m in db.MedicalRecords on f.EventId equals (Guid?)m.Id into ms
+                        from m in ms.DefaultIfEmpty()
+                        join e in db.PhysicalExamRecords on f.EventId equals (Guid?)e.Id into es
+                        from e in es.DefaultIfEmpty()
+                        let registrationId = s != null ? s.RegistrationId : m != null ? (Guid?)m.RegistrationId : e != null ? (Guid?)e.RegistrationId : f.EventId
+                        join r in db.Registrations on registrationId equals (Guid?)r.Id into rs
                         from r in rs.DefaultIfEmpty()
                         from a in archives
-                        where (r == null ? f.EventId : (Guid?)r.ArchiveId) == a.Id && f.Created >= @from && f.Created <= to
+                        where (r != null ? (Guid?)r.ArchiveId : s != null ? (Guid?)s.Archiveid : m != null ? (Guid?)m.ArchiveId : f.EventId) == a.Id
+                              && f.Created >= @from && f.Created <= to
                         select new { f, r.SupplyNum, a, a.PersonalInfo };
                 if (type.HasValue)
                 {

@@ -27,13 +27,14 @@ namespace CALNELIA.Service.Plasma
             }
         }
 
-        /// <summary>The archive registered under the supply number; ArchiveNotFoundException when there is none.</summary>
+        /// <summary>The archive registered under the supply number, else the archive of a sample of that number (revisit and
+        /// SPEP samples have numbers of their own); ArchiveNotFoundException when there is none.</summary>
         public ArchiveDTO GetArchiveBySupplyNum(string supplyNum)
         {
             using (var db = NewContext())
             {
                 var archiveId = db.Registrations.Where(r => r.SupplyNum == supplyNum).Select(r => r.ArchiveId).FirstOrDefault();
-                return ToDto(Find(db, archiveId));
+                return archiveId == Guid.Empty ? GetArchiveBySampleNum(supplyNum) : ToDto(Find(db, archiveId));
             }
         }
     }

@@ -201,5 +201,11 @@ namespace CALNELIA.Utility.Enum
         [Description("重置密码时使用的密码")] ResetPassword = 193,
         [Description("允许血浆移出包装")] CanUnpackagePlasma = 194,
         [Description("每箱装血浆袋数")] PackageItemNum = 195,
+        [Description("误工补助标准")] LostIncome = 196,
+        [Description("扩展项补助标准 ExtendFee1")] ExtendFee1 = 197,
+        [Description("扩展项补助标准 ExtendFee2")] ExtendFee2 = 198,
+        [Description("扩展项补助标准 ExtendFee3")] ExtendFee3 = 199,
+        [Description("疫苗注射补助标准（每针）")] VaccineSubvention = 200,
+        [Description("每次献浆积分")] IntegralPerPlasma = 201,
     }
 }

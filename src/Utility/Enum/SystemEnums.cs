@@ -55,6 +55,12 @@ namespace CALNELIA.Utility.Enum
         [Description("酶标审核人")] MicropalteAuditor = 15,
         [Description("冷链监控点")] Monitor = 16,
         [Description("设备类型")] DeviceType = 17,
+        [Description("检验医生")] TestDoctors = 18,
+        [Description("病史询问问题")] MedicalRecordQuestion = 19,
+        [Description("献浆反应症状")] CollectingReactionItem = 20,
+        [Description("献浆反应处理措施")] CollectingReactionHandleItem = 21,
+        [Description("首页统计")] DashboardReport = 22,
+        [Description("指纹手指")] fingerprint = 23,
     }
 
     /// <summary>系统操作日志类型</summary>
