@@ -1,6 +1,7 @@
 """Stand-in for the face-picture service behind FaceService (Face.BaseUrl): InsertPic keeps a picture
 (Base64) by ID number and type with the day it came; GetPicture answers the latest one of the ID number and
-type (of that day when a date is asked), with the URL where Picture gives it back."""
+type (of that day when a date is asked), with the URL where Picture gives it back; type Face (0) asks for the
+latest picture of the ID number whatever its type."""
 import base64, datetime
 
 PICTURES = []  # (idNum, type, day, base64)
@@ -18,7 +19,7 @@ def get(request):
     q = request.query
     for i in range(len(PICTURES) - 1, -1, -1):
         idnum, kind, day, data = PICTURES[i]
-        if idnum == q.get("idNum") and kind == q.get("type") and q.get("date") in (None, day):
+        if idnum == q.get("idNum") and q.get("type") in (kind, "0") and q.get("date") in (None, day):
             return {"Success": True, "Base64": data, "Path": "http://127.0.0.1:8070/face/Picture?id=%d" % i}
     return {"Success": False}
 

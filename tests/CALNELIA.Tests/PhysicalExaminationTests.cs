@@ -80,6 +80,26 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
+        public void With_the_face_check_on_a_medical_record_shows_the_face_saved_on_the_archive_and_saves_with_a_score()
+        {
+            _admin.Post("Admin/Config/Add", SiteFixture.Form("Enum", "MedicalRecordQuestion", "Value", "1", "Text", "近期是否献过血"));
+            var idNum = Donors.Create(_admin, name: "病史人脸");
+            var noFace = Donors.Create(_admin, name: "病史无脸");
+            Donors.Register(_admin, idNum);
+            Donors.Register(_admin, noFace);
+            var face = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("GIF89a" + idNum));
+            _admin.Post("Regist/Archive/SaveFaces", new Dictionary<string, string> { ["IDNum"] = idNum, ["Archive.PersonalInfo.PictureBase64"] = face }, "Regist/Archive/Face/" + idNum);
+            SiteFixture.WithSetting(SettingKeyEnum.MedicalRecordBiometricRecognitionType, "1", () =>
+            {
+                Assert.Contains("该浆员没有人脸照", _admin.Get(Area + "MedicalRecord/Create?IdNum=" + noFace));
+                var create = "MedicalRecord/Create?IdNum=" + idNum;
+                Assert.Contains("base64," + face + "\" height=\"120\" alt=\"人脸\"", _admin.Get(Area + create));
+                Assert.Contains("新建成功", Post("MedicalRecord/Save", create, "Result=0", "Doctor=王医生", "SubMedicalRecords[0].Result=1", "Archive.PersonalInfo.PictureBase64=" + face, "Score=0.874"));
+            });
+            Assert.Contains("<td>0.87</td>", _admin.Get("FaceRecord/FaceRecord/Index?Crteria=" + idNum));
+        }
+
+        [Fact]
         public void An_xray_counts_for_todays_registration_and_one_about_to_run_out_is_warned_of()
         {
             var idNum = Donors.Create(_admin);
