@@ -202,7 +202,7 @@ namespace CALNELIA.Tests
                 string Field(string n) => WebUtility.HtmlDecode(Regex.Match(edit, "name=\"" + n + "\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value);
                 var value = Unique("值");
                 string Save(string v) => _admin.Post("Admin/Setting/Edit", Form("Id", link.Groups[1].Value, "Key", Field("Key"), "Title", Field("Title"),
-                    "Type", Field("Type"), "Description", Field("Description"), "Value", v));
+                    "Type", Field("Type"), "Description", Field("Description"), "Value", v), link.Value.TrimStart('/'));
                 Assert.Contains(value, Save(value));
                 // the setting is read by other pages: give it its value back
                 Save(WebUtility.HtmlDecode(Regex.Match(edit, "<textarea[^>]*>\\s*([^<]*)</textarea>").Groups[1].Value));

@@ -104,6 +104,7 @@ namespace CALNELIA.Web.Areas.Admin.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Edit(SettingModel setting)
         {
             DTO.SettingDTO dto = new DTO.SettingDTO
