@@ -45,7 +45,7 @@ namespace CALNELIA.Tests
         private string TitleId()
         {
             var name = Unique("职位");
-            _admin.Post("Admin/Title/Create", Form("Name", name, "Description", "测试"));
+            _admin.Post("Admin/Title/Create", Form("Name", name, "Description", "测试"), "Admin/Title");
             return RowId(_admin.Get("Admin/Title"), name, "Edit");
         }
 
@@ -180,12 +180,12 @@ namespace CALNELIA.Tests
         public void Titles_are_created_edited_and_deleted()
         {
             var name = Unique("职位");
-            Assert.Contains("新建成功", _admin.Post("Admin/Title/Create", Form("Name", name, "Description", "描述")));
+            Assert.Contains("新建成功", _admin.Post("Admin/Title/Create", Form("Name", name, "Description", "描述"), "Admin/Title"));
             var id = RowId(_admin.Get("Admin/Title"), name, "Edit");
             var page = _admin.Post("Admin/Title/Edit", Form("Id", id, "Name", name + "改", "Description", "新描述"), "Admin/Title/Edit/" + id);
             Assert.Contains("更新成功", page);
             Assert.Contains(name + "改", page);
-            page = _admin.Get("Admin/Title/Delete/" + id);
+            page = _admin.Post("Admin/Title/Delete/" + id, Form(), "Admin/Title");
             Assert.Contains("删除成功", page);
             Assert.DoesNotContain(name, page);
         }
