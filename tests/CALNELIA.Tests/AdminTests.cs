@@ -114,16 +114,16 @@ namespace CALNELIA.Tests
             Assert.Contains("改名" + userName, _admin.Get("Admin/User"));
 
             Assert.Contains("禁用用户", _admin.Get("Admin/User/Delete/" + id));
-            _admin.Get("Admin/User/DoDelete/" + id);
+            _admin.Post("Admin/User/DoDelete/" + id, Form(), "Admin/User/Delete/" + id);
             Assert.Contains("用户名或密码错误", _site.Open().SignIn(userName, StrongPassword));
             _admin.Get("Admin/User/StartUp/" + id);
             Assert.DoesNotContain("用户名或密码错误", _site.Open().SignIn(userName, StrongPassword));
 
-            Assert.Contains("密码重置成功", _admin.Get("Admin/User/ResetPassword/" + id));
+            Assert.Contains("密码重置成功", _admin.Post("Admin/User/ResetPassword/" + id, Form(), "Admin/User"));
             Assert.Contains("用户名或密码错误", _site.Open().SignIn(userName, StrongPassword));
 
             Assert.Contains("删除用户", _admin.Get("Admin/User/DeletedUser/" + id));
-            Assert.DoesNotContain(userName, _admin.Get("Admin/User/DoDeletedUser/" + id));
+            Assert.DoesNotContain(userName, _admin.Post("Admin/User/DoDeletedUser/" + id, Form(), "Admin/User/DeletedUser/" + id));
         }
 
         [Fact]

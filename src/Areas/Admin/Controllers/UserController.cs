@@ -132,6 +132,8 @@ namespace CALNELIA.Web.Areas.Admin.Controllers
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DoDelete(Guid id)
         { 
             ServiceManagerFactory.CreateUserManagementService(UserGuid)
@@ -146,6 +148,8 @@ namespace CALNELIA.Web.Areas.Admin.Controllers
             return RedirectToAction("Delete", new { id = id, isForbidden = false });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DoDeletedUser(Guid id)
         {
             ServiceManagerFactory.CreateUserManagementService(UserGuid)
@@ -170,6 +174,8 @@ namespace CALNELIA.Web.Areas.Admin.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns> 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ResetPassword(Guid id)
         {
             if (!ServiceManagerFactory.CreateUserManagementService(UserGuid)
