@@ -113,9 +113,9 @@ namespace CALNELIA.Tests
                 var archiveId = ArchiveId(idNum);
                 id = db.PlasmaStatusHandles.Single(h => h.ArchiveId == archiveId).Id;
             }
-            Assert.Contains("审核成功!", _admin.Get("ArchiveInfo/PlasmaStatusHandle/AuditSave/" + id));
+            Assert.Contains("审核成功!", _admin.Post("ArchiveInfo/PlasmaStatusHandle/AuditSave/" + id, Form()));
             Assert.Contains("浆员状态 " + PlasmaStatusEnum.Limited.ToDescription(), _admin.Get("ArchiveInfo/Archive/Create?IdNum=" + idNum));
-            Assert.Contains("审核失败", _admin.Get("ArchiveInfo/PlasmaStatusHandle/AuditSave/" + id));
+            Assert.Contains("审核失败", _admin.Post("ArchiveInfo/PlasmaStatusHandle/AuditSave/" + id, Form()));
         }
 
         [Fact]

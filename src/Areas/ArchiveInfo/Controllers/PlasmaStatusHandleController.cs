@@ -141,6 +141,7 @@ namespace CALNELIA.Web.Areas.ArchiveInfo.Controllers
             return View("Audit", model);
         }
 
+        [HttpPost]
         public  ActionResult AuditSave(Guid id)
         {
             string errorMsg = "";
