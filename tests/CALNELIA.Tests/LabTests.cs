@@ -141,9 +141,9 @@ namespace CALNELIA.Tests
             {
                 Assert.Contains("/BloodTest/BloodSpep/Save", _admin.Get(Area + "BloodSpep/Create?spepSampleNum=" + supplyNum));
                 var fields = new Dictionary<string, string> { ["SampleId"] = sampleId, ["SpepNum"] = "45", ["SpepResult"] = "1", ["LastSpepNum"] = "0", ["CheckDoc"] = "电泳医生" };
-                Assert.Contains("保存成功", _admin.Post(Area + "BloodSpep/Save", fields, Area + "BloodSpep/Create"));
+                Assert.Contains("保存成功", _admin.Post(Area + "BloodSpep/Save", fields, Area + "BloodSpep/Create?spepSampleNum=" + supplyNum));
                 Assert.Equal(TestResultEnum.Unqualified, result());
-                Assert.Contains("保存失败，该蛋白电泳血样已有检验结果", _admin.Post(Area + "BloodSpep/Save", fields, Area + "BloodSpep/Create"));
+                Assert.Contains("保存失败，该蛋白电泳血样已有检验结果", _admin.Post(Area + "BloodSpep/Save", fields, Area + "BloodSpep/Edit/" + sampleId));
 
                 fields = Donors.HiddenFields(_admin.Get(Area + "BloodSpep/Edit/" + sampleId));
                 fields["SpepNum"] = "60";

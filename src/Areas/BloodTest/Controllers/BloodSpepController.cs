@@ -246,6 +246,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Save(BloodSpepModel model)
         {
             bool loanDebtSystem = ServiceManagerFactory.CreateSettingService(UserGuid).GetBoolValue(SettingKeyEnum.LoanDebtSystem);
@@ -443,6 +444,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                 TempData["BatchInputStatus"] = msg;
                 return Json(new { Success = success, Message = msg });
             }
+            bool allSaved = true;
             foreach (var sample in model.BloodSamples)
             {
                 BloodSpepModel spepmodel = new BloodSpepModel();
@@ -459,7 +461,9 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                 spepmodel.SpepResult = SpepResultEnum.Qualified;
                 var spepDTO = ModelTransfer.BloodSpepTransfer(spepmodel);
                 success = ServiceManagerFactory.CreateBloodSpepService(UserGuid).CreateSpep(spepDTO);
+                allSaved &= success;
             }
+            success = success && allSaved;
             return Json(new { Success = success, Message = success ? msg : "录入失败" });
         }
     }
