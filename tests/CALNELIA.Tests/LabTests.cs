@@ -204,7 +204,7 @@ namespace CALNELIA.Tests
             record["HBsAgAntibodyResult"] = "2";
             Assert.Contains("更新成功", _admin.Post(Area + "HBsAgAntibodyRecord/Edit", record, Area + "HBsAgAntibodyRecord/Index"));
             Assert.Contains("StraightAntibody", _admin.Get(Area + "HBsAgAntibodyRecord/Info/" + id));
-            Assert.Contains("删除成功", _admin.Get(Area + "HBsAgAntibodyRecord/Delete/" + id));
+            Assert.Contains("删除成功", _admin.Post(Area + "HBsAgAntibodyRecord/Delete/" + id, Form(), Area + "HBsAgAntibodyRecord/Index?Crteria=" + idNum));
 
             var inject = Donors.HiddenFields(_admin.Get(Area + "HBsAgAntibodyInject/Create?IdNum=" + idNum));
             inject["InjectTimes"] = "1";

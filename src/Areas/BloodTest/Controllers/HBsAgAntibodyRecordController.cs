@@ -79,6 +79,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                 catch (NoRegistrationException)
                 {
                     ViewBag.ErrorMsg = "浆员还没有登记";
+                    ViewBag.IsValidated = false;
                 }
                 catch(ArchiveNotFoundException)
                 {
@@ -189,6 +190,8 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
             }
             return SaveAutoRedirect("Index");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(System.Guid id)
         {
             try
