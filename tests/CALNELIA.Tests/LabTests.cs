@@ -173,6 +173,8 @@ namespace CALNELIA.Tests
                 ["ArchiveId"] = archiveId, ["PlasmaTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), ["DgcValue"] = "4.5", ["NsValue"] = "300", ["XzValue"] = "1.2",
                 ["hidDgcResult"] = "qualified", ["hidNsResult"] = "qualified", ["hidXzResult"] = "qualified",
             };
+            var blank = new Dictionary<string, string>(fields) { ["hidNsResult"] = "" };
+            Assert.Contains("TCU结果信息不完整", _admin.Post(Area + "TCUTest/Save", blank, Area + "TCUTest/Index"));
             Assert.Contains("新增记录成功", _admin.Post(Area + "TCUTest/Save", fields, Area + "TCUTest/Index"));
             Assert.Contains("当前人员今天已录入过TCU的结果信息", _admin.Post(Area + "TCUTest/Save", fields, Area + "TCUTest/Index"));
             var id = Regex.Match(_admin.Get(Area + "TCUTest/Index?Crteria=" + idNum), "TCUTest/Edit/([0-9a-f-]{36})").Groups[1].Value;

@@ -46,8 +46,14 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                 TempData["ErrorMsg"] = "当前人员今天已录入过TCU的结果信息";
             }else
             {
-                // The verdicts come from hidden fields as enum names or numbers; Enum.Parse throws
-                // on null, empty or unknown text, and nothing catches it in this action.
+                // The verdicts come from hidden fields as enum names or numbers; null, empty or
+                // unknown text sends the user back to Create with a message and writes nothing.
+                CALNELIA.Utility.Enum.TCUItemTesult parsed;
+                if (!Enum.TryParse(hidDgcResult, out parsed) || !Enum.TryParse(hidNsResult, out parsed) || !Enum.TryParse(hidXzResult, out parsed))
+                {
+                    TempData["ErrorMsg"] = "TCU结果信息不完整";
+                    return SaveAutoRedirect("Create");
+                }
                 model.DgcResult = (CALNELIA.Utility.Enum.TCUItemTesult)Enum.Parse(typeof(CALNELIA.Utility.Enum.TCUItemTesult), hidDgcResult);
                 model.NsResult = (CALNELIA.Utility.Enum.TCUItemTesult)Enum.Parse(typeof(CALNELIA.Utility.Enum.TCUItemTesult), hidNsResult);
                 model.XzResult = (CALNELIA.Utility.Enum.TCUItemTesult)Enum.Parse(typeof(CALNELIA.Utility.Enum.TCUItemTesult), hidXzResult);
@@ -88,11 +94,10 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                 {
                     var archiveDTO = ServiceManagerFactory.CreateArchiveService(UserGuid).GetArchiveBySupplyNum(model.SupplyNum);
                     model.Archive = ModelTransfer.ArchiveTransfer(archiveDTO);
-                    ViewBag.IsValidated = true;
-                    // IsValidated is already true here, so if GetRegistration throws
-                    // NoRegistrationException the archive is replaced with an empty model but
-                    // IsValidated stays true.
+                    // IsValidated is set only after the registration is found, so if GetRegistration
+                    // throws NoRegistrationException it stays false.
                     model.RegistrationId = ServiceManagerFactory.CreateRegistrationService(UserGuid).GetRegistration(model.SupplyNum).Id;
+                    ViewBag.IsValidated = true;
 
 
                 }
