@@ -52,8 +52,8 @@ namespace CALNELIA.Tests
                 Assert.Equal(TestValidationResultEnum.NotChecked, Registration(supplyNum).BloodTestResult);
 
                 var list = _admin.Get(Area + "Test/Index?SupplySn=" + supplyNum);
-                var review = WebUtility.HtmlDecode(Regex.Match(list, "href=\"/(BloodTest/Test/ValidateBloodTest/[^\"]+)\"").Groups[1].Value);
-                Assert.Contains("审核成功", _admin.Get(review));
+                var review = WebUtility.HtmlDecode(Regex.Match(list, "action=\"/(BloodTest/Test/ValidateBloodTest/[^\"]+)\"").Groups[1].Value);
+                Assert.Contains("审核成功", _admin.Post(review, Form(), Area + "Test/Index?SupplySn=" + supplyNum));
                 Assert.Equal(AvailableOrNotEnum.Available, TestOf(sampleId).Status);
                 Assert.Equal(TestOf(sampleId).Id, Registration(supplyNum).BloodTestResultId);
                 Assert.Contains("检验医生", _admin.Get(Area + "Test/Info/" + TestOf(sampleId).Id));
@@ -92,7 +92,7 @@ namespace CALNELIA.Tests
                 Assert.Equal(TestValidationResultEnum.Failed, Registration(supplyNum).BloodTestResult);
 
                 Assert.DoesNotContain("Test/Edit/" + id, _admin.Get(Area + "Test/Index?SupplySn=" + supplyNum));
-                Assert.Contains("删除成功", _admin.Get(Area + "Test/Delete/" + id));
+                Assert.Contains("删除成功", _admin.Post(Area + "Test/Delete/" + id, Form(), Area + "Test/Index?SupplySn=" + supplyNum));
                 Assert.Null(TestOf(sampleId));
                 Assert.Null(Registration(supplyNum).BloodTestResultId);
                 Assert.Equal(TestValidationResultEnum.NotChecked, Registration(supplyNum).BloodTestResult);
@@ -105,10 +105,20 @@ namespace CALNELIA.Tests
             WithSetting(SettingKeyEnum.NeedValidateTest, "true", () =>
             {
                 var samples = Enumerable.Range(0, 2).Select(i => { Donors.Sampled(_admin, out _, out var sampleId, true); return sampleId; }).ToList();
+                using (var db = new PowerContext())
+                {
+                    // the first donor's blood type is known, the second's is not: each test keeps its own
+                    var ids = samples.Select(Guid.Parse).ToList();
+                    var archives = ids.Select(id => db.Archives.Find(db.BloodSamples.Find(id).Archiveid)).ToList();
+                    archives[0].BloodType = BloodTypeEnum.B;
+                    archives[1].BloodType = null;
+                    db.SaveChanges();
+                }
                 Assert.Contains(samples[0], _admin.Get(Area + "Test/BatchInputTest"));
                 var input = new Dictionary<string, string> { ["batchInputTestDoctor"] = "批量医生", ["BloodSamples[0].Id"] = samples[0], ["BloodSamples[1].Id"] = samples[1] };
                 Assert.True((bool)JObject.Parse(_admin.Post(Area + "Test/SaveBatchInputTest", new FormUrlEncodedContent(input)))["success"]);
                 Assert.True(samples.All(s => TestOf(s).Status == AvailableOrNotEnum.NotAvailable && TestOf(s).Doctor == "批量医生"));
+                Assert.Equal(new[] { BloodTypeEnum.B, BloodTypeEnum.Unknown }, samples.Select(s => TestOf(s).BloodType).ToArray());
 
                 var page = _admin.Get(Area + "Test/BatchValidateBloodTest");
                 var connection = (string)JObject.Parse(_admin.Get("signalr?hub=MessageHub"))["id"];

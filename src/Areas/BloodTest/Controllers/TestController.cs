@@ -536,7 +536,8 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
         /// </summary>
         /// <param name="Id"></param>
         /// <returns></returns>
-        [HttpGetAttribute]
+        [HttpPostAttribute]
+        [ValidateAntiForgeryTokenAttribute]
         public ActionResult ValidateBloodTest(Guid Id,DateTime queryFrom,DateTime queryTo,int limit,int offset)
         {
             var bloodTestResultDTO = CALNELIA.Service.ServiceManagerFactory.CreateSamplingService(UserGuid).GetTestResult(Id);
@@ -837,6 +838,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
         public ActionResult SaveBatchInputTest(BloodTestResultModel model, string batchInputTestDoctor)
         {
             bool falg = false;
+            int savedCount = 0;
             //初始化model
             model.Result = TestResultEnum.Qualified;
             model.RegisterBranchCode = User.User.DeptCode;
@@ -867,9 +869,9 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
             model.DateCollected = DateTime.Now;
 
             //存到数据库
-            var bloodTestResultDto = ModelTransfer.BloodTestResultTransfer(model);
             foreach (var item in model.BloodSamples)
             {
+                var bloodTestResultDto = ModelTransfer.BloodTestResultTransfer(model);
 
                 var bloodSample = CALNELIA.Service.ServiceManagerFactory.CreateSamplingService().TransferBloodSample(item.Id);
                 bloodTestResultDto.SampleId = item.Id;
@@ -879,7 +881,7 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                 string reason = "";
                 try
                 {
-                    falg = CALNELIA.Service.ServiceManagerFactory.CreateSamplingService(UserGuid).CreateTestResult(bloodTestResultDto, ref reason);
+                    if (CALNELIA.Service.ServiceManagerFactory.CreateSamplingService(UserGuid).CreateTestResult(bloodTestResultDto, ref reason)) savedCount++;
                 }
                 catch (FirstBloodTestDuplicatedException)
                 {
@@ -894,8 +896,9 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
                     ViewBag.ErrorMsg = "已有回访信息，请勿重复添加，如需修改，请直接编辑对应的检验信息。";
                 }
             }
-            TempData["BatchInputStatus"] = "已成功录入" + model.BloodSamples.Count() + "条检验信息,检验结论为【合格】";
-            return Json(new { success = falg, message = falg ? "成功录入" + model.BloodSamples.Count() + "条检验信息" : "录入失败" });
+            falg = savedCount > 0 && savedCount == model.BloodSamples.Count();
+            TempData["BatchInputStatus"] = "已成功录入" + savedCount + "条检验信息,检验结论为【合格】";
+            return Json(new { success = falg, message = falg ? "成功录入" + savedCount + "条检验信息" : "录入失败，成功录入" + savedCount + "条，失败" + (model.BloodSamples.Count() - savedCount) + "条" });
         }
 
         /// <summary>
@@ -1034,6 +1037,8 @@ namespace CALNELIA.Web.Areas.BloodTest.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [HttpPostAttribute]
+        [ValidateAntiForgeryTokenAttribute]
         public ActionResult Delete(Guid id)
         {
             var success = CALNELIA.Service.ServiceManagerFactory.CreateSamplingService(UserGuid).DeleteTestInfoById(id, true);
