@@ -24,6 +24,8 @@ namespace CALNELIA.Tests
         {
             var idNum = Donors.Create(_admin, name: "发卡测试");
             var archiveId = Donors.ArchiveId(_admin, idNum);
+            Donors.Create(_admin);
+            Assert.Contains("下一页", _admin.Get("Card/Apply/Index?Limit=1"));
             Assert.DoesNotContain("正在申请中", Apply(archiveId));
             Assert.Contains("该浆员正在申请中", Apply(archiveId));
             Assert.Contains("等待审批中，无法登记", Donors.TryRegister(_admin, idNum));

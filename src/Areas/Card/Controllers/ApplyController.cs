@@ -139,9 +139,8 @@ namespace CALNELIA.Web.Areas.Card.Controllers
 
 
 
-            // This counts only the rows built for the current page, after dropped rows are
-            // removed.
-            model.Total = _collection.Count;
+            // This counts every archive that matched the filters, across all pages.
+            model.Total = list.Count;
 
             ViewBag.Candidates = _collection;
             ViewBag.QueryModel = model;
