@@ -259,6 +259,7 @@ namespace CALNELIA.Web.Areas.ColdChain.Controllers
                         name = "温度(℃)",
                         stack = "none",
                         data = (from x in recordModels
+                               where !String.IsNullOrWhiteSpace(x.Temperature)
                                select new List<object> {
                                    x.RecordTime.ToString("yyyy-MM-dd HH:mm:ss"),
                                    float.Parse(x.Temperature),
@@ -269,6 +270,7 @@ namespace CALNELIA.Web.Areas.ColdChain.Controllers
                         name = "设定温度(℃)",
                         stack = "none",
                         data = (from x in recordModels
+                                where !String.IsNullOrWhiteSpace(x.TemperatureSetting)
                                 select new List<object> {
                                    x.RecordTime.ToString("yyyy-MM-dd HH:mm:ss"),
                                    float.Parse(x.TemperatureSetting)
@@ -315,6 +317,7 @@ namespace CALNELIA.Web.Areas.ColdChain.Controllers
                         name = "温度(℃)",
                         stack = "none",
                         data = (from x in recordModels
+                               where !String.IsNullOrWhiteSpace(x.Temperature)
                                select new List<object> {
                                    x.RecordTime.ToString("yyyy-MM-dd HH:mm:ss"),
                                    float.Parse(x.Temperature),
@@ -325,6 +328,7 @@ namespace CALNELIA.Web.Areas.ColdChain.Controllers
                         name = "湿度(%RH)",
                         stack = "none",
                         data = (from x in recordModels
+                                where !String.IsNullOrWhiteSpace(x.Humidity)
                                 select new List<object> {
                                    x.RecordTime.ToString("yyyy-MM-dd HH:mm:ss"),
                                    float.Parse(x.Humidity)
