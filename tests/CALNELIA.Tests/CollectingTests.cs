@@ -202,7 +202,7 @@ namespace CALNELIA.Tests
             Assert.Contains("复检阳性", info);
             Assert.Contains(supplyNum, info);
             Assert.Contains("系统管理员", info);
-            Assert.Contains("删除成功", _admin.Get(Area + "PlasmaHandleManage/Delete/" + id));
+            Assert.Contains("删除成功", _admin.Post(Area + "PlasmaHandleManage/Delete/" + id, SiteFixture.Form(), Area + "PlasmaHandleManage/Index?Crteria=" + idNum));
             Assert.DoesNotContain("/Collecting/PlasmaHandleManage/Info/", _admin.Get(Area + "PlasmaHandleManage/Index?Crteria=" + idNum));
             var handle = Guid.Parse(id);
             using (var db = new PowerContext()) Assert.False(db.UnqualifiedPlasmaHandleResponses.Any(p => p.UnqualifiedArchiveId == handle));

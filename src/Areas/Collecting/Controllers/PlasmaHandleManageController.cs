@@ -273,6 +273,8 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
             return Json(model, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             var errorMsg = string.Empty;
