@@ -410,6 +410,9 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
             }
             catch (NoRegistrationException)
             {
+                TempData["ErrorMsg"] = "该浆员当天未登记，请先登记。";
+                TempData["CreateSuccessed"] = false;
+                return SaveAutoRedirect("Create");
             }
 
             //判定是否忽略指纹或人脸认证
