@@ -118,6 +118,8 @@ namespace CALNELIA.Web.Areas.CountryAPI.Controllers
         }
         #endregion
         //删除信息
+        [HttpPost()]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid Id)
         {
             PowerContext context = new PowerContext();
