@@ -200,6 +200,12 @@ namespace CALNELIA.Web.Areas.CountryAPI.Controllers
         public ActionResult EditSave(In_expModel model)
         {
             PowerContext pc = new PowerContext();
+            In_exp Oldmodel = pc.In_exp.Where(e => e.da_time == model.da_time && e.Id != model.Id).FirstOrDefault();
+            if (Oldmodel != null)
+            {
+                TempData["ErrorMsg"] = "该统计年份已存在，无法编辑";
+                return RedirectToAction("Info", new { model.Id });
+            }
             // All columns come from the form, so a field missing from the post overwrites the
             // stored value with its default.
             In_exp pModel = new In_exp()
