@@ -86,6 +86,8 @@ namespace CALNELIA.Web.Areas.CountryAPI.Controllers
             }
             return RedirectToAction("Info", new { Id = dto.Id });
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid Id)
         {
             var ctx = new PowerContext();
