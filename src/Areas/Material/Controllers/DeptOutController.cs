@@ -18,6 +18,8 @@ namespace CALNELIA.Web.Areas.Material.Controllers
     {
         public override string ViewPower => "DeptOutView";
 
+        private static readonly object ReviewLockSync = new object();
+
         // GET: DeptOut
         public ActionResult Index(QueryWithBillNumModel model)
         {
@@ -201,15 +203,19 @@ namespace CALNELIA.Web.Areas.Material.Controllers
                 var msg = string.Empty;
                 // Only one approval runs at a time; a second request goes back to the GET Audit
                 // page with locked=true.
-                if (WebApiApplication.ReviewLock) //其它审批正在操作，本次审批取消，返回提醒页面等待主页面回复
+                lock (ReviewLockSync)
                 {
-                    return RedirectToAction("Audit", new { id = model.Id, locked = true });
+                    if (WebApiApplication.ReviewLock) //其它审批正在操作，本次审批取消，返回提醒页面等待主页面回复
+                    {
+                        return RedirectToAction("Audit", new { id = model.Id, locked = true });
+                    }
+
+                    // The finally block below clears the flag whatever the outcome, including
+                    // exceptions that are not caught here.
+                    WebApiApplication.ReviewLock = true;//锁定
                 }
 
                 var result = false;
-                // The finally block below clears the flag whatever the outcome, including
-                // exceptions that are not caught here.
-                WebApiApplication.ReviewLock = true;//锁定
                 try
                 {
                     // Returns false or throws when the order is already audited or stock is short;
