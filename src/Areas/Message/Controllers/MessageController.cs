@@ -1,6 +1,7 @@
 using CALNELIA.Database;
 using CALNELIA.Web.Areas.Message.Models;
 using CALNELIA.Web.Controllers;
+using System;
 using System.Linq;
 using System.Web.Mvc;
 
@@ -25,8 +26,8 @@ namespace CALNELIA.Web.Areas.Message.Controllers
                 Content = p.Content,
                 Name = p.Name,
                 SupplyNum = p.SupplyNum,
-                CollectedTime = p.CollectedTime.Value,
-                ReportTime = p.ReportTime.Value,
+                CollectedTime = p.CollectedTime ?? DateTime.MinValue,
+                ReportTime = p.ReportTime ?? DateTime.MinValue,
                 PlasmaCard = p.PlasmaCard,
                 Result = p.Result
             });
