@@ -174,7 +174,7 @@ namespace CALNELIA.Tests
             {
                 Setting("LostIncome", "0");
                 Setting(SettingKeyEnum.Is194AddVaccineSubvention.ToString(), "false");
-                Assert.Contains("删除成功", _admin.Get(Area + "AwardVindicate/Delete/" + id));
+                Assert.Contains("删除成功", _admin.Post(Area + "AwardVindicate/Delete/" + id, SiteFixture.Form(), Area + "AwardVindicate/Edit/" + id));
             }
             Assert.DoesNotContain(id, _admin.Get(Area + "AwardVindicate/Index"));
         }

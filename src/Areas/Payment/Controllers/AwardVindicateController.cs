@@ -98,8 +98,10 @@ namespace CALNELIA.Web.Areas.Payment.Controllers
         }
 
         /// <summary>
-        /// Runs on a plain GET; the result message shows on the list.
+        /// Runs on a POST carrying an anti-forgery token; the result message shows on the list.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             var success = ServiceManagerFactory.CreateAwardVindicateService(UserGuid).DeleteAwardVindicate(id);
