@@ -116,10 +116,13 @@ namespace CALNELIA.Tests
             Pay(supplyNum, "TransportFee=20", "TotalFee=20");
             var payment = Payment(supplyNum);
             var edit = Area + "Payment/Edit/" + payment.Id;
+            var form = Form(_admin.Get(edit + "?CollectedVolume=580&supplyNum=" + supplyNum), "TransportFee=30", "TotalFee=30");
             try
             {
                 Setting("SupplyPayModificationPermission", "cashier");
                 Assert.DoesNotContain(edit, _admin.Get(Area + "Payment/Index?Crteria=" + idNum));
+                _admin.Post(Area + "Payment/Edit", form);
+                Assert.Equal(20m, Payment(supplyNum).TotalFee);
                 Setting("SupplyPayModificationPermission", "cashier,admin");
                 var list = _admin.Get(Area + "Payment/Index?Crteria=" + idNum);
                 Assert.Contains(edit, list);
@@ -128,7 +131,6 @@ namespace CALNELIA.Tests
             {
                 Setting("SupplyPayModificationPermission", "All");
             }
-            var form = Form(_admin.Get(edit + "?CollectedVolume=580&supplyNum=" + supplyNum), "TransportFee=30", "TotalFee=30");
             Assert.Contains("修改成功", _admin.Post(Area + "Payment/Edit", form));
             Assert.Equal(30m, Payment(supplyNum).TotalFee);
         }

@@ -554,6 +554,11 @@ namespace CALNELIA.Web.Areas.Payment.Controllers
         [HttpPost]
         public ActionResult Edit(PaymentModel model)
         {
+            if (!HasPayPermission())
+            {
+                return RedirectToAction("Index");
+            }
+
             var registDtoForOptionLog = ServiceManagerFactory.CreateRegistrationService(UserGuid).GetRegistration(model.RegistrationId, false);
 
             var paymentDtoForOldInfo = ServiceManagerFactory.CreatePaymentService(UserGuid).GetPaymentById(model.Id);
@@ -580,6 +585,26 @@ namespace CALNELIA.Web.Areas.Payment.Controllers
             }
             else
                 return RedirectToAction("Index");
+        }
+
+        private bool HasPayPermission()
+        {
+            var payPermission = ServiceManagerFactory.CreateSettingService(UserGuid).GetStringValue(SettingKeyEnum.SupplyPayModificationPermission, new SettingDTO()
+            {
+                Key = SettingKeyEnum.SupplyPayModificationPermission.ToString(),
+                Value = "All",
+                Type = SettingTypeEnum.Account,
+                Title = "修改付费权限人员",
+                Description = "修改付费权限人员，Value如果为All，则默认为所有人员可以修改付费，多项时采用英文逗号分隔开，获取登录账号,存在的账号可以修改付费",
+            });
+            if (payPermission == "All")
+            {
+                return true;
+            }
+
+            var payUserName = payPermission.Trim().Split(',');
+            var loginUser = ServiceManagerFactory.CreateUserManagementService(UserGuid).GetUserById(UserGuid);
+            return payUserName.Contains(loginUser.UserName);
         }
 
         private PaymentModel GetPaymentModel(RegistrationDTO registDto)
