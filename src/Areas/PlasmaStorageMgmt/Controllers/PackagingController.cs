@@ -495,7 +495,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
                                 var sysService = Service.ServiceManagerFactory.CreateSysOptionLogService(UserGuid);
                                 var sysModel = sysService.GetLogOptionDto(SysOptionLogTypeEnum.Insert);
                                 var _package = psi.GetPackage(packageId, false);
-                                var deInfo = _package.BloodSamples.FirstOrDefault(x => x.Id == BloodSampleId);
+                                var deInfo = Service.ServiceManagerFactory.CreateSamplingService(UserGuid).GetSample(BloodSampleId);
                                 sysModel.LogContent =
                                     $"账号{User.UserName}在{DateTime.Now.ToString()}新建了血样移出包装，装箱信息【箱子编号：{_package.BoxNo}，移出后箱子血样总数量：{_package.BloodSamples.Count()}，供浆流水号：{st.SampleNum}，移出前血样信息：冻存编号：{st.PackNum}，装箱序号：{st.PackageOrderNum}，包装人：{st.Packer}，包装时间：{st.PackDate}；移出后血样信息：冻存编号：{(string.IsNullOrEmpty(deInfo.PackNum) ? "空" : deInfo.PackNum)}，装箱序号：{deInfo.PackageOrderNum?.ToString() ?? "空"}，包装人：{(string.IsNullOrEmpty(deInfo.Packer) ? "空" : deInfo.Packer)}，包装时间：{deInfo.PackDate?.ToString() ?? "空"}】";
                                 sysService.CreateSysOptionLog(sysModel);
