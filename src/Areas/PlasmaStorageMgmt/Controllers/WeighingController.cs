@@ -221,6 +221,11 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
             {
                 var plasmaDto = ModelTransfer.PlasmaTransfer(plasma);
                 bool isOk = packagingService.OnWeighWithSample(plasmaDto,User.User.Name,User.User.DeptCode,User.User.DeptName);
+                if (!isOk)
+                {
+                    TempData["ErrorMsg"] = "保存失败";
+                    return RedirectToAction("WeighPlasmaBag", new { plasmaId=plasma.Id });
+                }
                 TempData["ErrorMsg"] = "保存成功";
             }
             else
@@ -228,6 +233,11 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
                 var plasmaDto = ModelTransfer.PlasmaTransfer(plasma);
                 bool poorMatch = false;
                 bool isOk = packagingService.OnWeigh(plasmaDto,User.User.Name,User.User.DeptCode,User.User.DeptName,out poorMatch);
+                if (!isOk)
+                {
+                    TempData["ErrorMsg"] = "保存失败";
+                    return RedirectToAction("WeighPlasmaBag", new { plasmaId=plasma.Id });
+                }
 
                 TempData["ErrorMsg"] = "保存成功";
                 // When OnWeigh reports no poor match and the registration already holds a blood
@@ -273,7 +283,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
             IPackagingService packagingService = ServiceManagerFactory.CreatePackagingService(UserGuid);
             bool isOk = packagingService.CreateSample(plasma.Id, plasma.ReweightOperator
                 , plasma.ReweightBranchCode, plasma.ReweightBranch);
-            TempData["ErrorMsg"] = "新建成功";
+            TempData["ErrorMsg"] = isOk ? "新建成功" : "新建失败";
             return RedirectToAction("Index");
         }
 
