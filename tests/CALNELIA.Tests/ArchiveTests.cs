@@ -122,7 +122,7 @@ namespace CALNELIA.Tests
             Assert.Contains("JZ0002", page);
             Assert.DoesNotContain("JZ0001", page);
 
-            page = _admin.Get("Regist/Archive/DeleteResidence?idNum=" + idNum + "&residenceId=" + rid);
+            page = _admin.Post("Regist/Archive/DeleteResidence?idNum=" + idNum + "&residenceId=" + rid, Form(), "Regist/Archive/Residence/" + idNum);
             Assert.DoesNotContain("JZ0002", page);
         }
 

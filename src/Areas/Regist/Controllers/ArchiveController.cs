@@ -210,6 +210,8 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
+                ViewBag.ErrorMsg = "平台端校验异常，请稍候尝试或者联系管理员。";
+                return View("Archive", model);
             }
             var model2 = model.PersonalInfo;
             // 如果身份证存在，保存到文件服务器
@@ -566,6 +568,8 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteResidence(string idNum, Guid residenceId)
         {
             var result = ServiceManagerFactory.CreateArchiveService(UserGuid).DeleteResidence(idNum, residenceId);
@@ -947,7 +951,6 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
         /// 更新档案某个浆站的状态
         /// </summary>
         /// <returns></returns>
-        [AllowAnonymous]
         [HttpGet]
         public ActionResult UpdateArchiveCurrentPlasmaStatus(Guid archiveId, PlasmaStatusEnum plasmaStatus)
         {
