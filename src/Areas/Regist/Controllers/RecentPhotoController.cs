@@ -93,6 +93,8 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
         /// </summary>
         /// <param name="recentPhotoModel"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Save(RecentPhotoModel recentPhotoModel)
         {
             string fileName = string.Format("{0}_{1}_{2}_{3}", ConfigHelper.StationCode, recentPhotoModel.IdNum, DateTime.Now.ToString("yyMMddHHmmss"), 8);
@@ -125,7 +127,6 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
             return RedirectToAction("Create", new RecentPhotoModel() { IdNum = recentPhotoModel.IdNum });
         }
 
-        [AllowAnonymous]
         public ActionResult GetLastPhoto(RecentPhotoDTO dto)
         {
             var ret = ServiceManagerFactory.CreateRecentPhotoService(UserGuid).GetLastPhoto(dto);
