@@ -143,5 +143,15 @@ namespace CALNELIA.Tests
             Assert.Contains("丙浆站永拒", page);
             Assert.DoesNotContain("/Regist/Registration/Save", page);
         }
+
+        [Fact]
+        public void A_cancelled_donor_without_a_reject_reason_is_refused()
+        {
+            var idNum = Donors.Create(_admin);
+            _admin.Get("Regist/Archive/UpdateArchiveCurrentPlasmaStatus?archiveId=" + Donors.ArchiveId(_admin, idNum) + "&plasmaStatus=Canceled");
+            var page = Donors.TryRegister(_admin, idNum);
+            Assert.Contains("该浆员已经被永拒献浆，无法登记", page);
+            Assert.DoesNotContain("/Regist/Registration/Save", page);
+        }
     }
 }

@@ -192,8 +192,7 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                                 default:
                                     // Canceled plasma status means a permanent refusal. When no
                                     // reject reason exists, FirstOrDefault returns null and the
-                                    // Reason access throws, because this branch has no null check,
-                                    // unlike the Refused branch above.
+                                    // reason line is left out.
                                     if (archiveDto.PlasmaStatus == PlasmaStatusEnum.Canceled)
                                     {
                                         // The most recent reject reason is loaded again here,
@@ -204,7 +203,8 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                                             .GetRejectPlasmaReasonByArchiveId(archiveDto.Id, null, null)
                                             .OrderByDescending(e => e.Created).FirstOrDefault();
                                         ypMessage.Add($"该浆员已经被永拒献浆，无法登记");
-                                        ypMessage.Add($"拒绝原因：{System.Text.RegularExpressions.Regex.Replace(rejectPlasmaReasonReason.Reason, "？?.时间.*", "")}");
+                                        if (rejectPlasmaReasonReason != null)
+                                            ypMessage.Add($"拒绝原因：{System.Text.RegularExpressions.Regex.Replace(rejectPlasmaReasonReason.Reason, "？?.时间.*", "")}");
                                         ViewBag.ErrorMsg2 = ypMessage;
                                         ViewBag.refusePlasma = true;
                                     }                                                 
