@@ -152,6 +152,11 @@ namespace CALNELIA.Web.Areas.Regist.Controllers
                         IdPhotoBase64 = model.PersonalInfo.IDPhotoBase64
                     };
                     var result = UpdateIDPicture(information);
+                    if (string.IsNullOrEmpty(result?.Url))
+                    {
+                        TempData["Message"] = "更新证件照片失败";
+                        return RedirectToAction("Index");
+                    }
 
                     // Saved as 身份证重注入, the type Index lists as history photos.
                     RecentPhotoDTO recentPhoto = new RecentPhotoDTO
