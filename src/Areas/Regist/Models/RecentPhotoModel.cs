@@ -38,7 +38,7 @@ namespace CALNELIA.Web.Areas.Regist.Models
         public string IdPhotoSrc
         {
             get => IDPhotoBase64.IsEmpty() ? "" : "data:image/jpg;base64," + IDPhotoBase64;
-            set => IdPhotoSrc = value;
+            set { }
         }
 
         public FaceRecordTypeEnum Type { get; set; }
