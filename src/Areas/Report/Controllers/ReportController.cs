@@ -258,7 +258,7 @@ namespace CALNELIA.Web.Areas.Report.Controllers
                 var value = String.Empty;
                 if (item.Operator == OperatorEnum.Expression||item.Operator==OperatorEnum.FullExpression)
                 {
-                    value = string.Format("{0}", item.Value);
+                    value = string.Format("{0}", (item.Value ?? "").Replace("'", "''"));
                 }
                 else if (!item.Required && string.IsNullOrWhiteSpace(item.Value))
                 {
