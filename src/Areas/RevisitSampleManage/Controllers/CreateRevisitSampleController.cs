@@ -375,9 +375,10 @@ namespace CALNELIA.Web.Areas.RevisitSampleManage.Controllers
             }
             catch (NotFoundException e)
             {
-                // After this catch, execution goes on to create the sample, so checks skipped by
-                // the exception do not stop the save.
+                // After this catch, the save stops and returns to Create, so no sample is created
+                // without the checks.
                 TempData["SamplingMessage"] = e.ToString();
+                return SaveAutoRedirect("Create");
             }
 
             var sampleDTO = samplingServcie.CreateSample(dto);
