@@ -20,6 +20,8 @@ namespace CALNELIA.Web.Areas.RevisitSampleManage.Controllers
     {
         public override string ViewPower { get; }
 
+        private static readonly object GetLocker = new object();
+
         /// <summary>
         /// Builds one page of queued samples, as chosen by the query model's criteria, offset and
         /// limit.
@@ -59,10 +61,14 @@ namespace CALNELIA.Web.Areas.RevisitSampleManage.Controllers
             try
             {
                 // If a run is already flagged as in progress, no second run is started.
-                var getRevisitSample = Util.GetRevisitSample;
-                if (getRevisitSample)
+                lock (GetLocker)
                 {
-                    return RedirectToAction("Index");
+                    var getRevisitSample = Util.GetRevisitSample;
+                    if (getRevisitSample)
+                    {
+                        return RedirectToAction("Index");
+                    }
+                    Util.GetRevisitSample = true;
                 }
                 object locker = new object();
                 var tempBloodSampleModelList = new List<TempBloodSampleModel>();
@@ -79,6 +85,8 @@ namespace CALNELIA.Web.Areas.RevisitSampleManage.Controllers
                         // The flag stays set for the whole loop so that Get calls made in the
                         // meantime return early.
                         Util.GetRevisitSample = true;
+                        try
+                        {
                         foreach (var plasma in plasmalist)
                         {
                             // A new sample record only needs the archive id.
@@ -113,9 +121,12 @@ namespace CALNELIA.Web.Areas.RevisitSampleManage.Controllers
                             ServiceManagerFactory.CreateTempBloodSampleService(UserGuid)
                                 .CreateTempBloodSample(tempBloodSampleDTOFind);
                         }
-
-                        // The flag is cleared only after every archive has been handled.
-                        Util.GetRevisitSample = false;
+                        }
+                        finally
+                        {
+                            // The flag is cleared once the run ends, whether or not it completed.
+                            Util.GetRevisitSample = false;
+                        }
                     }
                 });
 
