@@ -169,18 +169,22 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
             {
                 bool showNoRegistDialog = ServiceManagerFactory.CreateSettingService(UserGuid).GetBoolValue(SettingKeyEnum.ShowNoRegistDialog, null);
                 IRegistrationService registService = ServiceManagerFactory.CreateRegistrationService(UserGuid);
-                RegistrationDTO available = registService.GetLastRegistration(archiveModel.Id, true);
-                // The setting only controls the check against an ordinary same-day registration;
-                // the same-day electrophoresis check below always runs.
-                if (showNoRegistDialog && available.Created.Date == DateTime.Now.Date)
+                try
                 {
-                    ViewBag.AllowSave = false;
-                    ViewBag.ErrorMsg = "浆员今日已登记，不能采蛋白电泳血样";
+                    RegistrationDTO available = registService.GetLastRegistration(archiveModel.Id, true);
+                    // The setting only controls the check against an ordinary same-day registration;
+                    // the same-day electrophoresis check below always runs.
+                    if (showNoRegistDialog && available.Created.Date == DateTime.Now.Date)
+                    {
+                        ViewBag.AllowSave = false;
+                        ViewBag.ErrorMsg = "浆员今日已登记，不能采蛋白电泳血样";
+                    }
+                }
+                catch (CALNELIA.Utility.Exception.NoRegistrationException)
+                {
                 }
 
-                // This call is reached only if GetLastRegistration did not throw
-                // NoRegistrationException; otherwise the same-day electrophoresis check is
-                // skipped.
+                // This call is reached whether or not the donor has an ordinary registration.
                 RegistrationDTO dto = registService.GetLastSpepRegistration(archiveModel.Id);
                 if (dto.Created.Date == DateTime.Now.Date)
                 {
