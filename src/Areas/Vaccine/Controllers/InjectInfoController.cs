@@ -204,6 +204,7 @@ namespace CALNELIA.Web.Areas.Vaccine.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Create(InjectInfoModel model)
         {
             // The expiry date is always overwritten with the current time, whatever value was
@@ -235,6 +236,7 @@ namespace CALNELIA.Web.Areas.Vaccine.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Edit(InjectInfoModel model)
         {
             ServiceManagerFactory.CreateInjectInfoService(this.UserGuid).UpdateInjectInfo(ModelTransfer.InjectInfoTransfer(model));
