@@ -483,7 +483,11 @@ namespace CALNELIA.Web.Controllers.API
             }
             catch (NoRegistrationException)
             {
-
+                return SuccessResponse(new ApiReponseBase()
+                {
+                    Success = false,
+                    Msg = "请先前往登记！"
+                });
             }
 
             FaceService f = new FaceService();
