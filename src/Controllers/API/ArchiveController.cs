@@ -182,6 +182,7 @@ namespace CALNELIA.Web.Controllers.API
             try
             {
                 var sampleList = ServiceManagerFactory.CreateSamplingService().GetRejectSample(PlasmasNoList);
+                return SuccessResponse(sampleList);
             }
             catch (Exception e)
             {
