@@ -35,7 +35,7 @@ namespace CALNELIA.Web.Controllers.API
             }
             catch (Exception ex)
             {
-                return SuccessResponse<string>(ex.Message);
+                return InternalServerErrorResponse(ex.Message, ex);
             }
 
         }
