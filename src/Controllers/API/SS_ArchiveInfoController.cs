@@ -218,7 +218,7 @@ namespace CALNELIA.Web.Controllers.API
                             if (registrationString.BloodTestResult == TestValidationResultEnum.Qualified && registrationString.ExamResult == TestValidationResultEnum.Qualified && registrationString.MedicalHistoryResult == TestValidationResultEnum.Qualified && registrationString.XRayResult == TestValidationResultEnum.Qualified)
                             {
                                 MedicalRecordResult = true;
-                                finalCanRegister = settingService.GetBoolValue(SettingKeyEnum.IsAllowRegisterAudit);
+                                finalCanRegister = finalCanRegister && settingService.GetBoolValue(SettingKeyEnum.IsAllowRegisterAudit);
                             }
                         }
                         if (isCheckPhyStatus)
@@ -377,14 +377,17 @@ namespace CALNELIA.Web.Controllers.API
             }
             catch (InternalServerError ise)
             {
+                finalCanRegister = false;
                 allowRegister = "平台端请求错误，请稍候尝试或者联系管理员";
             }
             catch (AuthenticationFailedException ise)
             {
+                finalCanRegister = false;
                 allowRegister = "该系统无权限访问平台端数据，请联系管理员";
             }
             catch (NetworkFailedError ise)
             {
+                finalCanRegister = false;
                 allowRegister = "无法连接平台端系统，请稍候尝试或者联系管理员";
             }
             catch (PersonalInfoNotFoundException ex)
@@ -421,7 +424,7 @@ namespace CALNELIA.Web.Controllers.API
             {
                 allowRegister += "\r\n浆员的指纹信息不符合指纹验证方案，无法登记，请前往档案页面完善指纹信息";
             }
-            if (registration.Archive.PlasmaStatus == PlasmaStatusEnum.Temporary)
+            if (registration.Archive?.PlasmaStatus == PlasmaStatusEnum.Temporary)
             {
                 allowRegister += "\r\n该浆员为暂时拒绝/暂缓献浆状态，需检查通过后才可献浆";
             }
