@@ -34,7 +34,7 @@ namespace CALNELIA.Web.Controllers.API
           }
             catch (Exception ex)
             {
-                return SuccessResponse("审查失败");
+                return InternalServerErrorResponse("审查失败", ex);
             }
         }
 
