@@ -14,8 +14,7 @@ namespace CALNELIA.Web.Controllers
         [HttpPost]
         public ActionResult Save()
         {
-            if (Request.Files.Count == 0 && Request.Form != null && Request.Form.HasKeys() &&
-                Request.Form.AllKeys.Any(k => k == "Category"))
+            if (Request.Files.Count == 0 || Request.Form == null || !Request.Form.AllKeys.Any(k => k == "Category"))
             {
                 return Json("请核对请求参数，没有 Category");
             }
