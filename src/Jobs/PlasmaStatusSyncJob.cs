@@ -32,6 +32,7 @@ namespace CALNELIA.Web.Jobs
                 var items = infos.GroupBy(x => new { x.InjectDate }).Select(group => new { Key = group.Key, Data = group.ToList() }).ToList();
 
                 IList<Task> tasks = new List<Task>();
+                var reportLock = new object();
 
                 foreach (var item in items)
                 {
@@ -64,8 +65,13 @@ namespace CALNELIA.Web.Jobs
                                     }
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                lock (reportLock)
+                                {
+                                    hasError = true;
+                                    report = report + string.Format("处理注射信息(档案{0})时出现异常！异常信息：{1},堆栈信息：{2}", dto.ArchiveId, ex.Message, ex.StackTrace) + "\r\n";
+                                }
                             }
                         }
                         #endregion
