@@ -194,6 +194,8 @@ namespace CALNELIA.Web.Areas.CountryAPI.Controllers
             };
             return View(vm);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid Id)
         {
             var ctx = new PowerContext();
