@@ -268,7 +268,7 @@ namespace CALNELIA.Tests
             Assert.Contains("体检限值：脉搏", page);
             Assert.Contains("216 - 721", page);
             var id = RowId(page, "216 - 721", "Delete");
-            page = _admin.Get($"Admin/PhysicalExamsLimit/Delete/{id}?item=Pulse");
+            page = _admin.Post($"Admin/PhysicalExamsLimit/Delete/{id}?item=Pulse", Form(), "Admin/PhysicalExamsLimit/Edit?group=Pulse");
             Assert.DoesNotContain("216 - 721", page);
         }
 

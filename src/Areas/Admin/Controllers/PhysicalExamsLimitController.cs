@@ -60,6 +60,8 @@ namespace CALNELIA.Web.Areas.Admin.Controllers
         /// <summary>
         /// The item is only used to choose the page to return to; the delete goes by id alone.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id, PhysicalExamLimitEnum item)
         {
             ServiceManagerFactory.CreatePhysicalExaminationService(UserGuid).DeletePhysicalExamLimit(id);
