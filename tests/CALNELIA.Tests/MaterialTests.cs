@@ -189,7 +189,7 @@ namespace CALNELIA.Tests
 
             var consumed = Bill("Consume", main, (goods[0], "B1", 1));
             Audit("Consume", consumed);
-            Assert.Contains("未删除", _admin.Get($"Material/Consume/Delete/{consumed}"));
+            Assert.Contains("未删除", _admin.Post($"Material/Consume/Delete/{consumed}", Form(), "Material/Consume/Create"));
             Assert.Contains(audited, _admin.Get("Material/PurchasingIn"));
             Assert.Equal(4, Stock(main, category, goods[0]));
         }

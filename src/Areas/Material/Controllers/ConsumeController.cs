@@ -194,6 +194,8 @@ namespace CALNELIA.Web.Areas.Material.Controllers
             return RedirectToAction("Index");
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             string errString = string.Empty;
