@@ -413,6 +413,8 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
             return RedirectToAction("Index", new { IsRevisit = @IsRevisit });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RemoveBox(Guid packageId, Guid id)
         {
             var packageDto = CreateWarehouseService(UserGuid).RemoveBoxByPackageId(packageId);
