@@ -152,14 +152,15 @@ namespace CALNELIA.Tests
             Assert.Contains("入库失败", WarehouseIn(packageId));
             WarehouseOut(packageId);
             var billId = Id(_admin.Get(Warehouse + "WarehouseOut/Index?SupplySn=" + supplyNum), "WarehouseOut/Edit");
+            var edit = Warehouse + "WarehouseOut/Edit/" + billId;
             var remove = $"{Warehouse}WarehouseOut/RemoveBox?packageId={packageId}&id={billId}";
-            Assert.Contains("移除成功", _admin.Get(remove));
+            Assert.Contains("移除成功", _admin.Post(remove, Form(), edit));
             Assert.Contains(packageId, _admin.Get($"{Warehouse}WarehouseOut/AddBox?id={billId}"));
             var add = new Dictionary<string, string> { ["AddBoxToWarehouseOutId"] = billId, ["Packages[0].Id"] = packageId };
             Assert.Contains("添加成功", _admin.Post(Warehouse + "WarehouseOut/SaveAddBox", add));
             Assert.Contains("添加失败", _admin.Post(Warehouse + "WarehouseOut/SaveAddBox", add));
             _admin.Get($"{Warehouse}WarehouseOut/SaveAudit?id={billId}&conclusion=ok");
-            Assert.Contains("移除失败", _admin.Get(remove));
+            Assert.Contains("移除失败", _admin.Post(remove, Form(), edit));
         }
 
         [Fact]
@@ -175,12 +176,13 @@ namespace CALNELIA.Tests
             var bill = new Dictionary<string, string> { ["BillNum"] = "XY" + sampleNum, ["BloodSamples[0].Id"] = sampleId, ["BloodSamples[0].SampleNum"] = sampleNum };
             Assert.Contains("出库成功", _admin.Post(Warehouse + "WarehouseSampleOut/Create", bill));
             var billId = Id(_admin.Get(Warehouse + "WarehouseSampleOut/Index?SampleNum=" + sampleNum), "WarehouseSampleOut/Edit");
+            var edit = Warehouse + "WarehouseSampleOut/Edit/" + billId;
             var remove = $"{Warehouse}WarehouseSampleOut/RemoveBox?packageId={sampleId}&id={billId}";
-            Assert.Contains("移除成功", _admin.Get(remove));
+            Assert.Contains("移除成功", _admin.Post(remove, Form(), edit));
             var add = new Dictionary<string, string> { ["AddBoxToWarehouseOutId"] = billId, ["BloodSamples[0].Id"] = sampleId, ["BloodSamples[0].SampleNum"] = sampleNum };
             Assert.Contains("添加成功", _admin.Post(Warehouse + "WarehouseSampleOut/SaveAddBox", add));
             Assert.Contains("审核成功", _admin.Get(Warehouse + "WarehouseSampleOut/SaveAudit/" + billId));
-            Assert.Contains("移除失败", _admin.Get(remove));
+            Assert.Contains("移除失败", _admin.Post(remove, Form(), edit));
         }
 
         [Fact]

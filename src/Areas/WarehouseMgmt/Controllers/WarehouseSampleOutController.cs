@@ -263,6 +263,8 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
         /// <param name="packageId"></param>
         /// <param name="id"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RemoveBox(Guid packageId, Guid id)
         {
             var bloodSample = ServiceManagerFactory.CreateSamplingService(UserGuid).WarehouseRemoveSampleBySampleId(packageId);
