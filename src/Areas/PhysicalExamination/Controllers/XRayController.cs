@@ -203,6 +203,8 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
             return View(new XRayRecordModel { Archive = new ArchiveModel() });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             try
