@@ -303,6 +303,8 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             try
