@@ -359,6 +359,8 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
         /// </summary>
         /// <param name="id">病史id</param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             try
