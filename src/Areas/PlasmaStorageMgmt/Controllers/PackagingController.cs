@@ -674,7 +674,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
                             }
                         }
 
-                        if (p.BloodStatus != BloodStatusEnum.Normal)   //bug1531,临时处理
+                        if (p.BloodStatus != BloodStatusEnum.Normal)   //临时处理
                         {
                             TempData["PackagingError"] = "血浆状态异常，无法包装";
                             return RedirectToAction("EditPackage", new { packageId, IsRevisit = IsRevisit });
@@ -700,7 +700,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
                         if (p.Registration.Archive.TemplatePlasmaType != (int)PlasmaTypeEnum.Normal || p.Registration.Archive.PlasmaType != (int)PlasmaTypeEnum.Normal)
                         {
                             var unCheckWhenTMPack = ConfigHelper.UnCheckWhenTMPack;
-                            //机采场需求(20190110 #1177) 免疫血浆如果未检验包装时系统提示检验结果是否正常
+                            //机采场需求 免疫血浆如果未检验包装时系统提示检验结果是否正常
                             if (Service.ServiceManagerFactory.CreateSettingService(UserGuid).GetBoolValue(SettingKeyEnum.CheckResultsIfNormal))
                             {
                                 // With CheckResultsIfNormal on, && binds tighter than ||. A plasma
@@ -735,7 +735,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
                     {
 						//5.血樣如果是已被拒收或尚未接收，則不能被包裝
 						//SampleStateEnum sampleState = SampleStateEnum.NotReceived(未签收),SampleStateEnum.Received（已签收）,SampleStateEnum.Refused (已拒收),SampleStateEnum.NotSigned（签而不收）
-						if (s.SampleState == SampleStateEnum.NotReceived)   //bug1531,临时处理
+						if (s.SampleState == SampleStateEnum.NotReceived)   //临时处理
 						{
 							TempData["PackagingError"] = "添加失败，该血样未接收";
 							return RedirectToAction("EditPackage", new { packageId, IsRevisit = IsRevisit });
@@ -870,11 +870,11 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 									PlasmaType = p.PlasmaType,
 									ItemNum = packagingService.ItemNum(),
 									CountWeight = p.ReweightVolume,
-									Created = p.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(p.Created.Year + @"/12/31 23:59:59.000"),      //bug1429
+									Created = p.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(p.Created.Year + @"/12/31 23:59:59.000"),
 									DateCollected = DateTime.Now,
 									BloodLocation = p.BloodLocation,
 									BloodStatus = p.BloodStatus,
-									LastModified = p.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(p.Created.Year + @"/12/31 23:59:59.000"),      //bug1429
+									LastModified = p.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(p.Created.Year + @"/12/31 23:59:59.000"),
 									Plasmas = new List<PlasmaModel>(1),
 									PackAddressCode = User.User.DeptCode,
 									CurrentPlasmaId = p.Id,
@@ -921,7 +921,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 										BoxNo = "",
 										PlasmaType = s.PlasmaType,
 										ItemNum = packagingService.ItemNum(),
-										Created = s.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(s.Created.Year + @"/12/31 23:59:59.000"),      //bug1429
+										Created = s.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(s.Created.Year + @"/12/31 23:59:59.000"),
 										DateCollected = DateTime.Now,
 										LastModified = s.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(s.Created.Year + @"/12/31 23:59:59.000"),
 										BloodSamples = new List<BloodSampleModel>(1),
@@ -1131,7 +1131,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 							PlasmaType = pt.PlasmaType,
 							ItemNum = packagingService.ItemNum(),
 							CountWeight = pt.ReweightVolume,
-							Created = pt.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(pt.Created.Year + @"/12/31 23:59:59.000"),      //bug1429
+							Created = pt.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(pt.Created.Year + @"/12/31 23:59:59.000"),
 							DateCollected = DateTime.Now,
 							BloodLocation = pt.BloodLocation,
 							BloodStatus = pt.BloodStatus,
@@ -1198,7 +1198,7 @@ namespace CALNELIA.Web.Areas.PlasmaStorageMgmt.Controllers
 							PlasmaType = st.PlasmaType,
 							ItemNum = packagingService.ItemNum(),
 
-							Created = st.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(st.Created.Year + @"/12/31 23:59:59.000"),      //bug1429
+							Created = st.Created.Year == DateTime.Now.Year ? DateTime.Now : Convert.ToDateTime(st.Created.Year + @"/12/31 23:59:59.000"),
 							DateCollected = DateTime.Now,
 							LastModified = DateTime.Now,
 							BloodSamples = new List<BloodSampleModel>(1),
