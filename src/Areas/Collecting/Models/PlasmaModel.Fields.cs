@@ -6,10 +6,6 @@ namespace CALNELIA.Web.Areas.Collecting.Models
 {
     public partial class PlasmaModel
     {
-        /// <summary>
-        /// Second part of the partial PlasmaModel; this file sits under Collection but declares the
-        /// Collecting namespace.
-        /// </summary>
         public Web.Areas.Regist.Models.RegistrationModel Registration { get; set; }
         public Web.Areas.BloodTest.Models.BloodTestResultModel BloodTestResult { get; set; }
         public string SupplySn { get; set; }
