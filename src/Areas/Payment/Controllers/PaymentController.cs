@@ -59,30 +59,7 @@ namespace CALNELIA.Web.Areas.Payment.Controllers
                 }
             }
 
-            var payPermission = ServiceManagerFactory.CreateSettingService(UserGuid).GetStringValue(SettingKeyEnum.SupplyPayModificationPermission, new SettingDTO()
-            {
-                Key = SettingKeyEnum.SupplyPayModificationPermission.ToString(),
-                Value = "All",
-                Type = SettingTypeEnum.Account,
-                Title = "修改付费权限人员",
-                Description = "修改付费权限人员，Value如果为All，则默认为所有人员可以修改付费，多项时采用英文逗号分隔开，获取登录账号,存在的账号可以修改付费",
-            });
-            var isPay = false;
-            if (payPermission == "All")
-            {
-                isPay = true;
-            }
-
-            if (payPermission != "All")
-            {
-                var payUserName = payPermission.Trim().Split(',');
-                var loginUser = ServiceManagerFactory.CreateUserManagementService(UserGuid).GetUserById(UserGuid);
-                var userName = loginUser.UserName;
-                if (payUserName.Contains(userName))
-                {
-                    isPay = true;
-                }
-            }
+            var isPay = HasPayPermission();
 
             ViewBag.pay = isPay;
             model.Total = total;
