@@ -13,7 +13,7 @@ namespace CALNELIA.Web.Controllers
     {
         public override string ViewPower
         {
-            get { return ""; }
+            get { return "System_Admin"; }
         }
 
         /// <summary>

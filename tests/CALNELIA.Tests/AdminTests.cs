@@ -95,6 +95,10 @@ namespace CALNELIA.Tests
             var user = _site.Open(userName, StrongPassword);
             user.Get("Admin/Title");
             Assert.True(Refused(user), "the title page opened without its power");
+            user.Get("Cache/Search?pattern=*");
+            Assert.True(Refused(user), "the cache keys were listed without the System_Admin power");
+            user.Post("Admin/ResidenceAddressManage/SaveResidenceCity", Form("ParentName", Unique("市"), "Values", "甲县"), "Admin/ResidenceAddressManage/ResidenceCityList");
+            Assert.True(Refused(user), "residence counties were saved without the ConfigView power");
 
             Assert.Contains("添加成功", SetPower(roleId, PowerIdFor(roleId, "/Title"), true));
             Assert.Contains("职位管理", user.Get("Admin/Title"));
@@ -237,7 +241,10 @@ namespace CALNELIA.Tests
             var value = Unique("单位");
             var page = _admin.Post("Admin/Config/Add", Form("Enum", "Organize", "Value", value, "Text", value + "文字"));
             Assert.Contains(value + "文字", page);
-            page = _admin.Get($"Admin/Config/Delete?group=Organize&value={Uri.EscapeDataString(value)}&text={Uri.EscapeDataString(value + "文字")}");
+            var delete = $"Admin/Config/Delete?group=Organize&value={Uri.EscapeDataString(value)}&text={Uri.EscapeDataString(value + "文字")}";
+            _admin.Get(delete);
+            Assert.Equal(HttpStatusCode.NotFound, _admin.Last.StatusCode);
+            page = _admin.Post(delete, Form(), "Admin/Config/Edit?group=Organize");
             Assert.Contains("配置项：单位", page);
             Assert.DoesNotContain(value, page);
         }

@@ -77,7 +77,7 @@ namespace CALNELIA.Tests
                 var list = _admin.Get("Approve/Review/FingerIgnore?Crteria=" + idNum);
                 Assert.Contains("指纹磨损", list);
                 var registrationId = Regex.Match(list, "/Approve/Review/ApproveFingerIgnore/([0-9a-f-]{36})").Groups[1].Value;
-                Assert.Contains("指纹忽略通过成功", _admin.Post("Approve/Review/ApproveFingerIgnore/" + registrationId, new Dictionary<string, string>()));
+                Assert.Contains("指纹忽略通过成功", _admin.Post("Approve/Review/ApproveFingerIgnore/" + registrationId, new Dictionary<string, string> { ["returnUrl"] = "http://example.invalid/" }));
                 Assert.Contains("/Sampling/BloodSample/Save", _admin.Get("Sampling/BloodSample/Create?IdNum=" + idNum));
             });
 

@@ -172,9 +172,13 @@ namespace CALNELIA.Tests
             Directory.CreateDirectory(CacheHelper.FilePath);
             var file = Path.Combine(CacheHelper.FilePath, supplyNum + ".json");
             File.WriteAllText(file, JsonConvert.SerializeObject(new { UserId = Guid.Empty, plasma.Id, plasma.SupplySn, ReweightOperator = "复称员", ReweightBranchCode = "001", ReweightBranch = "浆站" }));
+            var unknown = Path.Combine(CacheHelper.FilePath, "0" + supplyNum + ".json");
+            File.WriteAllText(unknown, JsonConvert.SerializeObject(new { UserId = Guid.Empty, Id = Guid.NewGuid(), SupplySn = "0" + supplyNum }));
             Run(new CreateMissingSamplesJob());
 
             Assert.False(File.Exists(file));
+            File.WriteAllText(unknown, "");
+            File.Delete(unknown);
             var sample = ServiceManagerFactory.CreateSamplingService().GetSample(registrations.GetRegistration(supplyNum).BloodSampleId.Value);
             Assert.Equal("复称员", sample.CollectOperator);
             Assert.Equal(supplyNum, sample.SampleNum);

@@ -142,7 +142,7 @@ namespace CALNELIA.Tests
             var supplyNum = Donors.Register(_admin, idNum);
             var form = Donors.HiddenFields(_admin.Get("Sampling/SpepSample/Create?IdNum=" + idNum));
             form["CollectDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            _admin.Post("Sampling/SpepSample/Save", form, "Sampling/SpepSample/Index");
+            _admin.Post("Sampling/SpepSample/Save", form, "Sampling/SpepSample/Create?IdNum=" + idNum);
             string sampleId;
             using (var db = new PowerContext())
                 sampleId = db.BloodSamples.Single(s => s.SupplyNum == supplyNum && s.SampleType == SampleTypeEnum.ProteinSample).Id.ToString();

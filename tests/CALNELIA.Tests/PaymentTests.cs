@@ -82,6 +82,19 @@ namespace CALNELIA.Tests
         }
 
         [Fact]
+        public void With_the_setting_on_the_donations_are_counted_over_the_last_twelve_months()
+        {
+            Donors.Collected(_admin, out var supplyNum);
+            using (var db = new PowerContext())
+            {
+                var bag = db.Plasmas.Single(p => p.SupplySn == supplyNum);
+                db.Plasmas.Add(new Plasma { Id = Guid.NewGuid(), ArchiveId = bag.ArchiveId, RegistrationId = bag.RegistrationId, SupplySn = "0" + supplyNum, DateCollected = DateTime.Today.AddYears(-2) });
+                db.SaveChanges();
+            }
+            SiteFixture.WithSetting(SettingKeyEnum.IsStatisticsPlasmaNumByLast12Month, "true", () => Assert.Contains("献浆次数 1", _admin.Get(Area + "Payment/Create?SupplyNum=" + supplyNum)));
+        }
+
+        [Fact]
         public void Points_are_redeemed_and_deducted_from_the_available_ones_first_to_expire_and_never_beyond_them()
         {
             var idNum = Donors.Collected(_admin, out var supplyNum);

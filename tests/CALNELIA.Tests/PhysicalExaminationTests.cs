@@ -147,6 +147,7 @@ namespace CALNELIA.Tests
             try { Assert.Contains("该浆员心电信息即将过期", _admin.Get(Area + create)); }
             finally { settings.UpdateSetting(new SettingDTO { Key = SettingKeyEnum.ElectrocardiogramExpireDays.ToString(), Value = "0" }); }
 
+            Assert.Contains("没有找到指定心电信息。", _admin.Get(Area + "Electrocardiogram/Info/" + Guid.NewGuid()));
             Assert.Contains("没有找到指定心电信息。", _admin.Get(Area + "Electrocardiogram/ValidateEdit?elecId=" + Guid.NewGuid() + "&registrationId=" + Guid.NewGuid()));
         }
 

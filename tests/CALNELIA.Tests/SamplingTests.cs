@@ -67,6 +67,7 @@ namespace CALNELIA.Tests
 
             Assert.Contains("审查成功", _admin.Get("QuickCheckResultMgmt/QuickCheckResult/ValidateResult/" + id));
             Assert.Contains("审查失败", _admin.Get("QuickCheckResultMgmt/QuickCheckResult/ValidateResult/" + id));
+            Assert.Contains("暂未找到该浆员的快速检验信息。", _admin.Get("QuickCheckResultMgmt/QuickCheckResult/ValidateResult/" + Guid.NewGuid()));
             using (var db = new PowerContext())
             {
                 var registration = db.Registrations.Single(r => r.SupplyNum == supplyNum);
@@ -195,13 +196,21 @@ namespace CALNELIA.Tests
 
             var connection = (string)JObject.Parse(_admin.Get("signalr?hub=MessageHub"))["id"];
             var fields = new Dictionary<string, string> { ["ConnectId"] = connection, ["List[0].Id"] = ids[0], ["List[1].Id"] = ids[1] };
+            JToken Finished(int count)
+            {
+                JToken progress = null;
+                for (var i = 0; i < 20 && progress == null; i++, Thread.Sleep(500))
+                    progress = JObject.Parse(_admin.Get("signalr?id=" + connection))["messages"].FirstOrDefault(m => (string)m["method"] == "setProgress" && (int)m["args"][0] == count && (int)m["args"][1] == 100);
+                return progress;
+            }
             _admin.Post("QuickCheckResultMgmt/QuickCheckResult/SaveBatchValidateResult", new FormUrlEncodedContent(fields));
-            JToken progress = null;
-            for (var i = 0; i < 20 && progress == null; i++, Thread.Sleep(500))
-                progress = JObject.Parse(_admin.Get("signalr?id=" + connection))["messages"].FirstOrDefault(m => (string)m["method"] == "setProgress" && (int)m["args"][1] == 100);
-            Assert.Equal(2, (int)progress?["args"][0]);
+            Assert.NotNull(Finished(2));
             using (var db = new PowerContext())
                 Assert.True(ids.All(id => db.QuickCheckResults.Single(q => q.Id.ToString() == id).Status == AvailableOrNotEnum.OK));
+
+            fields = new Dictionary<string, string> { ["ConnectId"] = connection, ["List[0].Id"] = Guid.NewGuid().ToString() };
+            _admin.Post("QuickCheckResultMgmt/QuickCheckResult/SaveBatchValidateResult", new FormUrlEncodedContent(fields));
+            Assert.NotNull(Finished(1));
         }
 
         [Fact]
@@ -211,7 +220,9 @@ namespace CALNELIA.Tests
             Donors.Register(_admin, idNum);
             var form = Donors.HiddenFields(_admin.Get("Sampling/SpepSample/Create?IdNum=" + idNum));
             form["CollectDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            Assert.Contains("保存成功", _admin.Post("Sampling/SpepSample/Save", form, "Sampling/SpepSample/Index"));
+            _admin.Get("Sampling/SpepSample/Save?ArchiveId=" + form["ArchiveId"]);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, _admin.Last.StatusCode);
+            Assert.Contains("保存成功", _admin.Post("Sampling/SpepSample/Save", form, "Sampling/SpepSample/Create?IdNum=" + idNum));
             Assert.Contains("蛋白电泳血样", _admin.Get("Sampling/SpepSample/Index?Crteria=" + idNum));
 
             var again = _admin.Get("Sampling/SpepSample/Create?IdNum=" + idNum);

@@ -80,8 +80,10 @@ namespace CALNELIA.Tests
             Assert.DoesNotContain(supplyNum, _admin.Get(Warehouse + "WarehouseMessage/Index?WarehouseType=0"));
             var billId = Id(_admin.Get(Warehouse + "WarehouseOut/Index?SupplySn=" + supplyNum), "WarehouseOut/Audit");
             var audit = $"{Warehouse}WarehouseOut/SaveAudit?id={billId}&IsRevisit=0&conclusion=ok";
-            Assert.Contains("审核成功", _admin.Get(audit));
-            Assert.Contains("审核失败", _admin.Get(audit));
+            _admin.Get(audit);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, _admin.Last.StatusCode);
+            Assert.Contains("审核成功", _admin.Post(audit, Form(), Warehouse + "WarehouseOut/Audit/" + billId));
+            Assert.Contains("审核失败", _admin.Post(audit, Form(), Warehouse + "WarehouseOut/Audit/" + billId));
             Assert.Contains("已审核", _admin.Get(Warehouse + "WarehouseOut/Bill/" + billId));
             Assert.Equal(BloodLocationEnum.客户, Plasma(supplyNum).BloodLocation);
             Assert.Contains("已经出库", _admin.Get("Collecting/ScrapPlasma/Record?supplyNum=" + supplyNum));
@@ -159,7 +161,7 @@ namespace CALNELIA.Tests
             var add = new Dictionary<string, string> { ["AddBoxToWarehouseOutId"] = billId, ["Packages[0].Id"] = packageId };
             Assert.Contains("添加成功", _admin.Post(Warehouse + "WarehouseOut/SaveAddBox", add));
             Assert.Contains("添加失败", _admin.Post(Warehouse + "WarehouseOut/SaveAddBox", add));
-            _admin.Get($"{Warehouse}WarehouseOut/SaveAudit?id={billId}&conclusion=ok");
+            _admin.Post($"{Warehouse}WarehouseOut/SaveAudit?id={billId}&conclusion=ok", Form(), edit);
             Assert.Contains("移除失败", _admin.Post(remove, Form(), edit));
         }
 
@@ -181,7 +183,7 @@ namespace CALNELIA.Tests
             Assert.Contains("移除成功", _admin.Post(remove, Form(), edit));
             var add = new Dictionary<string, string> { ["AddBoxToWarehouseOutId"] = billId, ["BloodSamples[0].Id"] = sampleId, ["BloodSamples[0].SampleNum"] = sampleNum };
             Assert.Contains("添加成功", _admin.Post(Warehouse + "WarehouseSampleOut/SaveAddBox", add));
-            Assert.Contains("审核成功", _admin.Get(Warehouse + "WarehouseSampleOut/SaveAudit/" + billId));
+            Assert.Contains("审核成功", _admin.Post(Warehouse + "WarehouseSampleOut/SaveAudit/" + billId, Form(), edit));
             Assert.Contains("移除失败", _admin.Post(remove, Form(), edit));
         }
 

@@ -29,24 +29,31 @@ namespace CALNELIA.Web.Infrastructure.Jobs
                     string[] files = Directory.GetFiles(path);
                     foreach (string file in files)
                     {
-                        FileStream fs = new FileStream(file, FileMode.Open);
-                        StreamReader sr = new StreamReader(fs);
-                        string content = sr.ReadToEnd();
-                        dynamic obj = JsonConvert.DeserializeObject<object>(content);
-                        groupLog.Log(content, NLog.LogLevel.Debug);
-                        Guid clientCode = obj.UserId;
-                        IPackagingService service = ServiceManagerFactory.CreatePackagingService(clientCode);
-                        string supplySn = (string)obj.SupplySn;
-                        RegistrationDTO regist = ServiceManagerFactory.CreateRegistrationService(clientCode).GetRegistration(supplySn);
-                        if (!regist.BloodSampleId.HasValue)
+                        try
                         {
-                            service.CreateSample((Guid)obj.Id, (string)obj.ReweightOperator, (string)obj.ReweightBranchCode, (string)obj.ReweightBranch);
+                            FileStream fs = new FileStream(file, FileMode.Open);
+                            StreamReader sr = new StreamReader(fs);
+                            string content = sr.ReadToEnd();
+                            sr.Close();
+                            sr.Dispose();
+                            fs.Close();
+                            fs.Dispose();
+                            dynamic obj = JsonConvert.DeserializeObject<object>(content);
+                            groupLog.Log(content, NLog.LogLevel.Debug);
+                            Guid clientCode = obj.UserId;
+                            IPackagingService service = ServiceManagerFactory.CreatePackagingService(clientCode);
+                            string supplySn = (string)obj.SupplySn;
+                            RegistrationDTO regist = ServiceManagerFactory.CreateRegistrationService(clientCode).GetRegistration(supplySn);
+                            if (!regist.BloodSampleId.HasValue)
+                            {
+                                service.CreateSample((Guid)obj.Id, (string)obj.ReweightOperator, (string)obj.ReweightBranchCode, (string)obj.ReweightBranch);
+                            }
+                            File.Delete(file);
                         }
-                        sr.Close();
-                        sr.Dispose();
-                        fs.Close();
-                        fs.Dispose();
-                        File.Delete(file);
+                        catch (Exception ex)
+                        {
+                            groupLog.Log(string.Format("CreateMissingSamples Exception,File:{0},Message:{1},StackTrace:{2}", file, ex.Message, ex.StackTrace), NLog.LogLevel.Error);
+                        }
                     }
                 }
 

@@ -54,7 +54,8 @@ namespace CALNELIA.Web.Areas.Admin.Controllers
                 .AddConfiguration(config.Enum.ToString(), config.Value, config.Text);
             return RedirectToAction("Edit", new { group = config.Enum });
         }
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(ConfigurationGroupEnum group, string value, string text)
         {
             ServiceManagerFactory.CreateConfigurationService(this.UserGuid).DeleteConfiguration(group, value, text);

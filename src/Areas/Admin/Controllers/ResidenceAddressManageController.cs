@@ -7,8 +7,10 @@ using CALNELIA.Web.Areas.Admin.Models;
 
 namespace CALNELIA.Web.Areas.Admin.Controllers
 {
-	public class ResidenceAddressManageController : Controller
+	public class ResidenceAddressManageController : AdminBaseController
 	{
+		public override string ViewPower => "ConfigView";
+
 		public ActionResult Index()
 		{
 			return View();

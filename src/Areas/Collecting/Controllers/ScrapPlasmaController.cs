@@ -194,6 +194,8 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
             return SaveAutoRedirect("Record");
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Restore(Guid id)
         {
             string msg;
@@ -212,6 +214,8 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
             return RedirectToAction("Index");
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Audit(Guid id)
         {
             string msg;
@@ -241,6 +245,8 @@ namespace CALNELIA.Web.Areas.Collecting.Controllers
             ViewData["AuditType"] = "ScrapWithAudit";
             return Scrap(record);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ReSave(Guid id)
         {
             string msg;

@@ -186,7 +186,7 @@ namespace CALNELIA.Web.Areas.Payment.Controllers
                         DateTime from = new DateTime(DateTime.Now.Year, 1, 1);
                         if (settingService.GetBoolValue(SettingKeyEnum.IsStatisticsPlasmaNumByLast12Month))
                         {
-                            from = new DateTime(1991, 1, 1);
+                            from = DateTime.Today.AddMonths(-12);
                         }
                         var end = DateTime.Now;
                         if (!string.IsNullOrWhiteSpace(ids.SupplyNum))

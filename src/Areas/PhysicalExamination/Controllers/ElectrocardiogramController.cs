@@ -275,7 +275,7 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
             ViewBag.CreateSuccess = TempData["CreateSuccess"];
             ViewBag.HasNoRegistion = false;
 
-            var m = new ElectrocardiogramModel() { CheckDate = DateTime.Now.Date, Result = PhysicalExamResultEnum.Unpassed };
+            var m = new ElectrocardiogramModel() { CheckDate = DateTime.Now.Date, Result = PhysicalExamResultEnum.Unpassed, Archive = new ArchiveModel() };
             try
             {
                 var e = ServiceManagerFactory.CreateIElectrocardiogramService(UserGuid).GetElectrocardiogram(id);
@@ -293,6 +293,10 @@ namespace CALNELIA.Web.Areas.PhysicalExamination.Controllers
             catch (ArchiveNotFoundException ex)
             {
                 ViewBag.ErrorMsg = "没有该浆员档案";
+            }
+            catch (NoElectrocardiogramException ex)
+            {
+                ViewBag.ErrorMsg = "没有找到指定心电信息。";
             }
             m.Archive.ShowReadArchiveCode = true;
             return View("Info", m);

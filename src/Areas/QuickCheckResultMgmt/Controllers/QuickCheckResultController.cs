@@ -268,11 +268,13 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
             {
                 TempData["ErrorMsg"] = "暂未找到该浆员的快速检验信息。";
                 TempData["CreateSuccess"] = false;
+                return RedirectToAction("Index");
             }
             catch (NoRegistrationException)
             {
                 TempData["ErrorMsg"] = "暂未找到该浆员的登记信息。";
                 TempData["CreateSuccess"] = false;
+                return RedirectToAction("Index");
             }
             catch (Exception e)
             {
@@ -389,7 +391,7 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
                             if (BatchValidateResult(entity.Id))
                             {
                                 sum = sum + 1;
-                                TempData["ErrorMsg"] = "审查成功";
+                                var resultText = "审查成功";
                                 optionLog.LogContent = String.Format("账号{0}在{1}审查了快速检验信息，审查信息【身份证：{2}，姓名：{3}，供浆证号：{4}，供浆流水号：{5}，审查结果：{6}】",
                                                                        User.UserName,
                                                                        DateTime.Now.ToString(),
@@ -397,12 +399,12 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
                                                                        registInfo.Archive.PersonalInfo.Name,
                                                                        registInfo.Archive.PlasmaCard == null ? "无" : registInfo.Archive.PlasmaCard,
                                                                        registInfo.SupplyNum,
-                                                                       TempData["ErrorMsg"].ToString()
+                                                                       resultText
                                                                        );
                             }
                             else
                             {
-                                TempData["ErrorMsg"] = "审查失败";
+                                var resultText = "审查失败";
                                 optionLog.LogContent = String.Format("账号{0}在{1}审查了快速检验信息，审查信息【身份证：{2}，姓名：{3}，供浆证号：{4}，供浆流水号：{5}，审查结果：{6}】",
                                                                        User.UserName,
                                                                        DateTime.Now.ToString(),
@@ -410,7 +412,7 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
                                                                        registInfo.Archive.PersonalInfo.Name,
                                                                        registInfo.Archive.PlasmaCard == null ? "无" : registInfo.Archive.PlasmaCard,
                                                                        registInfo.SupplyNum,
-                                                                       TempData["ErrorMsg"].ToString()
+                                                                       resultText
                                                                        );
                             }
                             optionLogService.CreateSysOptionLog(optionLog);
@@ -420,7 +422,7 @@ namespace CALNELIA.Web.Areas.QuickCheckResultMgmt.Controllers
                 }
                 Thread thread = new Thread(() =>
                 {
-                    while (!tasks.All(e => e.Status == System.Threading.Tasks.TaskStatus.RanToCompletion))
+                    while (!tasks.All(e => e.IsCompleted))
                     {
                         hubContext.Clients.Client(model.ConnectId.ToString()).setProgress(model.List.Count, sum * 100 / model.List.Count);
                         System.Threading.Thread.Sleep(1000);

@@ -203,6 +203,8 @@ namespace CALNELIA.Web.Areas.Sampling.Controllers
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Save(BloodSampleDisplayModel model)
         {
             // A post without a donor goes back to the empty entry page instead of creating an

@@ -396,6 +396,8 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveAudit(Guid id, string IsRevisit, string conclusion)
         {
             ViewBag.IsRevisit = IsRevisit;

@@ -241,6 +241,8 @@ namespace CALNELIA.Web.Areas.WarehouseMgmt.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveAudit(Guid id)
         {
             var obj = ServiceManagerFactory.CreateWarehouseService(UserGuid).AuditWareHouseOutBillNumById(id, true, null);
