@@ -150,11 +150,12 @@ namespace CALNELIA.Tests
             Assert.Contains("该血浆已经报废，还原该血浆后，该血浆将还原到原箱第3号位置", page);
             Assert.Contains("破袋", _admin.Get(Area + "ScrapPlasma/Index?SupplySn=" + supplyNum));
             var id = Regex.Match(page, "/Collecting/ScrapPlasma/ReSave/([0-9a-f-]{36})").Groups[1].Value;
-            Assert.Contains("血浆恢复失败", _admin.Post(Area + "ScrapPlasma/Restore/" + id, new Dictionary<string, string>(), Area + "ScrapPlasma/Record/" + id));
+            var record = Area + "ScrapPlasma/Record/" + id;
+            Assert.Contains("血浆恢复失败", _admin.Post(Area + "ScrapPlasma/Restore/" + id, new Dictionary<string, string>(), record));
             _admin.Get(Area + "ScrapPlasma/ReSave/" + id);
             Assert.Equal(HttpStatusCode.NotFound, _admin.Last.StatusCode);
-            Assert.Contains("报废信息还原成功", _admin.Post(Area + "ScrapPlasma/ReSave/" + id, new Dictionary<string, string>(), Area + "ScrapPlasma/Record/" + id));
-            Assert.Contains("血浆恢复成功", _admin.Post(Area + "ScrapPlasma/Restore/" + id, new Dictionary<string, string>(), Area + "ScrapPlasma/Record/" + id));
+            Assert.Contains("报废信息还原成功", _admin.Post(Area + "ScrapPlasma/ReSave/" + id, new Dictionary<string, string>(), record));
+            Assert.Contains("血浆恢复成功", _admin.Post(Area + "ScrapPlasma/Restore/" + id, new Dictionary<string, string>(), record));
             plasma = Plasma(supplyNum);
             Assert.Equal(BloodStatusEnum.Normal, plasma.BloodStatus);
             Assert.Equal(3, plasma.PackageOrderNum);

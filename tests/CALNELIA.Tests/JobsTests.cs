@@ -177,7 +177,7 @@ namespace CALNELIA.Tests
             Run(new CreateMissingSamplesJob());
 
             Assert.False(File.Exists(file));
-            File.WriteAllText(unknown, "");
+            File.WriteAllText(unknown, ""); // the job closed the file it could not process, or this write is a sharing violation
             File.Delete(unknown);
             var sample = ServiceManagerFactory.CreateSamplingService().GetSample(registrations.GetRegistration(supplyNum).BloodSampleId.Value);
             Assert.Equal("复称员", sample.CollectOperator);

@@ -80,10 +80,11 @@ namespace CALNELIA.Tests
             Assert.DoesNotContain(supplyNum, _admin.Get(Warehouse + "WarehouseMessage/Index?WarehouseType=0"));
             var billId = Id(_admin.Get(Warehouse + "WarehouseOut/Index?SupplySn=" + supplyNum), "WarehouseOut/Audit");
             var audit = $"{Warehouse}WarehouseOut/SaveAudit?id={billId}&IsRevisit=0&conclusion=ok";
+            var auditPage = Warehouse + "WarehouseOut/Audit/" + billId;
             _admin.Get(audit);
             Assert.Equal(System.Net.HttpStatusCode.NotFound, _admin.Last.StatusCode);
-            Assert.Contains("审核成功", _admin.Post(audit, Form(), Warehouse + "WarehouseOut/Audit/" + billId));
-            Assert.Contains("审核失败", _admin.Post(audit, Form(), Warehouse + "WarehouseOut/Audit/" + billId));
+            Assert.Contains("审核成功", _admin.Post(audit, Form(), auditPage));
+            Assert.Contains("审核失败", _admin.Post(audit, Form(), auditPage));
             Assert.Contains("已审核", _admin.Get(Warehouse + "WarehouseOut/Bill/" + billId));
             Assert.Equal(BloodLocationEnum.客户, Plasma(supplyNum).BloodLocation);
             Assert.Contains("已经出库", _admin.Get("Collecting/ScrapPlasma/Record?supplyNum=" + supplyNum));
